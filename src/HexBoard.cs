@@ -1,0 +1,1106 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Effects;
+using System.Windows.Input;
+using System.Windows.Media.Imaging;
+
+namespace App
+{
+    internal class HexBoard : BoardBase
+    {
+        public int Columns;//正六边形X方向个数
+        public int Rows;//正六边形Y方向个数
+        /// <summary>
+        /// Set in OnPointerDown when the press lands on the Del handle; OnPointerMove then pans the
+        /// image. DraggingEnd does the same for the Replace handle and scales the image. At most
+        /// one is true, and OnPointerUp clears both.
+        /// </summary>
+        public bool DraggingStart;//检测是否移动了布局
+        public bool DraggingEnd;
+        public HexBoard():base()
+        {
+            P_sTitle = "正六边形只切勿弃";
+
+            // These are fractions of the edge length. An edge of 200 gives an inset of 12 and a
+            // spacing of 24.
+            PHexagonEdge = 0.06;
+            PHexagonGap = 0.12;
+
+            Columns = 0;
+            Rows = 0;
+
+            DraggingStart = false;
+            DraggingEnd = false;
+
+            
+
+        }
+        public bool IsFlatOrientation()
+        {
+            double fXsizeTemp = m_iWidth;
+            double fYsizeTemp = m_iHeight;
+
+            // True when width/height is below 7/(3√3), about 1.347. The result decides which side
+            // sets the cell size and which axis GrowGrid extends.
+            return (fXsizeTemp / fYsizeTemp) < (7d / ( 3d * Math.Sqrt(3)));
+        }
+        public double ComputeCellSize(double fWidth,double fHeight)
+        {
+            // An empty grid yields 0, and so do ComputeInset and ComputeSpacing.
+            if(Columns == 0 || Rows == 0)
+            {
+                return 0;
+            }
+
+            if(IsFlatOrientation())
+            {
+                // The width fits 1.5 edges per Rows step plus 0.5. Example: width 1000, Rows 2
+                // gives 1000 / 3.5 ≈ 285.7.
+                return (fWidth * 1d) / (1.5 * Rows + 0.5);
+            }
+            else
+            {
+                // The height fits (1 + Columns) steps of L·√3/2. Example: height 800, Columns 3
+                // gives 1600 / (√3 · 4) ≈ 230.9.
+                return (2 * fHeight) / (Math.Sqrt(3) * (1 + Columns));
+            }
+        }
+        public double ComputeInset(double fWidth,double fHeight)
+        {
+            return ComputeCellSize(fWidth,fHeight) * PHexagonEdge;
+        }
+
+        public double ComputeSpacing(double fWidth ,double fHeight)
+        {
+            return ComputeCellSize(fWidth,fHeight) * PHexagonGap;
+        }
+
+        /// <summary>
+        /// Adds one step along one axis, then adds cells along the other axis until the grid spans
+        /// the canvas there. An empty grid starts at 2 x 2. Every call raises CountCapacity, so the
+        /// loops that call it until a target is reached always end.
+        /// </summary>
+        public void GrowGrid()
+        {
+            if(IsFlatOrientation())
+            {
+                if(Rows == 0)
+                {
+                    Rows = 2;
+                    Columns = 2;
+                }
+                else
+                {
+                    Rows ++;
+                }
+                // The cell size shrinks as Rows grows, so Columns is raised until (2 + Columns)
+                // steps of L·√3/2 reach the canvas height.
+                double fLength = ComputeCellSize(m_iWidth,m_iHeight);
+                while(fLength * 0.5 *  Math.Sqrt(3) * (2 + Columns) < m_iHeight)
+                {
+                    Columns ++ ;
+                }
+            }
+            else
+            {
+                if(Columns == 0)
+                {
+                    Columns = 2;
+                    Rows = 2;
+                }
+                else
+                {
+                    Columns ++;
+                }
+                double fLength = ComputeCellSize(m_iWidth,m_iHeight);
+                // Rows grows until 2L + 1.5·L·Rows reaches the width. Example: with width 1000 and
+                // L 100, it stops at Rows 6 (200 + 900).
+                while(2 * fLength +1.5 *Rows * fLength < m_iWidth)
+                {
+                    Rows ++;
+                }
+            }
+        }
+
+        public int CountCapacity()
+        {
+            if(Columns == 0 || Rows == 0)
+            {
+                return 0;
+            }
+            int iCount = 0;
+            // Row i holds the cells whose X has the same parity as i. Even rows get (Columns + 1)
+            // / 2 cells and odd rows get Columns / 2. Example: Columns 5, Rows 3 gives 3 + 2 + 3 =
+            // 8.
+            for(int i = 0; i < Rows; i++)
+            {
+  
+                if(i % 2 == 0)
+                {
+                    iCount += (Columns + 1) / 2;
+
+                }
+                else
+                {
+                    iCount += (Columns) / 2;
+                }
+            }
+
+            return iCount;
+        }
+        public Point PickRandomFreeCell()
+        {
+            bool bIsEmpty = false;
+
+            if(this.PTemplates.Count <= 0)
+            {
+                bIsEmpty = true;
+            }
+
+            if(bIsEmpty)
+            {
+                // This is the first tile, placed in any column and a row of matching parity. % and
+                // * bind left to right, so Y is (r % (Rows/2)) * 2. For even X that gives rows 0
+                // to Rows-2, and for odd X the odd rows up to Rows-1 when Rows is even. With Rows
+                // 5 the even choices are only 0 and 2. Rows must be at least 2, which GrowGrid
+                // guarantees.
+                int X = RandomHelper.Next() % Columns;
+                int Y = 0;
+                if(X % 2 == 0)
+                {
+                    Y = RandomHelper.Next() % (Rows /2) * 2;
+                }
+                else
+                {
+                    Y = RandomHelper.Next() % (Rows /2) *2 + 1;
+                }                
+   
+
+
+                return new Point(X,Y);
+            }
+
+            // Neighbours of different tiles are not merged, so a cell next to several placed tiles
+            // appears several times and is more likely to be picked. Callers grow capacity to at
+            // least the tile count first, so a free cell remains for the tile being placed. The
+            // modulo needs a non-empty list.
+            ArrayList aVailablePositions = new ArrayList();
+            foreach(Tile eHex in this.PTemplates)
+            {
+                aVailablePositions.AddRange(GetNeighbors(eHex.PPositionX ,eHex.PPositionY));
+            }
+
+
+
+            Point pResult = (Point)aVailablePositions[RandomHelper.Next() % aVailablePositions.Count];
+            return pResult;
+
+        }
+
+        public bool IsTileAt(int iPositionX ,int iPositionY)
+        {
+            foreach(Tile eHex in this.PTemplates)
+            {
+                if(eHex.PPositionX == iPositionX)
+                {
+                    if(eHex.PPositionY == iPositionY)
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            return false;
+        }
+
+        public bool ContainsCell(int iPositionX ,int iPositionY ,ArrayList aAdded)
+        {
+            foreach(Point eItem in aAdded)
+            {
+                if(eItem.X == iPositionX)
+                {
+                    if(eItem.Y == iPositionY)
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            return false;
+        }
+        /// <summary>
+        /// Returns the free, in-range cells among the six neighbours (X±1, Y±1) and (X±2, Y). These
+        /// offsets keep parity, so every result passes IsValidCell. Duplicates are removed only
+        /// within one call.
+        /// </summary>
+        public ArrayList GetNeighbors(int iPositionX , int iPositionY)
+        {
+            ArrayList aResult = new ArrayList();
+            //六点
+            //以下为1
+            int iPositionXTemp = iPositionX - 1;
+            int iPositionYTemp = iPositionY - 1;
+
+ 
+            
+
+            if(IsValidCell(iPositionXTemp ,iPositionYTemp))
+            {
+                if(!IsTileAt(iPositionXTemp ,iPositionYTemp))
+                {
+                    if(!ContainsCell(iPositionXTemp,iPositionYTemp,aResult))
+                        aResult.Add(new Point(iPositionXTemp , iPositionYTemp));
+                }
+            }
+
+            //以下为2
+            iPositionXTemp = iPositionX - 2;
+            iPositionYTemp = iPositionY ;
+            
+ 
+            if(IsValidCell(iPositionXTemp ,iPositionYTemp))
+            {
+                if(!IsTileAt(iPositionXTemp ,iPositionYTemp))
+                {
+                    if(!ContainsCell(iPositionXTemp,iPositionYTemp,aResult))
+                        aResult.Add(new Point(iPositionXTemp , iPositionYTemp));
+                }
+            }
+
+            //以下为3
+            iPositionXTemp = iPositionX - 1;
+            iPositionYTemp = iPositionY + 1;
+
+            if(IsValidCell(iPositionXTemp ,iPositionYTemp))
+            {
+                if(!IsTileAt(iPositionXTemp ,iPositionYTemp))
+                {
+                    if(!ContainsCell(iPositionXTemp,iPositionYTemp,aResult))
+                        aResult.Add(new Point(iPositionXTemp , iPositionYTemp));
+                }
+            }
+
+            //以下为4
+            iPositionXTemp = iPositionX + 1;
+            iPositionYTemp = iPositionY + 1;
+
+            if(IsValidCell(iPositionXTemp ,iPositionYTemp))
+            {
+                if(!IsTileAt(iPositionXTemp ,iPositionYTemp))
+                {
+                    if(!ContainsCell(iPositionXTemp,iPositionYTemp,aResult))
+                        aResult.Add(new Point(iPositionXTemp , iPositionYTemp));
+                }
+            }
+
+            //以下为5
+            iPositionXTemp = iPositionX + 2;
+            iPositionYTemp = iPositionY ;
+
+ 
+
+            if(IsValidCell(iPositionXTemp ,iPositionYTemp))
+            {
+                if(!IsTileAt(iPositionXTemp ,iPositionYTemp))
+                {
+                    if(!ContainsCell(iPositionXTemp,iPositionYTemp,aResult))
+                        aResult.Add(new Point(iPositionXTemp , iPositionYTemp));
+                }
+            }
+
+            //以下为6
+            iPositionXTemp = iPositionX + 1;
+            iPositionYTemp = iPositionY - 1;
+
+ 
+
+            if(IsValidCell(iPositionXTemp ,iPositionYTemp))
+            {
+                if(!IsTileAt(iPositionXTemp ,iPositionYTemp))
+                {
+                    if(!ContainsCell(iPositionXTemp,iPositionYTemp,aResult))
+                        aResult.Add(new Point(iPositionXTemp , iPositionYTemp));
+                }
+            }
+
+            return aResult;
+        }
+
+        public bool IsValidCell(int iPositionX,int iPositionY)
+        {
+            if(iPositionX < 0 || iPositionX >= Columns
+                || iPositionY < 0 || iPositionY >= Rows)
+            {
+                return false;
+            }
+            bool bIsOddTemp = (iPositionX % 2) == 0;
+            bool bIsEvenTemp = (iPositionY % 2) == 0;
+            // A cell exists only where X and Y have the same parity, so the grid is a
+            // checkerboard: (0,0), (2,0) and (1,1) are cells, but (1,0) is not. CountCapacity, the
+            // neighbour offsets and the snap-layout loops all depend on this rule.
+            return (bIsOddTemp && bIsEvenTemp)
+                ||(!bIsOddTemp && !bIsEvenTemp);
+        }
+        /// <summary>
+        /// Returns the index in PTemplates of the first tile whose outline contains the point, or
+        /// -1. The outline uses a spacing of 0, unlike the clip drawn in RenderBoard.
+        /// </summary>
+        public int HitTestTile(Point pPoint  , double fWidth ,double fHeight)
+        {
+           //首先判断滑鼠所在物体
+            double fTemp = ComputeInset(fWidth,fHeight);
+            for(int i = 0; i < this.PTemplates.Count;i++)
+            {
+                Tile eHex = (Tile)this.PTemplates[i];
+
+                Geometry gS = eHex.GetHexagonOutline(fTemp ,ComputeCellSize(fWidth,fHeight), 0,fWidth,fHeight,Columns ,Rows);
+                if(gS.FillContains(pPoint))
+                {
+ 
+                    return i;
+                }
+            }
+
+            return -1;
+        }
+
+        //开始初始化overlay的位置
+        public void UpdateHandlePositions(double fWidth,double fHeight)
+        {
+            if(this.p_iSelectedIndex < 0)
+            {
+                return;
+            }
+            Tile eHex = (Tile)PTemplates[p_iSelectedIndex];
+
+            ArrayList aPositions = eHex.GetHexagonVertice(ComputeCellSize(fWidth , fHeight) ,fWidth ,fHeight,Columns ,Rows);
+
+            Point pB = (Point)aPositions[0];
+            Point pE = (Point)aPositions[3];
+
+            // The midpoint of vertices 0 and 3 is used as the cell centre.
+            Point pCenter = new Point((pB.X + pE.X)/2,(pB.Y +pE.Y) /2);
+
+            // Handles sit 80 and 120 px right of the centre, or mirrored to the left when the
+            // centre is within 160 px of the right edge. They are centred vertically on it.
+            if(pCenter.X < fWidth - 80*2)
+            {
+                this.p_pOverlaysPointDel = new Point (pCenter.X + 80 ,pCenter.Y - m_bitDel.Height /2 );
+                this.p_pOverlaysPointReplace = new Point (pCenter.X + 80 +40  ,pCenter.Y - m_bitReplace.Height /2 );
+            }
+            else
+            {
+                this.p_pOverlaysPointDel = new Point (pCenter.X - 80,pCenter.Y - m_bitDel.Height /2);
+                this.p_pOverlaysPointReplace = new Point (pCenter.X - 80 -40,pCenter.Y - m_bitReplace.Height /2);
+            }
+        }        
+        public override Dictionary<object , object > SaveState(Dictionary<object , object> dKeyValues)
+        {
+            Dictionary<object , object> dResult = base.SaveState(dKeyValues);
+            // Columns is saved under WIDTH and Rows under HEIGHT, the keys LoadState reads.
+            // Dictionary.Add throws ArgumentException if a key is already present.
+            dKeyValues.Add("WIDTH",Columns);
+            dKeyValues.Add("HEIGHT", Rows);
+            return dKeyValues;
+        }
+
+        public override void LoadState(Dictionary<object , object >  dTemplates)
+        {
+            base.LoadState(dTemplates);
+            if(dTemplates.ContainsKey("WIDTH"))
+               Columns = (int)((long)dTemplates["WIDTH"]);
+            if(dTemplates.ContainsKey("HEIGHT"))
+               Rows  = (int)((long)dTemplates["HEIGHT"]);
+     
+
+
+        }
+
+
+        public override TileBase CreateTile()
+        {
+            return new Tile();
+        }
+
+        public override void AddTiles(ArrayList aList ,Dictionary<string , BitmapImage> dBitMaps)
+        {
+
+            PrepareChange();
+            if(aList == null)
+            {
+                return;
+            }
+            if(aList.Count == 0)
+            {
+                return;
+            }
+            // With no tiles left, the grid is sized from scratch for the current canvas.
+            if(PTemplates.Count <= 0)
+            {
+                Columns = 0;
+                Rows = 0;
+            }
+            // Capacity covers the paths already tracked plus the new ones. Tiles on the grid keep
+            // their cells, and the grid only grows.
+            int iTemp = this.PRealTimeBMPPath.Count + aList.Count;
+            while(CountCapacity() < iTemp)
+            {
+                GrowGrid();
+            }
+            // Tiles are placed one at a time, so each PickRandomFreeCell sees the earlier ones and
+            // never returns an occupied cell.
+            foreach(string sPath in aList)
+            {
+                
+                Point pTemp = PickRandomFreeCell();
+
+                Tile eHex = new Tile(sPath, (int)pTemp.X , (int)pTemp.Y);
+
+                PTemplates.Add(eHex);
+
+            }
+            foreach(string sPath in aList)
+            {
+                PRealTimeBMPPath.Add(sPath);
+                // Every path must be a key of dBitMaps. Otherwise KeyNotFoundException is thrown
+                // after the tiles have already been added.
+                m_dBitMaps[sPath] = dBitMaps[sPath];
+            }
+
+
+
+        }
+
+        public override void RemoveTiles(ArrayList aIndex)
+        {
+            PrepareChange();
+
+            // The indexes refer to PRealTimeBMPPath, not PTemplates.
+            if(aIndex == null || aIndex.Count == 0 || this.PRealTimeBMPPath == null || this.PRealTimeBMPPath.Count <= 0)
+            {
+                return;
+            }
+
+            aIndex.Sort();
+
+            if((int)aIndex[0] >= this.PRealTimeBMPPath.Count)
+            {
+                return;
+            }
+            if((int)aIndex[aIndex.Count - 1] >= this.PRealTimeBMPPath.Count)
+            {
+                return;
+            }
+
+            // Paths are collected before anything is removed, so removal by value cannot shift the
+            // indexes still to be read.
+            ArrayList aTemp = new ArrayList();
+            foreach(int iIndex in aIndex)
+            {
+                aTemp.Add(this.PRealTimeBMPPath[iIndex]);
+            }
+
+            foreach(string sPath in aTemp)
+            {
+                Tile eTemp = null;
+                // foreach cannot remove from the list it walks, so each pass finds one matching
+                // tile and removes it after the loop. Any tile whose path is in aTemp matches, so
+                // the first outer pass clears all of them and later passes find none.
+                do
+                {
+                     eTemp = null;
+                    foreach(Tile eHex in this.PTemplates)
+                    {
+                        if(aTemp.Contains(eHex.PBMPPath))
+                        {
+                            eTemp = eHex;
+                            break;
+                        }
+                    }
+
+                    if(eTemp != null)
+                    {
+                        this.PTemplates.Remove(eTemp);
+                    }
+                }while(eTemp != null);
+
+                // Only the first occurrence of the path is removed. The grid keeps its size.
+                this.PRealTimeBMPPath.Remove(sPath);
+                m_dBitMaps.Remove(sPath);
+
+
+            }
+
+        }
+
+        public override void RenderBoard(ContainerVisual container , double actualWidth ,double actualHeight, bool isStatic)
+        {
+
+            if(this.PTemplates.Count <= 0)
+            {
+                return;
+            }
+            ContainerVisual cV = new ContainerVisual();
+
+            if(this.PShadowApplied )
+            {
+                DropShadowEffect dse = new DropShadowEffect();
+                // Shadow values are in units of 30 px at width 2400 and scale with the canvas.
+                // Example: offsets 1, 1 at width 1200 give 15, 15, so the depth is about 21.2 and
+                // the direction 45°.
+                dse.BlurRadius = (this.PShadowBlur * 30) * (actualWidth / 2400);
+                dse.Opacity = 0.7;
+                double tempX = this.PShadowOffsetX *(actualWidth /2400) * 30;
+                double tempY = this.PShadowOffsetY *(actualWidth /2400) * 30;
+                dse.Direction = Math.Atan2(tempY , tempX) * 180d/Math.PI;
+                dse.ShadowDepth = Math.Sqrt(tempX * tempX + tempY *tempY );
+                if(isStatic)
+                {
+                    dse.RenderingBias = RenderingBias.Quality;
+                }
+                else
+                {
+                    dse.RenderingBias = RenderingBias.Performance;
+                }
+
+                cV.Effect = dse;
+            }
+
+            double fGapTemp = ComputeSpacing(actualWidth ,actualHeight);
+            double fEdgeTemp = ComputeInset(actualWidth , actualHeight);
+            double fAlpha = 1d;
+            double fEdgeProportion = ComputeCellSize(actualWidth,actualHeight);
+
+            // During a handle drag, the selected image is drawn whole, unclipped and opaque,
+            // beneath the other tiles, which fade to 0.2.
+            if(p_iSelectedIndex >= 0)
+            {
+                if(this.DraggingStart || this.DraggingEnd)
+                {
+                    if(!isStatic)
+                    {
+
+                    
+                        //开始画
+        
+                        Tile tempHex = (Tile)PTemplates[p_iSelectedIndex];
+                        Rect rTemp = tempHex.GetHexagonImageRect(fEdgeTemp,fEdgeProportion ,actualWidth , actualHeight,Columns ,Rows);
+                    
+                        void_DrawImage(cV ,GetUseableSource(tempHex.PBMPPath , isStatic , -1)  ,rTemp , tempHex.PBorderedBitmap ,1.0);
+                        fAlpha = 0.2;
+                    }
+                }
+            }
+ 
+            Rect rTextHex;
+            rTextHex = new Rect();
+            
+            for(int i = 0; i < PTemplates.Count ;i++)
+            {
+                Tile tempHex = (Tile)PTemplates[i];
+                Geometry gTemp = tempHex.GetHexagonOutline(fEdgeTemp ,fEdgeProportion , fGapTemp ,actualWidth , actualHeight,Columns ,Rows);
+
+                DrawingVisual dv = new DrawingVisual();
+                dv.Clip = gTemp;
+                Rect fTemp = tempHex.GetHexagonImageRect(fEdgeTemp,fEdgeProportion ,actualWidth , actualHeight,Columns ,Rows);
+
+                // && binds tighter than ||. The tile is skipped only when it is selected, a handle
+                // drag is active and the render is interactive, because it was already drawn
+                // unclipped above.
+                if(p_iSelectedIndex != i || !DraggingStart && !this.DraggingEnd || isStatic)
+                {
+ 
+                     DrawTileImage((ContainerVisual)dv , tempHex.PBMPPath , isStatic , false ,
+                       fTemp, tempHex.PBorderedBitmap , fAlpha);
+                }
+ 
+               
+
+                cV.Children.Add(dv);
+
+                if(!isStatic && p_iSelectedIndex ==i)
+                {
+                    rTextHex = fTemp;
+                    DrawingVisual dv2 = new DrawingVisual();
+                    using(DrawingContext dc =   dv2.RenderOpen())
+                    {
+                        // A wider white stroke under a thinner blue one keeps the outline visible
+                        // on both light and dark images.
+                        dc.DrawGeometry(null , new Pen(new SolidColorBrush(Color.FromArgb(255 ,255 ,255 , 255)),2.5) , gTemp);
+                        dc.DrawGeometry(null , new Pen(new SolidColorBrush(Color.FromArgb(255 ,0 ,0 , 255)),1.5) , gTemp);
+                    }
+                    cV.Children.Add(dv2);
+                }
+
+            }
+
+
+
+
+            // Handles and the snap layout are added after cV, so they draw above the tiles and
+            // outside the shadow effect.
+            container.Children.Add(cV);
+
+            if(p_iSelectedIndex >= 0 && !isStatic)
+            {
+
+                Tile tempHex = (Tile)PTemplates[p_iSelectedIndex];
+
+                if(PIsSnapLayoutShowed && !this.DraggingStart && !this.DraggingEnd )
+                {
+                    //画一个snap layout
+
+                   ContainerVisual cVTemp = new ContainerVisual();
+
+                   for(int i = 0 ; i < Columns ;i++)
+                   {
+                       for(int j = 0 ; j < Rows ;j++)
+                       {
+                            bool bIsOddTemp = (i % 2) == 0;
+                            bool bIsEvenTemp = (j % 2) == 0;
+                            if((bIsOddTemp && bIsEvenTemp)
+                                ||(!bIsOddTemp && !bIsEvenTemp))
+                            {
+
+                                Tile hexTemp = new Tile(null ,i ,j);
+                                Geometry gSnapHex = hexTemp.GetHexagonOutline(fEdgeTemp,fEdgeProportion , 0 ,actualWidth ,actualHeight ,Columns,Rows);
+                                DrawingVisual dvTemp = new DrawingVisual();
+                                using(DrawingContext dc =   dvTemp.RenderOpen())
+                                {
+                                    dc.DrawGeometry(null , new Pen(new SolidColorBrush(Color.FromArgb(255 ,255 ,255 , 255)),4) , gSnapHex);
+                                    dc.DrawGeometry(null , new Pen(new SolidColorBrush(Color.FromArgb(80 ,80 ,80 , 255)),2) , gSnapHex);
+                                }
+
+                                cVTemp.Children.Add(dvTemp);
+                            }
+
+                   
+                       }
+                 
+
+                    }
+
+                   container.Children.Add(cVTemp);
+                   {
+                        // The dragged image follows the total offset from the press point and is
+                        // drawn at 0.7 opacity over the grid outlines.
+                        Rect rHex = new Rect(rTextHex.X + (e2Point.X - s1Point.X) ,
+                            rTextHex.Y + (e2Point.Y - s1Point.Y) ,
+                            rTextHex.Width , rTextHex.Height);
+                
+                        DrawTileImage(container , tempHex.PBMPPath , isStatic , false ,
+                            rHex ,tempHex.PBorderedBitmap ,0.7);
+                        
+                   }
+
+
+                    
+
+                }
+                // The Del handle is hidden during a snap layout except while it is the one being
+                // dragged, when it follows the pointer. The Replace handle below works the same
+                // way with DraggingEnd.
+                if(!PIsSnapLayoutShowed || this.DraggingStart)
+                {
+                    DrawingVisual dvTemp = new DrawingVisual();
+                    // Point is a struct, so adding the drag offset moves this copy and leaves the
+                    // stored handle position unchanged.
+                    Point pOverLayTemp = this.p_pOverlaysPointDel;
+                    if(PIsSnapLayoutShowed && this.DraggingStart)
+                    {
+                        pOverLayTemp.X += (e2Point.X - s1Point.X);
+                        pOverLayTemp.Y += (e2Point.Y - s1Point.Y);
+                    }
+                    
+                    using(DrawingContext dc =   dvTemp.RenderOpen())
+                    {
+       
+                        dc.DrawImage(m_bitDel ,new Rect(pOverLayTemp.X, pOverLayTemp.Y , m_bitDel.Width ,m_bitDel.Height));
+
+                    }
+                    container.Children.Add(dvTemp);
+                }
+                if(!PIsSnapLayoutShowed || DraggingEnd) 
+                {
+                    Point pOverLayTemp = this.p_pOverlaysPointReplace;
+                    if(PIsSnapLayoutShowed && this.DraggingEnd)
+                    {
+                        pOverLayTemp.X += (e2Point.X - s1Point.X);
+                        pOverLayTemp.Y += (e2Point.Y - s1Point.Y);
+                    }                   
+                    DrawingVisual dvTemp = new DrawingVisual();
+                    using(DrawingContext dc =   dvTemp.RenderOpen())
+                    {
+
+
+                        dc.DrawImage(m_bitReplace ,new Rect(pOverLayTemp.X, pOverLayTemp.Y , m_bitReplace.Width ,m_bitReplace.Height));
+
+                    }
+                    container.Children.Add(dvTemp);
+                }
+            }
+        }
+      
+        /// <summary>
+        /// Re-places every path at random on the current grid, which grows only if needed. A tile's
+        /// frame is carried over by path; if several old tiles share a path, the last one wins.
+        /// </summary>
+        public override void Reshuffle()
+        {
+            this.PrepareChange();
+            if(this.PTemplates.Count <= 0)
+            {
+                return;
+            }
+
+            ArrayList aTemp = new ArrayList();
+            foreach(TileBase bTemplates in this.PTemplates)
+            {
+                aTemp.Add(bTemplates);
+            }
+            // Clearing first makes the first placement random over the whole grid.
+            this.PTemplates.Clear();
+
+            int iNeed = this.PRealTimeBMPPath.Count;
+            while(CountCapacity() < iNeed)
+            {
+                GrowGrid();
+            }
+
+            ArrayList aStay = GetStayList();
+            foreach(string sPath in aStay)
+            {
+                Point pTemp = PickRandomFreeCell();
+                Tile hexTemp = new Tile(sPath ,(int) pTemp.X ,(int) pTemp.Y); 
+
+                foreach(Tile eItem in aTemp)
+                {
+                    if(eItem.PBMPPath.Equals(sPath))
+                    {
+                        hexTemp.PBorderedBitmap = eItem.PBorderedBitmap;
+                    }
+                }
+                PTemplates.Add(hexTemp);
+            }
+
+     
+
+        }
+
+        
+
+        public override void RemoveSelected()
+        {
+            if(this.p_iSelectedIndex >= 0)
+            {
+                // RemoveTiles takes indexes into PRealTimeBMPPath, so the selected tile's path is
+                // mapped to its index there.
+                int iIndex = this.PRealTimeBMPPath.IndexOf(((Tile)this.PTemplates[this.p_iSelectedIndex]).PBMPPath);
+                ArrayList aTemp = new ArrayList();
+                aTemp.Add(iIndex);
+                this.RemoveTiles(aTemp);
+                // RemoveTiles leaves p_iSelectedIndex unchanged.
+                this.CheckMouseLost();
+            }
+        }
+
+        public override void OpenSelected()
+        {
+            if(this.p_iSelectedIndex >= 0)
+            {
+                string sPath = ((Tile)this.PTemplates[this.p_iSelectedIndex]).PBMPPath;
+                this.CheckReplaceDelData(sPath);
+            }
+        }
+        public override void Rotate(int iIndex)
+        {
+            this.PrepareChange();
+            // 0 forces width ≥ height and 1 forces height ≥ width. The layout is rebuilt only when
+            // the sides are swapped, and other values change nothing after PrepareChange.
+            if(iIndex == 0)
+            {
+                if(m_iHeight > m_iWidth)
+                {
+                    int iTemp = m_iHeight;
+                    m_iHeight = m_iWidth;
+                    m_iWidth = iTemp ;
+                    this.RebuildLayout();
+                }
+            }
+            else if(iIndex == 1)
+            {
+                if(m_iHeight < m_iWidth)
+                {
+                    int iTemp = m_iHeight;
+                    m_iHeight = m_iWidth;
+                    m_iWidth = iTemp ;
+                    this.RebuildLayout();
+
+                }
+            }
+        }
+        public override void Resize(int iType, int iWidth , int iHeight)
+        {
+            base.Resize(iType ,iWidth , iHeight);
+            this.RebuildLayout();
+
+        }
+
+        public void RebuildLayout()
+        {
+            // Resetting to 0 x 0 lets GrowGrid size the grid afresh for the current m_iWidth and
+            // m_iHeight.
+            Columns = 0;
+            Rows = 0;
+            //同样的方法，把两边的空位都随机掉
+            ArrayList aTemp = new ArrayList();
+            foreach(TileBase bTemplates in this.PTemplates)
+            {
+                aTemp.Add(bTemplates);
+            }
+            this.PTemplates.Clear();
+
+            int iNeed = this.PRealTimeBMPPath.Count;
+            while(CountCapacity() < iNeed)
+            {
+                GrowGrid();
+            }
+
+            ArrayList aStay = GetStayList();
+            foreach(string sPath in aStay)
+            {
+                Point pTemp = PickRandomFreeCell();
+                Tile hexTemp = new Tile(sPath ,(int) pTemp.X ,(int) pTemp.Y); 
+
+                foreach(Tile eItem in aTemp)
+                {
+                    if(eItem.PBMPPath.Equals(sPath))
+                    {
+                        hexTemp.PBorderedBitmap = eItem.PBorderedBitmap;
+                    }
+                }
+                PTemplates.Add(hexTemp);
+            }
+        }
+        public override void OnPointerDown(RenderHost cCanvas , Point pPoint, double fWidth, double fHeight)
+        {
+            DraggingStart = false;
+            DraggingEnd = false;
+            // All three points start at the press point. e1Point is the previous pointer position
+            // and s1Point the press.
+            this.s1Point = pPoint;
+            this.e2Point = pPoint;
+            this.e1Point = pPoint;
+
+            if(p_iSelectedIndex >= 0)
+            {
+
+                // Hit tests use handle positions from the last UpdateHandlePositions. The Del
+                // handle is checked first and wins where the two overlap.
+                Rect rectTemp = new Rect(this.p_pOverlaysPointDel.X , this.p_pOverlaysPointDel.Y , this.m_bitDel.Width , this.m_bitDel.Height);
+                if(rectTemp.Contains(this.s1Point))
+                {
+                    DraggingStart = true;
+                    DraggingEnd = false;
+                    cCanvas.Cursor = Cursors.Hand;
+                    
+                }
+                else
+                {
+                    rectTemp = new Rect(this.p_pOverlaysPointReplace.X , this.p_pOverlaysPointReplace.Y , this.m_bitReplace.Width , this.m_bitReplace.Height);
+                    if(rectTemp.Contains(this.s1Point))
+                    {
+                        DraggingStart = false;
+                        DraggingEnd = true;
+                        cCanvas.Cursor = Cursors.Hand;
+                    }
+                }
+
+            }
+            if(!DraggingStart && !DraggingEnd)
+            {
+                //预先把其他元素的selected 都去了
+                this.CheckMouseLost();
+
+                int iIndexTemp = HitTestTile(this.s1Point ,fWidth , fHeight);
+                if(iIndexTemp >= 0)
+                {
+                    this.OnSelecting();
+                    p_iSelectedIndex = iIndexTemp;
+                    UpdateHandlePositions(fWidth ,fHeight);
+                    cCanvas.Cursor = Cursors.Hand;
+                }
+            }
+            Tile eHex;
+
+            if(p_iSelectedIndex >= 0)
+            {
+                eHex = (Tile)PTemplates[p_iSelectedIndex];
+                if(eHex.PBorderedBitmap != null)
+                {
+                    ImageFrame filter = eHex.PBorderedBitmap;
+                    // dRotationAngle keeps the frame's Scale at the press as the baseline for the
+                    // scale drag.
+                    this.dRotationAngle = filter.Scale;
+                }
+            }
+
+     
+        }
+        public override void  OnPointerMove(RenderHost cCanvas , Point pPoint, double fWidth, double fHeight)
+        {
+            // Any move shows the snap layout, and OnPointerUp hides it again.
+            this.PIsSnapLayoutShowed = true;
+
+            this.e1Point = e2Point;
+            this.e2Point = pPoint;
+            if(p_iSelectedIndex >= 0)
+            {
+                double fEdgetemp = ComputeInset(fWidth , fHeight);
+                double fEdgeProportion = ComputeCellSize(fWidth, fHeight);
+                Tile eHexTemp = (Tile)PTemplates[p_iSelectedIndex];
+                Rect rHexTemp = eHexTemp.GetHexagonRect(fEdgeProportion , fWidth , fHeight ,Columns ,Rows);
+                // The image area is the hexagon's rect less the inset on each side. Example: 200 x
+                // 173 with inset 12 gives 176 x 149.
+                double fWidthImageTemp =  (double) rHexTemp.Width  - fEdgetemp * 2;
+                double fHeightImageTemp = (double) rHexTemp.Height  - fEdgetemp * 2;
+
+                if(this.DraggingStart || this.DraggingEnd)
+                {
+
+                    //图片中距离
+                    double fDistX = this.e2Point.X - this.e1Point.X;
+                    double fDistY = this.e2Point.Y - this.e1Point.Y;
+
+                    ImageFrame  filter = eHexTemp.PBorderedBitmap;
+                    // The path must be a key of m_dBitMaps, or the indexer throws
+                    // KeyNotFoundException.
+                    BitmapImage bTemp = this.m_dBitMaps[eHexTemp.PBMPPath] ;
+
+                    if( filter == null)
+                    {
+                        filter = ImageFrame.CreateFitted((BitmapImage)bTemp ,fWidthImageTemp ,fHeightImageTemp); 
+                        this.dRotationAngle = filter.Scale;
+                    }
+                    if(filter.FitInside((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp))
+                    {
+                        this.dRotationAngle = filter.Scale;
+                    }
+                    if(this.DraggingStart)
+                    {
+                        filter.MoveBy((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp , fDistX  ,fDistY );
+
+                    }
+                    else if(this.DraggingEnd)
+                    {
+                        Rect rTemp = eHexTemp.GetHexagonImageRect(fEdgetemp,fEdgeProportion, fWidth,  fHeight , Columns , Rows);
+                        Point pCenterTemp = new Point(rTemp.X + rTemp.Width/2 ,rTemp.Y + rTemp.Height /2);
+                        double fDistanceTemp1 = RandomHelper.Distance(pCenterTemp ,this.s1Point);
+                        double fDistanceTemp2 = RandomHelper.Distance(pCenterTemp ,this.e2Point);
+
+                        // The new scale is baseline × (press distance / current distance), both
+                        // measured from the image centre, capped at 1. Example: with baseline 0.8
+                        // and the press 100 px from the centre, a pointer at 200 px gives 0.4. At
+                        // 50 px it would give 1.6, which becomes 1.
+                        double fTempRatio = this.dRotationAngle * (fDistanceTemp1 / fDistanceTemp2);
+                        if(fTempRatio > 1)
+                        {
+                            fTempRatio = 1;
+                        }
+                        filter.Scale =fTempRatio;
+
+                    }
+                    // When FitInside returns true, the baseline becomes the frame's new Scale.
+                    if(filter.FitInside((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp))
+                    {
+                        this.dRotationAngle = filter.Scale;
+                    }
+                    ((Tile)this.PTemplates[p_iSelectedIndex]).PBorderedBitmap = filter;
+                }
+            }
+        }
+
+        public override void OnPointerUp(RenderHost cCanvas , Point pPoint ,double fWidth , double fHeight)
+        {
+            this.PIsSnapLayoutShowed = false;
+            this.e1Point = e2Point;
+            this.e2Point = pPoint;
+            if(this.p_iSelectedIndex >= 0)
+            {
+                cCanvas.Cursor = Cursors.Arrow;
+                if(!DraggingEnd && !DraggingStart)
+                {
+                    int iTempIndex = HitTestTile(pPoint ,fWidth , fHeight);
+                    // Dropping on another tile swaps path and frame. Both tiles keep their cells,
+                    // and the selection moves to the target, which now holds the dragged photo.
+                    // Dropping on the selected tile itself does nothing.
+                    if(iTempIndex >= 0 && p_iSelectedIndex != iTempIndex)
+                    {
+                        Tile eHex = (Tile)PTemplates[p_iSelectedIndex];
+                        Tile eHexTemp = (Tile)PTemplates[iTempIndex];
+                        string sTemp = eHex.PBMPPath;
+                        ImageFrame fC = eHex.PBorderedBitmap;
+                        eHex.PBMPPath = eHexTemp.PBMPPath;
+                        eHex.PBorderedBitmap = eHexTemp.PBorderedBitmap;                        
+                        eHexTemp.PBMPPath = sTemp;
+                        eHexTemp.PBorderedBitmap = fC;
+                        this.p_iSelectedIndex = iTempIndex;
+
+                    }
+                    else if (iTempIndex < 0)
+                    {
+                        // The drop landed off every tile. The selected tile moves to the free
+                        // valid cell under the pointer, if there is one; otherwise it stays put.
+                        double fEdgetemp = ComputeInset(fWidth , fHeight);
+                        double fEdgeProportion = ComputeCellSize(fWidth, fHeight);
+    
+                        
+                        for(int i = 0 ; i < Columns ;i++)
+                        {
+                            for(int j = 0 ; j < Rows ;j++)
+                            {
+                                bool bIsOddTemp = (i % 2) == 0;
+                                bool bIsEvenTemp = (j % 2) == 0;
+                                if((bIsOddTemp && bIsEvenTemp)
+                                    ||(!bIsOddTemp && !bIsEvenTemp))
+                                {
+                                    if(!this.IsTileAt(i,j))
+                                    {
+                                        Tile hexTemp = new Tile(null ,i ,j);
+                                        Geometry gSnapHex = hexTemp.GetHexagonOutline(fEdgetemp,fEdgeProportion , 0 ,fWidth ,fHeight ,Columns,Rows);
+                                        if(gSnapHex.FillContains(pPoint))
+                                        {
+
+                                            Tile eHexTemp = (Tile)this.PTemplates[this.p_iSelectedIndex];
+                                            eHexTemp.PPositionX = i;
+                                            eHexTemp.PPositionY = j;
+                                        }
+                                    }
+                                }
+
+                   
+                            }
+                 
+
+                        }
+                    }
+
+                }
+                // Handles follow the selection to its new cell.
+                this.UpdateHandlePositions(fWidth , fHeight);
+            }
+
+
+            // Both flags are cleared even without a selection, so no handle drag carries over to
+            // the next press.
+            this.DraggingEnd = false;
+            this.DraggingStart = false;
+        }
+
+
+    }
+}
