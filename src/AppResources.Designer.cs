@@ -18,7 +18,7 @@ namespace App
 			{
 				if (object.ReferenceEquals(resourceMan, null))
 				{
-					global::System.Resources.ResourceManager resourceManager = new global::System.Resources.ResourceManager(StringTable.B(1753), typeof(AppResources).Assembly);
+					global::System.Resources.ResourceManager resourceManager = new global::System.Resources.ResourceManager(StringTable.GetStr(1753), typeof(AppResources).Assembly);
 					resourceMan = resourceManager;
 				}
 				return resourceMan;

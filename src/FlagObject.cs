@@ -3,7 +3,7 @@ using System.Windows;
 
 namespace App
 {
-    class FlagObject : NamedRegion
+    class FlagObject : Tile2
     {
         public bool IsFlagged;
 
@@ -18,19 +18,19 @@ namespace App
             this.IsFlagged = isFlagged;
         }
 
-        public override Dictionary<object, object> SerializeState(Dictionary<object, object> state)
+        public override Dictionary<object, object> SaveState(Dictionary<object, object> state)
         {
-            Dictionary<object, object> baseState = base.SerializeState(state);
-            state.Add(StringLookup.Get(9657), this.IsFlagged);
+            Dictionary<object, object> baseState = base.SaveState(state);
+            state.Add(StringTable.GetStr(9657), this.IsFlagged);
             return state;
         }
 
-        public override void DeserializeState(Dictionary<object, object> state)
+        public override void RestoreState(Dictionary<object, object> state)
         {
-            base.DeserializeState(state);
-            if (state.ContainsKey(StringLookup.Get(9657)))
+            base.RestoreState(state);
+            if (state.ContainsKey(StringTable.GetStr(9657)))
             {
-                this.IsFlagged = (bool)state[StringLookup.Get(9657)];
+                this.IsFlagged = (bool)state[StringTable.GetStr(9657)];
             }
         }
     }

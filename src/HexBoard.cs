@@ -15,20 +15,20 @@ namespace App
         public int Columns;//正六边形X方向个数
         public int Rows;//正六边形Y方向个数
         /// <summary>
-        /// Set in OnPointerDown when the press lands on the Del handle; OnPointerMove then pans the
+        /// Set in OnMouseDown when the press lands on the Del handle; OnMouseMove then pans the
         /// image. DraggingEnd does the same for the Replace handle and scales the image. At most
-        /// one is true, and OnPointerUp clears both.
+        /// one is true, and OnMouseUp clears both.
         /// </summary>
         public bool DraggingStart;//检测是否移动了布局
         public bool DraggingEnd;
         public HexBoard():base()
         {
-            P_sTitle = "正六边形只切勿弃";
+            title = "正六边形只切勿弃";
 
             // These are fractions of the edge length. An edge of 200 gives an inset of 12 and a
             // spacing of 24.
-            PHexagonEdge = 0.06;
-            PHexagonGap = 0.12;
+            actualAreaRatio = 0.06;
+            outMarginRatio = 0.12;
 
             Columns = 0;
             Rows = 0;
@@ -41,8 +41,8 @@ namespace App
         }
         public bool IsFlatOrientation()
         {
-            double fXsizeTemp = m_iWidth;
-            double fYsizeTemp = m_iHeight;
+            double fXsizeTemp = exportWidth;
+            double fYsizeTemp = exportHeight;
 
             // True when width/height is below 7/(3√3), about 1.347. The result decides which side
             // sets the cell size and which axis GrowGrid extends.
@@ -71,12 +71,12 @@ namespace App
         }
         public double ComputeInset(double fWidth,double fHeight)
         {
-            return ComputeCellSize(fWidth,fHeight) * PHexagonEdge;
+            return ComputeCellSize(fWidth,fHeight) * actualAreaRatio;
         }
 
         public double ComputeSpacing(double fWidth ,double fHeight)
         {
-            return ComputeCellSize(fWidth,fHeight) * PHexagonGap;
+            return ComputeCellSize(fWidth,fHeight) * outMarginRatio;
         }
 
         /// <summary>
@@ -99,8 +99,8 @@ namespace App
                 }
                 // The cell size shrinks as Rows grows, so Columns is raised until (2 + Columns)
                 // steps of L·√3/2 reach the canvas height.
-                double fLength = ComputeCellSize(m_iWidth,m_iHeight);
-                while(fLength * 0.5 *  Math.Sqrt(3) * (2 + Columns) < m_iHeight)
+                double fLength = ComputeCellSize(exportWidth,exportHeight);
+                while(fLength * 0.5 *  Math.Sqrt(3) * (2 + Columns) < exportHeight)
                 {
                     Columns ++ ;
                 }
@@ -116,10 +116,10 @@ namespace App
                 {
                     Columns ++;
                 }
-                double fLength = ComputeCellSize(m_iWidth,m_iHeight);
+                double fLength = ComputeCellSize(exportWidth,exportHeight);
                 // Rows grows until 2L + 1.5·L·Rows reaches the width. Example: with width 1000 and
                 // L 100, it stops at Rows 6 (200 + 900).
-                while(2 * fLength +1.5 *Rows * fLength < m_iWidth)
+                while(2 * fLength +1.5 *Rows * fLength < exportWidth)
                 {
                     Rows ++;
                 }
@@ -156,7 +156,7 @@ namespace App
         {
             bool bIsEmpty = false;
 
-            if(this.PTemplates.Count <= 0)
+            if(this.cells.Count <= 0)
             {
                 bIsEmpty = true;
             }
@@ -189,9 +189,9 @@ namespace App
             // least the tile count first, so a free cell remains for the tile being placed. The
             // modulo needs a non-empty list.
             ArrayList aVailablePositions = new ArrayList();
-            foreach(Tile eHex in this.PTemplates)
+            foreach(Tile eHex in this.cells)
             {
-                aVailablePositions.AddRange(GetNeighbors(eHex.PPositionX ,eHex.PPositionY));
+                aVailablePositions.AddRange(GetNeighbors(eHex.Row ,eHex.Column));
             }
 
 
@@ -203,11 +203,11 @@ namespace App
 
         public bool IsTileAt(int iPositionX ,int iPositionY)
         {
-            foreach(Tile eHex in this.PTemplates)
+            foreach(Tile eHex in this.cells)
             {
-                if(eHex.PPositionX == iPositionX)
+                if(eHex.Row == iPositionX)
                 {
-                    if(eHex.PPositionY == iPositionY)
+                    if(eHex.Column == iPositionY)
                     {
                         return true;
                     }
@@ -346,18 +346,18 @@ namespace App
                 ||(!bIsOddTemp && !bIsEvenTemp);
         }
         /// <summary>
-        /// Returns the index in PTemplates of the first tile whose outline contains the point, or
-        /// -1. The outline uses a spacing of 0, unlike the clip drawn in RenderBoard.
+        /// Returns the index in cells of the first tile whose outline contains the point, or
+        /// -1. The outline uses a spacing of 0, unlike the clip drawn in Render.
         /// </summary>
         public int HitTestTile(Point pPoint  , double fWidth ,double fHeight)
         {
            //首先判断滑鼠所在物体
             double fTemp = ComputeInset(fWidth,fHeight);
-            for(int i = 0; i < this.PTemplates.Count;i++)
+            for(int i = 0; i < this.cells.Count;i++)
             {
-                Tile eHex = (Tile)this.PTemplates[i];
+                Tile eHex = (Tile)this.cells[i];
 
-                Geometry gS = eHex.GetHexagonOutline(fTemp ,ComputeCellSize(fWidth,fHeight), 0,fWidth,fHeight,Columns ,Rows);
+                Geometry gS = eHex.CreateRoundedShape(fTemp ,ComputeCellSize(fWidth,fHeight), 0,fWidth,fHeight,Columns ,Rows);
                 if(gS.FillContains(pPoint))
                 {
  
@@ -371,13 +371,13 @@ namespace App
         //开始初始化overlay的位置
         public void UpdateHandlePositions(double fWidth,double fHeight)
         {
-            if(this.p_iSelectedIndex < 0)
+            if(this.focusIndex < 0)
             {
                 return;
             }
-            Tile eHex = (Tile)PTemplates[p_iSelectedIndex];
+            Tile eHex = (Tile)cells[focusIndex];
 
-            ArrayList aPositions = eHex.GetHexagonVertice(ComputeCellSize(fWidth , fHeight) ,fWidth ,fHeight,Columns ,Rows);
+            ArrayList aPositions = eHex.GetVertices(ComputeCellSize(fWidth , fHeight) ,fWidth ,fHeight,Columns ,Rows);
 
             Point pB = (Point)aPositions[0];
             Point pE = (Point)aPositions[3];
@@ -389,28 +389,28 @@ namespace App
             // centre is within 160 px of the right edge. They are centred vertically on it.
             if(pCenter.X < fWidth - 80*2)
             {
-                this.p_pOverlaysPointDel = new Point (pCenter.X + 80 ,pCenter.Y - m_bitDel.Height /2 );
-                this.p_pOverlaysPointReplace = new Point (pCenter.X + 80 +40  ,pCenter.Y - m_bitReplace.Height /2 );
+                this.infomationPoint = new Point (pCenter.X + 80 ,pCenter.Y - infomationBitmap.Height /2 );
+                this.handlePoint = new Point (pCenter.X + 80 +40  ,pCenter.Y - handleBitmap.Height /2 );
             }
             else
             {
-                this.p_pOverlaysPointDel = new Point (pCenter.X - 80,pCenter.Y - m_bitDel.Height /2);
-                this.p_pOverlaysPointReplace = new Point (pCenter.X - 80 -40,pCenter.Y - m_bitReplace.Height /2);
+                this.infomationPoint = new Point (pCenter.X - 80,pCenter.Y - infomationBitmap.Height /2);
+                this.handlePoint = new Point (pCenter.X - 80 -40,pCenter.Y - handleBitmap.Height /2);
             }
         }        
         public override Dictionary<object , object > SaveState(Dictionary<object , object> dKeyValues)
         {
             Dictionary<object , object> dResult = base.SaveState(dKeyValues);
-            // Columns is saved under WIDTH and Rows under HEIGHT, the keys LoadState reads.
+            // Columns is saved under WIDTH and Rows under HEIGHT, the keys RestoreState reads.
             // Dictionary.Add throws ArgumentException if a key is already present.
             dKeyValues.Add("WIDTH",Columns);
             dKeyValues.Add("HEIGHT", Rows);
             return dKeyValues;
         }
 
-        public override void LoadState(Dictionary<object , object >  dTemplates)
+        public override void RestoreState(Dictionary<object , object >  dTemplates)
         {
-            base.LoadState(dTemplates);
+            base.RestoreState(dTemplates);
             if(dTemplates.ContainsKey("WIDTH"))
                Columns = (int)((long)dTemplates["WIDTH"]);
             if(dTemplates.ContainsKey("HEIGHT"))
@@ -426,10 +426,10 @@ namespace App
             return new Tile();
         }
 
-        public override void AddTiles(ArrayList aList ,Dictionary<string , BitmapImage> dBitMaps)
+        public override void AddImages(ArrayList aList ,Dictionary<string , BitmapImage> dBitMaps)
         {
 
-            PrepareChange();
+            MakeValid();
             if(aList == null)
             {
                 return;
@@ -439,14 +439,14 @@ namespace App
                 return;
             }
             // With no tiles left, the grid is sized from scratch for the current canvas.
-            if(PTemplates.Count <= 0)
+            if(cells.Count <= 0)
             {
                 Columns = 0;
                 Rows = 0;
             }
             // Capacity covers the paths already tracked plus the new ones. Tiles on the grid keep
             // their cells, and the grid only grows.
-            int iTemp = this.PRealTimeBMPPath.Count + aList.Count;
+            int iTemp = this.imageIDs.Count + aList.Count;
             while(CountCapacity() < iTemp)
             {
                 GrowGrid();
@@ -460,38 +460,38 @@ namespace App
 
                 Tile eHex = new Tile(sPath, (int)pTemp.X , (int)pTemp.Y);
 
-                PTemplates.Add(eHex);
+                cells.Add(eHex);
 
             }
             foreach(string sPath in aList)
             {
-                PRealTimeBMPPath.Add(sPath);
+                imageIDs.Add(sPath);
                 // Every path must be a key of dBitMaps. Otherwise KeyNotFoundException is thrown
                 // after the tiles have already been added.
-                m_dBitMaps[sPath] = dBitMaps[sPath];
+                cachedImages[sPath] = dBitMaps[sPath];
             }
 
 
 
         }
 
-        public override void RemoveTiles(ArrayList aIndex)
+        public override void RemoveImages(ArrayList aIndex)
         {
-            PrepareChange();
+            MakeValid();
 
-            // The indexes refer to PRealTimeBMPPath, not PTemplates.
-            if(aIndex == null || aIndex.Count == 0 || this.PRealTimeBMPPath == null || this.PRealTimeBMPPath.Count <= 0)
+            // The indexes refer to imageIDs, not cells.
+            if(aIndex == null || aIndex.Count == 0 || this.imageIDs == null || this.imageIDs.Count <= 0)
             {
                 return;
             }
 
             aIndex.Sort();
 
-            if((int)aIndex[0] >= this.PRealTimeBMPPath.Count)
+            if((int)aIndex[0] >= this.imageIDs.Count)
             {
                 return;
             }
-            if((int)aIndex[aIndex.Count - 1] >= this.PRealTimeBMPPath.Count)
+            if((int)aIndex[aIndex.Count - 1] >= this.imageIDs.Count)
             {
                 return;
             }
@@ -501,7 +501,7 @@ namespace App
             ArrayList aTemp = new ArrayList();
             foreach(int iIndex in aIndex)
             {
-                aTemp.Add(this.PRealTimeBMPPath[iIndex]);
+                aTemp.Add(this.imageIDs[iIndex]);
             }
 
             foreach(string sPath in aTemp)
@@ -513,9 +513,9 @@ namespace App
                 do
                 {
                      eTemp = null;
-                    foreach(Tile eHex in this.PTemplates)
+                    foreach(Tile eHex in this.cells)
                     {
-                        if(aTemp.Contains(eHex.PBMPPath))
+                        if(aTemp.Contains(eHex.id))
                         {
                             eTemp = eHex;
                             break;
@@ -524,38 +524,38 @@ namespace App
 
                     if(eTemp != null)
                     {
-                        this.PTemplates.Remove(eTemp);
+                        this.cells.Remove(eTemp);
                     }
                 }while(eTemp != null);
 
                 // Only the first occurrence of the path is removed. The grid keeps its size.
-                this.PRealTimeBMPPath.Remove(sPath);
-                m_dBitMaps.Remove(sPath);
+                this.imageIDs.Remove(sPath);
+                cachedImages.Remove(sPath);
 
 
             }
 
         }
 
-        public override void RenderBoard(ContainerVisual container , double actualWidth ,double actualHeight, bool isStatic)
+        public override void Render(ContainerVisual container , double actualWidth ,double actualHeight, bool isStatic)
         {
 
-            if(this.PTemplates.Count <= 0)
+            if(this.cells.Count <= 0)
             {
                 return;
             }
             ContainerVisual cV = new ContainerVisual();
 
-            if(this.PShadowApplied )
+            if(this.hasShadow )
             {
                 DropShadowEffect dse = new DropShadowEffect();
                 // Shadow values are in units of 30 px at width 2400 and scale with the canvas.
                 // Example: offsets 1, 1 at width 1200 give 15, 15, so the depth is about 21.2 and
                 // the direction 45°.
-                dse.BlurRadius = (this.PShadowBlur * 30) * (actualWidth / 2400);
+                dse.BlurRadius = (this.shadowiness * 30) * (actualWidth / 2400);
                 dse.Opacity = 0.7;
-                double tempX = this.PShadowOffsetX *(actualWidth /2400) * 30;
-                double tempY = this.PShadowOffsetY *(actualWidth /2400) * 30;
+                double tempX = this.shadowShiftX *(actualWidth /2400) * 30;
+                double tempY = this.shadowShiftY *(actualWidth /2400) * 30;
                 dse.Direction = Math.Atan2(tempY , tempX) * 180d/Math.PI;
                 dse.ShadowDepth = Math.Sqrt(tempX * tempX + tempY *tempY );
                 if(isStatic)
@@ -577,7 +577,7 @@ namespace App
 
             // During a handle drag, the selected image is drawn whole, unclipped and opaque,
             // beneath the other tiles, which fade to 0.2.
-            if(p_iSelectedIndex >= 0)
+            if(focusIndex >= 0)
             {
                 if(this.DraggingStart || this.DraggingEnd)
                 {
@@ -587,10 +587,10 @@ namespace App
                     
                         //开始画
         
-                        Tile tempHex = (Tile)PTemplates[p_iSelectedIndex];
-                        Rect rTemp = tempHex.GetHexagonImageRect(fEdgeTemp,fEdgeProportion ,actualWidth , actualHeight,Columns ,Rows);
+                        Tile tempHex = (Tile)cells[focusIndex];
+                        Rect rTemp = tempHex.GetInsetBounds(fEdgeTemp,fEdgeProportion ,actualWidth , actualHeight,Columns ,Rows);
                     
-                        void_DrawImage(cV ,GetUseableSource(tempHex.PBMPPath , isStatic , -1)  ,rTemp , tempHex.PBorderedBitmap ,1.0);
+                        DrawBitmap(cV ,GetBitmap(tempHex.id , isStatic , -1)  ,rTemp , tempHex.state ,1.0);
                         fAlpha = 0.2;
                     }
                 }
@@ -599,30 +599,30 @@ namespace App
             Rect rTextHex;
             rTextHex = new Rect();
             
-            for(int i = 0; i < PTemplates.Count ;i++)
+            for(int i = 0; i < cells.Count ;i++)
             {
-                Tile tempHex = (Tile)PTemplates[i];
-                Geometry gTemp = tempHex.GetHexagonOutline(fEdgeTemp ,fEdgeProportion , fGapTemp ,actualWidth , actualHeight,Columns ,Rows);
+                Tile tempHex = (Tile)cells[i];
+                Geometry gTemp = tempHex.CreateRoundedShape(fEdgeTemp ,fEdgeProportion , fGapTemp ,actualWidth , actualHeight,Columns ,Rows);
 
                 DrawingVisual dv = new DrawingVisual();
                 dv.Clip = gTemp;
-                Rect fTemp = tempHex.GetHexagonImageRect(fEdgeTemp,fEdgeProportion ,actualWidth , actualHeight,Columns ,Rows);
+                Rect fTemp = tempHex.GetInsetBounds(fEdgeTemp,fEdgeProportion ,actualWidth , actualHeight,Columns ,Rows);
 
                 // && binds tighter than ||. The tile is skipped only when it is selected, a handle
                 // drag is active and the render is interactive, because it was already drawn
                 // unclipped above.
-                if(p_iSelectedIndex != i || !DraggingStart && !this.DraggingEnd || isStatic)
+                if(focusIndex != i || !DraggingStart && !this.DraggingEnd || isStatic)
                 {
  
-                     DrawTileImage((ContainerVisual)dv , tempHex.PBMPPath , isStatic , false ,
-                       fTemp, tempHex.PBorderedBitmap , fAlpha);
+                     DrawImage((ContainerVisual)dv , tempHex.id , isStatic , false ,
+                       fTemp, tempHex.state , fAlpha);
                 }
  
                
 
                 cV.Children.Add(dv);
 
-                if(!isStatic && p_iSelectedIndex ==i)
+                if(!isStatic && focusIndex ==i)
                 {
                     rTextHex = fTemp;
                     DrawingVisual dv2 = new DrawingVisual();
@@ -645,12 +645,12 @@ namespace App
             // outside the shadow effect.
             container.Children.Add(cV);
 
-            if(p_iSelectedIndex >= 0 && !isStatic)
+            if(focusIndex >= 0 && !isStatic)
             {
 
-                Tile tempHex = (Tile)PTemplates[p_iSelectedIndex];
+                Tile tempHex = (Tile)cells[focusIndex];
 
-                if(PIsSnapLayoutShowed && !this.DraggingStart && !this.DraggingEnd )
+                if(DragState && !this.DraggingStart && !this.DraggingEnd )
                 {
                     //画一个snap layout
 
@@ -667,7 +667,7 @@ namespace App
                             {
 
                                 Tile hexTemp = new Tile(null ,i ,j);
-                                Geometry gSnapHex = hexTemp.GetHexagonOutline(fEdgeTemp,fEdgeProportion , 0 ,actualWidth ,actualHeight ,Columns,Rows);
+                                Geometry gSnapHex = hexTemp.CreateRoundedShape(fEdgeTemp,fEdgeProportion , 0 ,actualWidth ,actualHeight ,Columns,Rows);
                                 DrawingVisual dvTemp = new DrawingVisual();
                                 using(DrawingContext dc =   dvTemp.RenderOpen())
                                 {
@@ -688,12 +688,12 @@ namespace App
                    {
                         // The dragged image follows the total offset from the press point and is
                         // drawn at 0.7 opacity over the grid outlines.
-                        Rect rHex = new Rect(rTextHex.X + (e2Point.X - s1Point.X) ,
-                            rTextHex.Y + (e2Point.Y - s1Point.Y) ,
+                        Rect rHex = new Rect(rTextHex.X + (mPtThis.X - mPtStart.X) ,
+                            rTextHex.Y + (mPtThis.Y - mPtStart.Y) ,
                             rTextHex.Width , rTextHex.Height);
                 
-                        DrawTileImage(container , tempHex.PBMPPath , isStatic , false ,
-                            rHex ,tempHex.PBorderedBitmap ,0.7);
+                        DrawImage(container , tempHex.id , isStatic , false ,
+                            rHex ,tempHex.state ,0.7);
                         
                    }
 
@@ -704,40 +704,40 @@ namespace App
                 // The Del handle is hidden during a snap layout except while it is the one being
                 // dragged, when it follows the pointer. The Replace handle below works the same
                 // way with DraggingEnd.
-                if(!PIsSnapLayoutShowed || this.DraggingStart)
+                if(!DragState || this.DraggingStart)
                 {
                     DrawingVisual dvTemp = new DrawingVisual();
                     // Point is a struct, so adding the drag offset moves this copy and leaves the
                     // stored handle position unchanged.
-                    Point pOverLayTemp = this.p_pOverlaysPointDel;
-                    if(PIsSnapLayoutShowed && this.DraggingStart)
+                    Point pOverLayTemp = this.infomationPoint;
+                    if(DragState && this.DraggingStart)
                     {
-                        pOverLayTemp.X += (e2Point.X - s1Point.X);
-                        pOverLayTemp.Y += (e2Point.Y - s1Point.Y);
+                        pOverLayTemp.X += (mPtThis.X - mPtStart.X);
+                        pOverLayTemp.Y += (mPtThis.Y - mPtStart.Y);
                     }
                     
                     using(DrawingContext dc =   dvTemp.RenderOpen())
                     {
        
-                        dc.DrawImage(m_bitDel ,new Rect(pOverLayTemp.X, pOverLayTemp.Y , m_bitDel.Width ,m_bitDel.Height));
+                        dc.DrawImage(infomationBitmap ,new Rect(pOverLayTemp.X, pOverLayTemp.Y , infomationBitmap.Width ,infomationBitmap.Height));
 
                     }
                     container.Children.Add(dvTemp);
                 }
-                if(!PIsSnapLayoutShowed || DraggingEnd) 
+                if(!DragState || DraggingEnd) 
                 {
-                    Point pOverLayTemp = this.p_pOverlaysPointReplace;
-                    if(PIsSnapLayoutShowed && this.DraggingEnd)
+                    Point pOverLayTemp = this.handlePoint;
+                    if(DragState && this.DraggingEnd)
                     {
-                        pOverLayTemp.X += (e2Point.X - s1Point.X);
-                        pOverLayTemp.Y += (e2Point.Y - s1Point.Y);
+                        pOverLayTemp.X += (mPtThis.X - mPtStart.X);
+                        pOverLayTemp.Y += (mPtThis.Y - mPtStart.Y);
                     }                   
                     DrawingVisual dvTemp = new DrawingVisual();
                     using(DrawingContext dc =   dvTemp.RenderOpen())
                     {
 
 
-                        dc.DrawImage(m_bitReplace ,new Rect(pOverLayTemp.X, pOverLayTemp.Y , m_bitReplace.Width ,m_bitReplace.Height));
+                        dc.DrawImage(handleBitmap ,new Rect(pOverLayTemp.X, pOverLayTemp.Y , handleBitmap.Width ,handleBitmap.Height));
 
                     }
                     container.Children.Add(dvTemp);
@@ -749,29 +749,29 @@ namespace App
         /// Re-places every path at random on the current grid, which grows only if needed. A tile's
         /// frame is carried over by path; if several old tiles share a path, the last one wins.
         /// </summary>
-        public override void Reshuffle()
+        public override void Relayout()
         {
-            this.PrepareChange();
-            if(this.PTemplates.Count <= 0)
+            this.MakeValid();
+            if(this.cells.Count <= 0)
             {
                 return;
             }
 
             ArrayList aTemp = new ArrayList();
-            foreach(TileBase bTemplates in this.PTemplates)
+            foreach(TileBase bTemplates in this.cells)
             {
                 aTemp.Add(bTemplates);
             }
             // Clearing first makes the first placement random over the whole grid.
-            this.PTemplates.Clear();
+            this.cells.Clear();
 
-            int iNeed = this.PRealTimeBMPPath.Count;
+            int iNeed = this.imageIDs.Count;
             while(CountCapacity() < iNeed)
             {
                 GrowGrid();
             }
 
-            ArrayList aStay = GetStayList();
+            ArrayList aStay = GetImageNameTable();
             foreach(string sPath in aStay)
             {
                 Point pTemp = PickRandomFreeCell();
@@ -779,12 +779,12 @@ namespace App
 
                 foreach(Tile eItem in aTemp)
                 {
-                    if(eItem.PBMPPath.Equals(sPath))
+                    if(eItem.id.Equals(sPath))
                     {
-                        hexTemp.PBorderedBitmap = eItem.PBorderedBitmap;
+                        hexTemp.state = eItem.state;
                     }
                 }
-                PTemplates.Add(hexTemp);
+                cells.Add(hexTemp);
             }
 
      
@@ -793,51 +793,51 @@ namespace App
 
         
 
-        public override void RemoveSelected()
+        public override void DeleteSelected()
         {
-            if(this.p_iSelectedIndex >= 0)
+            if(this.focusIndex >= 0)
             {
-                // RemoveTiles takes indexes into PRealTimeBMPPath, so the selected tile's path is
+                // RemoveImages takes indexes into imageIDs, so the selected tile's path is
                 // mapped to its index there.
-                int iIndex = this.PRealTimeBMPPath.IndexOf(((Tile)this.PTemplates[this.p_iSelectedIndex]).PBMPPath);
+                int iIndex = this.imageIDs.IndexOf(((Tile)this.cells[this.focusIndex]).id);
                 ArrayList aTemp = new ArrayList();
                 aTemp.Add(iIndex);
-                this.RemoveTiles(aTemp);
-                // RemoveTiles leaves p_iSelectedIndex unchanged.
-                this.CheckMouseLost();
+                this.RemoveImages(aTemp);
+                // RemoveImages leaves focusIndex unchanged.
+                this.ClearSelection();
             }
         }
 
-        public override void OpenSelected()
+        public override void EditSelected()
         {
-            if(this.p_iSelectedIndex >= 0)
+            if(this.focusIndex >= 0)
             {
-                string sPath = ((Tile)this.PTemplates[this.p_iSelectedIndex]).PBMPPath;
-                this.CheckReplaceDelData(sPath);
+                string sPath = ((Tile)this.cells[this.focusIndex]).id;
+                this.ChoosePic(sPath);
             }
         }
-        public override void Rotate(int iIndex)
+        public override void ToggleOrientation(int iIndex)
         {
-            this.PrepareChange();
+            this.MakeValid();
             // 0 forces width ≥ height and 1 forces height ≥ width. The layout is rebuilt only when
-            // the sides are swapped, and other values change nothing after PrepareChange.
+            // the sides are swapped, and other values change nothing after MakeValid.
             if(iIndex == 0)
             {
-                if(m_iHeight > m_iWidth)
+                if(exportHeight > exportWidth)
                 {
-                    int iTemp = m_iHeight;
-                    m_iHeight = m_iWidth;
-                    m_iWidth = iTemp ;
+                    int iTemp = exportHeight;
+                    exportHeight = exportWidth;
+                    exportWidth = iTemp ;
                     this.RebuildLayout();
                 }
             }
             else if(iIndex == 1)
             {
-                if(m_iHeight < m_iWidth)
+                if(exportHeight < exportWidth)
                 {
-                    int iTemp = m_iHeight;
-                    m_iHeight = m_iWidth;
-                    m_iWidth = iTemp ;
+                    int iTemp = exportHeight;
+                    exportHeight = exportWidth;
+                    exportWidth = iTemp ;
                     this.RebuildLayout();
 
                 }
@@ -852,25 +852,25 @@ namespace App
 
         public void RebuildLayout()
         {
-            // Resetting to 0 x 0 lets GrowGrid size the grid afresh for the current m_iWidth and
-            // m_iHeight.
+            // Resetting to 0 x 0 lets GrowGrid size the grid afresh for the current exportWidth and
+            // exportHeight.
             Columns = 0;
             Rows = 0;
             //同样的方法，把两边的空位都随机掉
             ArrayList aTemp = new ArrayList();
-            foreach(TileBase bTemplates in this.PTemplates)
+            foreach(TileBase bTemplates in this.cells)
             {
                 aTemp.Add(bTemplates);
             }
-            this.PTemplates.Clear();
+            this.cells.Clear();
 
-            int iNeed = this.PRealTimeBMPPath.Count;
+            int iNeed = this.imageIDs.Count;
             while(CountCapacity() < iNeed)
             {
                 GrowGrid();
             }
 
-            ArrayList aStay = GetStayList();
+            ArrayList aStay = GetImageNameTable();
             foreach(string sPath in aStay)
             {
                 Point pTemp = PickRandomFreeCell();
@@ -878,31 +878,31 @@ namespace App
 
                 foreach(Tile eItem in aTemp)
                 {
-                    if(eItem.PBMPPath.Equals(sPath))
+                    if(eItem.id.Equals(sPath))
                     {
-                        hexTemp.PBorderedBitmap = eItem.PBorderedBitmap;
+                        hexTemp.state = eItem.state;
                     }
                 }
-                PTemplates.Add(hexTemp);
+                cells.Add(hexTemp);
             }
         }
-        public override void OnPointerDown(RenderHost cCanvas , Point pPoint, double fWidth, double fHeight)
+        public override void OnMouseDown(RenderHost cCanvas , Point pPoint, double fWidth, double fHeight)
         {
             DraggingStart = false;
             DraggingEnd = false;
-            // All three points start at the press point. e1Point is the previous pointer position
-            // and s1Point the press.
-            this.s1Point = pPoint;
-            this.e2Point = pPoint;
-            this.e1Point = pPoint;
+            // All three points start at the press point. mPtDownAndMove is the previous pointer position
+            // and mPtStart the press.
+            this.mPtStart = pPoint;
+            this.mPtThis = pPoint;
+            this.mPtDownAndMove = pPoint;
 
-            if(p_iSelectedIndex >= 0)
+            if(focusIndex >= 0)
             {
 
                 // Hit tests use handle positions from the last UpdateHandlePositions. The Del
                 // handle is checked first and wins where the two overlap.
-                Rect rectTemp = new Rect(this.p_pOverlaysPointDel.X , this.p_pOverlaysPointDel.Y , this.m_bitDel.Width , this.m_bitDel.Height);
-                if(rectTemp.Contains(this.s1Point))
+                Rect rectTemp = new Rect(this.infomationPoint.X , this.infomationPoint.Y , this.infomationBitmap.Width , this.infomationBitmap.Height);
+                if(rectTemp.Contains(this.mPtStart))
                 {
                     DraggingStart = true;
                     DraggingEnd = false;
@@ -911,8 +911,8 @@ namespace App
                 }
                 else
                 {
-                    rectTemp = new Rect(this.p_pOverlaysPointReplace.X , this.p_pOverlaysPointReplace.Y , this.m_bitReplace.Width , this.m_bitReplace.Height);
-                    if(rectTemp.Contains(this.s1Point))
+                    rectTemp = new Rect(this.handlePoint.X , this.handlePoint.Y , this.handleBitmap.Width , this.handleBitmap.Height);
+                    if(rectTemp.Contains(this.mPtStart))
                     {
                         DraggingStart = false;
                         DraggingEnd = true;
@@ -924,46 +924,46 @@ namespace App
             if(!DraggingStart && !DraggingEnd)
             {
                 //预先把其他元素的selected 都去了
-                this.CheckMouseLost();
+                this.ClearSelection();
 
-                int iIndexTemp = HitTestTile(this.s1Point ,fWidth , fHeight);
+                int iIndexTemp = HitTestTile(this.mPtStart ,fWidth , fHeight);
                 if(iIndexTemp >= 0)
                 {
-                    this.OnSelecting();
-                    p_iSelectedIndex = iIndexTemp;
+                    this.OnSelectionChanging();
+                    focusIndex = iIndexTemp;
                     UpdateHandlePositions(fWidth ,fHeight);
                     cCanvas.Cursor = Cursors.Hand;
                 }
             }
             Tile eHex;
 
-            if(p_iSelectedIndex >= 0)
+            if(focusIndex >= 0)
             {
-                eHex = (Tile)PTemplates[p_iSelectedIndex];
-                if(eHex.PBorderedBitmap != null)
+                eHex = (Tile)cells[focusIndex];
+                if(eHex.state != null)
                 {
-                    ImageFrame filter = eHex.PBorderedBitmap;
-                    // dRotationAngle keeps the frame's Scale at the press as the baseline for the
+                    ImageFrame filter = eHex.state;
+                    // currentScaleFactor keeps the frame's Scale at the press as the baseline for the
                     // scale drag.
-                    this.dRotationAngle = filter.Scale;
+                    this.currentScaleFactor = filter.Scale;
                 }
             }
 
      
         }
-        public override void  OnPointerMove(RenderHost cCanvas , Point pPoint, double fWidth, double fHeight)
+        public override void  OnMouseMove(RenderHost cCanvas , Point pPoint, double fWidth, double fHeight)
         {
-            // Any move shows the snap layout, and OnPointerUp hides it again.
-            this.PIsSnapLayoutShowed = true;
+            // Any move shows the snap layout, and OnMouseUp hides it again.
+            this.DragState = true;
 
-            this.e1Point = e2Point;
-            this.e2Point = pPoint;
-            if(p_iSelectedIndex >= 0)
+            this.mPtDownAndMove = mPtThis;
+            this.mPtThis = pPoint;
+            if(focusIndex >= 0)
             {
                 double fEdgetemp = ComputeInset(fWidth , fHeight);
                 double fEdgeProportion = ComputeCellSize(fWidth, fHeight);
-                Tile eHexTemp = (Tile)PTemplates[p_iSelectedIndex];
-                Rect rHexTemp = eHexTemp.GetHexagonRect(fEdgeProportion , fWidth , fHeight ,Columns ,Rows);
+                Tile eHexTemp = (Tile)cells[focusIndex];
+                Rect rHexTemp = eHexTemp.GetBounds(fEdgeProportion , fWidth , fHeight ,Columns ,Rows);
                 // The image area is the hexagon's rect less the inset on each side. Example: 200 x
                 // 173 with inset 12 gives 176 x 149.
                 double fWidthImageTemp =  (double) rHexTemp.Width  - fEdgetemp * 2;
@@ -973,22 +973,22 @@ namespace App
                 {
 
                     //图片中距离
-                    double fDistX = this.e2Point.X - this.e1Point.X;
-                    double fDistY = this.e2Point.Y - this.e1Point.Y;
+                    double fDistX = this.mPtThis.X - this.mPtDownAndMove.X;
+                    double fDistY = this.mPtThis.Y - this.mPtDownAndMove.Y;
 
-                    ImageFrame  filter = eHexTemp.PBorderedBitmap;
-                    // The path must be a key of m_dBitMaps, or the indexer throws
+                    ImageFrame  filter = eHexTemp.state;
+                    // The path must be a key of cachedImages, or the indexer throws
                     // KeyNotFoundException.
-                    BitmapImage bTemp = this.m_dBitMaps[eHexTemp.PBMPPath] ;
+                    BitmapImage bTemp = this.cachedImages[eHexTemp.id] ;
 
                     if( filter == null)
                     {
                         filter = ImageFrame.CreateFitted((BitmapImage)bTemp ,fWidthImageTemp ,fHeightImageTemp); 
-                        this.dRotationAngle = filter.Scale;
+                        this.currentScaleFactor = filter.Scale;
                     }
                     if(filter.FitInside((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp))
                     {
-                        this.dRotationAngle = filter.Scale;
+                        this.currentScaleFactor = filter.Scale;
                     }
                     if(this.DraggingStart)
                     {
@@ -997,16 +997,16 @@ namespace App
                     }
                     else if(this.DraggingEnd)
                     {
-                        Rect rTemp = eHexTemp.GetHexagonImageRect(fEdgetemp,fEdgeProportion, fWidth,  fHeight , Columns , Rows);
+                        Rect rTemp = eHexTemp.GetInsetBounds(fEdgetemp,fEdgeProportion, fWidth,  fHeight , Columns , Rows);
                         Point pCenterTemp = new Point(rTemp.X + rTemp.Width/2 ,rTemp.Y + rTemp.Height /2);
-                        double fDistanceTemp1 = RandomHelper.Distance(pCenterTemp ,this.s1Point);
-                        double fDistanceTemp2 = RandomHelper.Distance(pCenterTemp ,this.e2Point);
+                        double fDistanceTemp1 = RandomHelper.Distance(pCenterTemp ,this.mPtStart);
+                        double fDistanceTemp2 = RandomHelper.Distance(pCenterTemp ,this.mPtThis);
 
                         // The new scale is baseline × (press distance / current distance), both
                         // measured from the image centre, capped at 1. Example: with baseline 0.8
                         // and the press 100 px from the centre, a pointer at 200 px gives 0.4. At
                         // 50 px it would give 1.6, which becomes 1.
-                        double fTempRatio = this.dRotationAngle * (fDistanceTemp1 / fDistanceTemp2);
+                        double fTempRatio = this.currentScaleFactor * (fDistanceTemp1 / fDistanceTemp2);
                         if(fTempRatio > 1)
                         {
                             fTempRatio = 1;
@@ -1017,19 +1017,19 @@ namespace App
                     // When FitInside returns true, the baseline becomes the frame's new Scale.
                     if(filter.FitInside((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp))
                     {
-                        this.dRotationAngle = filter.Scale;
+                        this.currentScaleFactor = filter.Scale;
                     }
-                    ((Tile)this.PTemplates[p_iSelectedIndex]).PBorderedBitmap = filter;
+                    ((Tile)this.cells[focusIndex]).state = filter;
                 }
             }
         }
 
-        public override void OnPointerUp(RenderHost cCanvas , Point pPoint ,double fWidth , double fHeight)
+        public override void OnMouseUp(RenderHost cCanvas , Point pPoint ,double fWidth , double fHeight)
         {
-            this.PIsSnapLayoutShowed = false;
-            this.e1Point = e2Point;
-            this.e2Point = pPoint;
-            if(this.p_iSelectedIndex >= 0)
+            this.DragState = false;
+            this.mPtDownAndMove = mPtThis;
+            this.mPtThis = pPoint;
+            if(this.focusIndex >= 0)
             {
                 cCanvas.Cursor = Cursors.Arrow;
                 if(!DraggingEnd && !DraggingStart)
@@ -1038,17 +1038,17 @@ namespace App
                     // Dropping on another tile swaps path and frame. Both tiles keep their cells,
                     // and the selection moves to the target, which now holds the dragged photo.
                     // Dropping on the selected tile itself does nothing.
-                    if(iTempIndex >= 0 && p_iSelectedIndex != iTempIndex)
+                    if(iTempIndex >= 0 && focusIndex != iTempIndex)
                     {
-                        Tile eHex = (Tile)PTemplates[p_iSelectedIndex];
-                        Tile eHexTemp = (Tile)PTemplates[iTempIndex];
-                        string sTemp = eHex.PBMPPath;
-                        ImageFrame fC = eHex.PBorderedBitmap;
-                        eHex.PBMPPath = eHexTemp.PBMPPath;
-                        eHex.PBorderedBitmap = eHexTemp.PBorderedBitmap;                        
-                        eHexTemp.PBMPPath = sTemp;
-                        eHexTemp.PBorderedBitmap = fC;
-                        this.p_iSelectedIndex = iTempIndex;
+                        Tile eHex = (Tile)cells[focusIndex];
+                        Tile eHexTemp = (Tile)cells[iTempIndex];
+                        string sTemp = eHex.id;
+                        ImageFrame fC = eHex.state;
+                        eHex.id = eHexTemp.id;
+                        eHex.state = eHexTemp.state;                        
+                        eHexTemp.id = sTemp;
+                        eHexTemp.state = fC;
+                        this.focusIndex = iTempIndex;
 
                     }
                     else if (iTempIndex < 0)
@@ -1071,13 +1071,13 @@ namespace App
                                     if(!this.IsTileAt(i,j))
                                     {
                                         Tile hexTemp = new Tile(null ,i ,j);
-                                        Geometry gSnapHex = hexTemp.GetHexagonOutline(fEdgetemp,fEdgeProportion , 0 ,fWidth ,fHeight ,Columns,Rows);
+                                        Geometry gSnapHex = hexTemp.CreateRoundedShape(fEdgetemp,fEdgeProportion , 0 ,fWidth ,fHeight ,Columns,Rows);
                                         if(gSnapHex.FillContains(pPoint))
                                         {
 
-                                            Tile eHexTemp = (Tile)this.PTemplates[this.p_iSelectedIndex];
-                                            eHexTemp.PPositionX = i;
-                                            eHexTemp.PPositionY = j;
+                                            Tile eHexTemp = (Tile)this.cells[this.focusIndex];
+                                            eHexTemp.Row = i;
+                                            eHexTemp.Column = j;
                                         }
                                     }
                                 }

@@ -20,11 +20,11 @@ namespace App
         {
             if (IsEmpty)
             {
-                return StringLookup.Get(8772);
+                return StringTable.GetStr(8772);
             }
             else if (ShowDimensions)
             {
-                string format = StringLookup.Get(8795);
+                string format = StringTable.GetStr(8795);
                 string dimensions = string.Format(format, GeometryHelper.ConvertSize(Columns, 0, Scale), GeometryHelper.ConvertSize(Rows, 0, Scale), GeometryHelper.ConvertSize(Columns, 1, Scale), GeometryHelper.ConvertSize(Rows, 1, Scale), Columns, Rows, Scale);
                 if (Caption != null)
                 {
@@ -32,7 +32,7 @@ namespace App
                     {
                         if (Caption.Trim().Length > 0)
                         {
-                            return string.Format(StringLookup.Get(8993), dimensions, Caption.Trim());
+                            return string.Format(StringTable.GetStr(8993), dimensions, Caption.Trim());
                         }
                     }
                 }

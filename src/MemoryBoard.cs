@@ -22,8 +22,8 @@ namespace App
         public MemoryBoard()
             : base()
         {
-            A = StringTable.B(1722);
-            N = 0.06;
+            title = StringTable.GetStr(1722);
+            actualAreaRatio = 0.06;
             Rows = 0;
             Columns = 0;
 
@@ -33,17 +33,17 @@ namespace App
 
         /// <summary>
         /// Discards every card, along with its pan/zoom frame, and refills the cells row-major by
-        /// cycling through B. Example: 3 photos on 2×3 gives A B C A B C. B must be non-empty while
-        /// the grid has cells, since i % B.Count would divide by zero.
+        /// cycling through imageIDs. Example: 3 photos on 2×3 gives A B C A B C. imageIDs must be non-empty while
+        /// the grid has cells, since i % imageIDs.Count would divide by zero.
         /// </summary>
         public void RebuildCells()
         {
-            U.Clear();
+            cells.Clear();
 
             for (int i = 0; i < Rows * Columns; i++)
             {
-                Card card = new Card((string)B[i % B.Count]);
-                U.Add(card);
+                TileBase card = new TileBase((string)imageIDs[i % imageIDs.Count]);
+                cells.Add(card);
             }
         }
 
@@ -57,11 +57,11 @@ namespace App
             double cellWidth = width / Columns;
             double cellHeight = height / Rows;
 
-            // The spacing is fraction N of the smaller provisional cell side, then the cells
+            // The spacing is fraction actualAreaRatio of the smaller provisional cell side, then the cells
             // shrink so Columns+1 gaps fit. Example: 1000×600 with 4 columns and 3 rows gives
-            // 250×200, spacing 12, cells 235×184. Render, PositionHandles and HandleMouseMove
+            // 250×200, spacing 12, cells 235×184. Render, PositionHandles and OnMouseMove
             // repeat this formula, and all copies must match so that hits land on the drawn cells.
-            double spacing = (cellWidth < cellHeight) ? cellWidth * N : cellHeight * N;
+            double spacing = (cellWidth < cellHeight) ? cellWidth * actualAreaRatio : cellHeight * actualAreaRatio;
 
             cellWidth = (width - (Columns + 1) * spacing) / Columns;
             cellHeight = (height - (Rows + 1) * spacing) / Rows;
@@ -103,13 +103,13 @@ namespace App
         }
 
         /// <summary>
-        /// Places handle JB (at GB) and handle LB (at IB) 40 and 80 units beyond the selected
+        /// Places handle infomationBitmap (at infomationPoint) and handle handleBitmap (at handlePoint) 40 and 80 units beyond the selected
         /// cell's edge. They go on the side facing the board centre, so that they stay on the
         /// board.
         /// </summary>
         public void PositionHandles(double width, double height)
         {
-            if (f < 0)
+            if (focusIndex < 0)
             {
                 return;
             }
@@ -117,13 +117,13 @@ namespace App
             double cellWidth = width / Columns;
             double cellHeight = height / Rows;
 
-            double spacing = (cellWidth < cellHeight) ? cellWidth * N : cellHeight * N;
+            double spacing = (cellWidth < cellHeight) ? cellWidth * actualAreaRatio : cellHeight * actualAreaRatio;
 
             cellWidth = (width - (Columns + 1) * spacing) / Columns;
             cellHeight = (height - (Rows + 1) * spacing) / Rows;
 
-            int j = f % Columns;
-            int i = f / Columns;
+            int j = focusIndex % Columns;
+            int i = focusIndex / Columns;
 
             Rect cell = new Rect(j * cellWidth + (j + 1) * spacing, i * cellHeight + (i + 1) * spacing, cellWidth, cellHeight);
 
@@ -131,40 +131,40 @@ namespace App
 
             if (centerPoint.X < width / 2.0)
             {
-                GB = new Point(centerPoint.X + cellWidth / 2.0 + 40.0, centerPoint.Y - JB.Height / 2.0);
-                IB = new Point(centerPoint.X + cellWidth / 2.0 + 80.0, centerPoint.Y - LB.Height / 2.0);
+                infomationPoint = new Point(centerPoint.X + cellWidth / 2.0 + 40.0, centerPoint.Y - infomationBitmap.Height / 2.0);
+                handlePoint = new Point(centerPoint.X + cellWidth / 2.0 + 80.0, centerPoint.Y - handleBitmap.Height / 2.0);
             }
             else
             {
-                GB = new Point(centerPoint.X - cellWidth / 2.0 - 40.0, centerPoint.Y - JB.Height / 2.0);
-                IB = new Point(centerPoint.X - cellWidth / 2.0 - 80.0, centerPoint.Y - LB.Height / 2.0);
+                infomationPoint = new Point(centerPoint.X - cellWidth / 2.0 - 40.0, centerPoint.Y - infomationBitmap.Height / 2.0);
+                handlePoint = new Point(centerPoint.X - cellWidth / 2.0 - 80.0, centerPoint.Y - handleBitmap.Height / 2.0);
             }
         }
 
-        public override System.Collections.Generic.Dictionary<object, object> WriteState(System.Collections.Generic.Dictionary<object, object> state)
+        public override System.Collections.Generic.Dictionary<object, object> SaveState(System.Collections.Generic.Dictionary<object, object> state)
         {
-            base.WriteState(state);
-            state.Add(StringTable.B(1708), Rows);
-            state.Add(StringTable.B(1715), Columns);
+            base.SaveState(state);
+            state.Add(StringTable.GetStr(1708), Rows);
+            state.Add(StringTable.GetStr(1715), Columns);
             return state;
         }
-        public override void ReadState(System.Collections.Generic.Dictionary<object, object> state)
+        public override void RestoreState(System.Collections.Generic.Dictionary<object, object> state)
         {
-            base.ReadState(state);
-            if (state.ContainsKey(StringTable.B(1708)))
+            base.RestoreState(state);
+            if (state.ContainsKey(StringTable.GetStr(1708)))
             {
                 // Stored integers come back boxed as long; unboxing straight to int would throw
                 // InvalidCastException. A missing key leaves the current value unchanged.
-                Rows = (int)(long)state[StringTable.B(1708)];
+                Rows = (int)(long)state[StringTable.GetStr(1708)];
             }
-            if (state.ContainsKey(StringTable.B(1715)))
+            if (state.ContainsKey(StringTable.GetStr(1715)))
             {
-                Columns = (int)(long)state[StringTable.B(1715)];
+                Columns = (int)(long)state[StringTable.GetStr(1715)];
             }
         }
         public override TileBase CreateTile()
         {
-            return new Card();
+            return new TileBase();
         }
         /// <summary>
         /// Grows the grid until it has one cell per photo, old and new together. An empty board is
@@ -172,25 +172,25 @@ namespace App
         /// evenly spaced duplicate cells are overwritten with new ones. images must contain every
         /// path, or the indexer throws KeyNotFoundException.
         /// </summary>
-        public override void AddPages(System.Collections.ArrayList paths, System.Collections.Generic.Dictionary<string, System.Windows.Media.Imaging.BitmapImage> images)
+        public override void AddImages(System.Collections.ArrayList paths, System.Collections.Generic.Dictionary<string, System.Windows.Media.Imaging.BitmapImage> images)
         {
-            SC();
+            MakeValid();
             if (paths == null || paths.Count <= 0)
             {
                 return;
             }
 
-            int size = B.Count + paths.Count;
+            int size = imageIDs.Count + paths.Count;
 
             if (Rows * Columns < size)
             {
                 // The smaller dimension grows first, and growth then alternates between rows and
-                // columns. When they are equal, D > E decides.
+                // columns. When they are equal, exportHeight > exportWidth decides.
                 bool addRow = (Columns > Rows);
 
                 if (Columns == Rows)
                 {
-                    addRow = (D > E);
+                    addRow = (exportHeight > exportWidth);
                 }
 
                 while (Rows * Columns < size)
@@ -214,22 +214,22 @@ namespace App
                 newPaths.Add(path);
             }
 
-            if (Rows * Columns > U.Count && B.Count == 0)
+            if (Rows * Columns > cells.Count && imageIDs.Count == 0)
             {
                 for (int j = 0; j < Rows * Columns; j++)
                 {
-                    Card card = new Card((string)newPaths[j % newPaths.Count]);
-                    U.Add(card);
+                    TileBase card = new TileBase((string)newPaths[j % newPaths.Count]);
+                    cells.Add(card);
                 }
             }
             else
             {
-                if (Rows * Columns > U.Count && B.Count > 0)
+                if (Rows * Columns > cells.Count && imageIDs.Count > 0)
                 {
-                    for (int existing = U.Count, i = 0; i < Rows * Columns - existing; i++)
+                    for (int existing = cells.Count, i = 0; i < Rows * Columns - existing; i++)
                     {
-                        Card card = new Card((string)B[i % B.Count]);
-                        U.Add(card);
+                        TileBase card = new TileBase((string)imageIDs[i % imageIDs.Count]);
+                        cells.Add(card);
                     }
                 }
 
@@ -240,15 +240,15 @@ namespace App
                 ArrayList duplicates = new ArrayList();
                 ArrayList seen = new ArrayList();
 
-                for (int i = 0; i < U.Count; i++)
+                for (int i = 0; i < cells.Count; i++)
                 {
-                    if (seen.Contains(((Card)U[i]).A))
+                    if (seen.Contains(((TileBase)cells[i]).id))
                     {
                         duplicates.Add(i);
                     }
                     else
                     {
-                        seen.Add(((Card)U[i]).A);
+                        seen.Add(((TileBase)cells[i]).id);
                     }
                 }
 
@@ -257,43 +257,43 @@ namespace App
 
                 for (int i = 0; i < replacements; i++)
                 {
-                    Card card = new Card((string)newPaths[i % newPaths.Count]);
-                    U[(int)duplicates[i * step]] = card;
+                    TileBase card = new TileBase((string)newPaths[i % newPaths.Count]);
+                    cells[(int)duplicates[i * step]] = card;
                 }
             }
 
             foreach (string path in paths)
             {
-                B.Add(path);
-                C.Add(path, images[path]);
+                imageIDs.Add(path);
+                cachedImages.Add(path, images[path]);
             }
         }
 
         /// <summary>
-        /// indices point into B and are sorted in place, so the caller's list changes. Nothing
-        /// happens unless both the first and last sorted index fall inside B. Removing every photo
+        /// indices point into imageIDs and are sorted in place, so the caller's list changes. Nothing
+        /// happens unless both the first and last sorted index fall inside imageIDs. Removing every photo
         /// resets the board to 0×0.
         /// </summary>
-        public override void RemovePages(System.Collections.ArrayList indices)
+        public override void RemoveImages(System.Collections.ArrayList indices)
         {
-            SC();
+            MakeValid();
 
-            if (indices != null && indices.Count != 0 && B != null && B.Count > 0)
+            if (indices != null && indices.Count != 0 && imageIDs != null && imageIDs.Count > 0)
             {
                 indices.Sort();
 
-                if ((int)indices[0] < B.Count)
+                if ((int)indices[0] < imageIDs.Count)
                 {
-                    if ((int)indices[indices.Count - 1] < B.Count)
+                    if ((int)indices[indices.Count - 1] < imageIDs.Count)
                     {
                         ArrayList removed = new ArrayList();
                         foreach (int index in indices)
                         {
-                            removed.Add(B[index]);
+                            removed.Add(imageIDs[index]);
                         }
 
                         ArrayList remaining = new ArrayList();
-                        foreach (string path in B)
+                        foreach (string path in imageIDs)
                         {
                             if (!removed.Contains(path))
                             {
@@ -305,20 +305,20 @@ namespace App
                         {
                             Rows = 0;
                             Columns = 0;
-                            U.Clear();
+                            cells.Clear();
                         }
                         else
                         {
                             // Starting at a random offset and advancing once per replaced cell
                             // spreads the replacements over the remaining photos. The replacement
                             // cards are new, so their pan/zoom is reset.
-                            int next = RandomHelper.V() % remaining.Count;
-                            for (int i = 0; i < U.Count; i++)
+                            int next = RandomHelper.Next() % remaining.Count;
+                            for (int i = 0; i < cells.Count; i++)
                             {
-                                if (removed.Contains(((Card)U[i]).A))
+                                if (removed.Contains(((TileBase)cells[i]).id))
                                 {
-                                    Card card = new Card((string)remaining[next % remaining.Count]);
-                                    U[i] = card;
+                                    TileBase card = new TileBase((string)remaining[next % remaining.Count]);
+                                    cells[i] = card;
                                     next++;
                                 }
                             }
@@ -326,8 +326,8 @@ namespace App
 
                         foreach (string path in removed)
                         {
-                            B.Remove(path);
-                            C.Remove(path);
+                            imageIDs.Remove(path);
+                            cachedImages.Remove(path);
                         }
                     }
                 }
@@ -344,18 +344,18 @@ namespace App
             {
                 ContainerVisual board = new ContainerVisual();
 
-                if (P)
+                if (hasShadow)
                 {
                     DropShadowEffect dropShadowEffect = new DropShadowEffect();
                     // Shadow blur and offset scale with width against a 2400-wide reference, so
-                    // the shadow keeps its proportions at any render size. Q and R give the offset
+                    // the shadow keeps its proportions at any render size. shadowShiftX and shadowShiftY give the offset
                     // direction: 57.2957… is 180/π, so the angle comes out in degrees. Example:
-                    // width 1200, Q = R = 1 gives offsets 15 and 15, direction 45° and depth ≈
+                    // width 1200, shadowShiftX = shadowShiftY = 1 gives offsets 15 and 15, direction 45° and depth ≈
                     // 21.2.
-                    dropShadowEffect.BlurRadius = S * 30.0 * (width / 2400.0);
+                    dropShadowEffect.BlurRadius = shadowiness * 30.0 * (width / 2400.0);
                     dropShadowEffect.Opacity = 0.7;
-                    double offsetX = Q * (width / 2400.0) * 30.0;
-                    double offsetY = R * (width / 2400.0) * 30.0;
+                    double offsetX = shadowShiftX * (width / 2400.0) * 30.0;
+                    double offsetY = shadowShiftY * (width / 2400.0) * 30.0;
                     dropShadowEffect.Direction = Math.Atan2(offsetY, offsetX) * 57.29577951308232;
                     dropShadowEffect.ShadowDepth = Math.Sqrt(offsetX * offsetX + offsetY * offsetY);
 
@@ -373,25 +373,25 @@ namespace App
 
                 double cellWidth = width / Columns;
                 double cellHeight = height / Rows;
-                double radius = (cellWidth < cellHeight) ? (cellWidth * O) : (cellHeight * O);
-                double spacing = (cellWidth < cellHeight) ? (cellWidth * N) : (cellHeight * N);
+                double radius = (cellWidth < cellHeight) ? (cellWidth * outMarginRatio) : (cellHeight * outMarginRatio);
+                double spacing = (cellWidth < cellHeight) ? (cellWidth * actualAreaRatio) : (cellHeight * actualAreaRatio);
                 cellWidth = (width - (Columns + 1) * spacing) / Columns;
                 cellHeight = (height - (Rows + 1) * spacing) / Rows;
                 double opacity = 1.0;
 
                 // While a handle is active in the preview, the selected card is drawn once through
-                // CD at full opacity and the others at 0.2. The loop below skips it so it is not
+                // DrawBitmap at full opacity and the others at 0.2. The loop below skips it so it is not
                 // drawn twice.
-                if (f >= 0)
+                if (focusIndex >= 0)
                 {
                     if (IsOverLeftHandle || IsOverRightHandle)
                     {
                         if (!highQuality)
                         {
-                            int column = f % Columns;
-                            int row = f / Columns;
+                            int column = focusIndex % Columns;
+                            int row = focusIndex / Columns;
                             Rect rect = new Rect(column * cellWidth + (column + 1) * spacing, row * cellHeight + (row + 1) * spacing, cellWidth, cellHeight);
-                            CD(board, ED(((Card)U[f]).A, highQuality, -1), rect, ((Card)U[f]).B, 1.0);
+                            DrawBitmap(board, GetBitmap(((TileBase)cells[focusIndex]).id, highQuality, -1), rect, ((TileBase)cells[focusIndex]).state, 1.0);
                             opacity = 0.2;
                         }
                     }
@@ -403,11 +403,11 @@ namespace App
                     for (int j = 0; j < Columns; j++)
                     {
                         Rect rect = new Rect(j * cellWidth + (j + 1) * spacing, i * cellHeight + (i + 1) * spacing, cellWidth, cellHeight);
-                        if (f != i * Columns + j || (!IsOverLeftHandle && !IsOverRightHandle) || highQuality)
+                        if (focusIndex != i * Columns + j || (!IsOverLeftHandle && !IsOverRightHandle) || highQuality)
                         {
-                            BD(board, ((Card)U[i * Columns + j]).A, highQuality, false, rect, ((Card)U[i * Columns + j]).B, opacity, radius);
+                            DrawImage(board, ((TileBase)cells[i * Columns + j]).id, highQuality, false, rect, ((TileBase)cells[i * Columns + j]).state, opacity, radius);
                         }
-                        if (!highQuality && f == i * Columns + j)
+                        if (!highQuality && focusIndex == i * Columns + j)
                         {
                             selectedRect = rect;
                             DrawingVisual drawingVisual = new DrawingVisual();
@@ -424,51 +424,51 @@ namespace App
                 }
                 container.Children.Add(board);
 
-                // Dragging a card draws a copy at 0.7 opacity, moved by the total drag EB − DB,
+                // Dragging a card draws a copy at 0.7 opacity, moved by the total drag mPtThis − mPtStart,
                 // and returns early so no handles show. Otherwise both handles show while idle,
                 // and during a handle drag only that handle shows, following the pointer.
-                if (f >= 0 && !highQuality)
+                if (focusIndex >= 0 && !highQuality)
                 {
-                    if (Y && !IsOverLeftHandle && !IsOverRightHandle)
+                    if (DragState && !IsOverLeftHandle && !IsOverRightHandle)
                     {
-                        Rect draggedRect = new Rect(selectedRect.X + (EB.X - DB.X), selectedRect.Y + (EB.Y - DB.Y), selectedRect.Width, selectedRect.Height);
-                        BD(container, ((Card)U[f]).A, highQuality, false, draggedRect, ((Card)U[f]).B, 0.7);
+                        Rect draggedRect = new Rect(selectedRect.X + (mPtThis.X - mPtStart.X), selectedRect.Y + (mPtThis.Y - mPtStart.Y), selectedRect.Width, selectedRect.Height);
+                        DrawImage(container, ((TileBase)cells[focusIndex]).id, highQuality, false, draggedRect, ((TileBase)cells[focusIndex]).state, 0.7);
                         return;
                     }
 
-                    if (!Y || IsOverLeftHandle)
+                    if (!DragState || IsOverLeftHandle)
                     {
-                        Point leftHandle = GB;
+                        Point leftHandle = infomationPoint;
 
-                        if (Y && IsOverLeftHandle)
+                        if (DragState && IsOverLeftHandle)
                         {
-                            leftHandle.X += EB.X - DB.X;
-                            leftHandle.Y += EB.Y - DB.Y;
+                            leftHandle.X += mPtThis.X - mPtStart.X;
+                            leftHandle.Y += mPtThis.Y - mPtStart.Y;
                         }
 
                         DrawingVisual leftVisual = new DrawingVisual();
                         using (DrawingContext drawingContext2 = leftVisual.RenderOpen())
                         {
-                            drawingContext2.DrawImage(JB, new Rect(leftHandle.X, leftHandle.Y, JB.Width, JB.Height));
+                            drawingContext2.DrawImage(infomationBitmap, new Rect(leftHandle.X, leftHandle.Y, infomationBitmap.Width, infomationBitmap.Height));
                         }
 
                         container.Children.Add(leftVisual);
                     }
 
-                    if (!Y || IsOverRightHandle)
+                    if (!DragState || IsOverRightHandle)
                     {
-                        Point rightHandle = IB;
+                        Point rightHandle = handlePoint;
 
-                        if (Y && IsOverRightHandle)
+                        if (DragState && IsOverRightHandle)
                         {
-                            rightHandle.X += EB.X - DB.X;
-                            rightHandle.Y += EB.Y - DB.Y;
+                            rightHandle.X += mPtThis.X - mPtStart.X;
+                            rightHandle.Y += mPtThis.Y - mPtStart.Y;
                         }
 
                         DrawingVisual rightVisual = new DrawingVisual();
                         using (DrawingContext drawingContext3 = rightVisual.RenderOpen())
                         {
-                            drawingContext3.DrawImage(LB, new Rect(rightHandle.X, rightHandle.Y, LB.Width, LB.Height));
+                            drawingContext3.DrawImage(handleBitmap, new Rect(rightHandle.X, rightHandle.Y, handleBitmap.Width, handleBitmap.Height));
                         }
 
                         container.Children.Add(rightVisual);
@@ -478,30 +478,30 @@ namespace App
         }
 
         /// <summary>
-        /// 0 makes D ≤ E and 1 makes D ≥ E. Rows and Columns swap together with D and E. Cards keep
-        /// their order in U, so the row-major positions reflow.
+        /// 0 makes exportHeight ≤ exportWidth and 1 makes exportHeight ≥ exportWidth. Rows and Columns swap together with exportHeight and exportWidth. Cards keep
+        /// their order in cells, so the row-major positions reflow.
         /// </summary>
-        public override void SetOrientation(int orientation)
+        public override void ToggleOrientation(int orientation)
         {
-            SC();
+            MakeValid();
 
             if (orientation == 0)
             {
-                if (D > E)
+                if (exportHeight > exportWidth)
                 {
-                    int swap = D;
-                    D = E;
-                    E = swap;
+                    int swap = exportHeight;
+                    exportHeight = exportWidth;
+                    exportWidth = swap;
                     swap = Rows;
                     Rows = Columns;
                     Columns = swap;
                 }
             }
-            else if (orientation == 1 && D < E)
+            else if (orientation == 1 && exportHeight < exportWidth)
             {
-                int swap2 = D;
-                D = E;
-                E = swap2;
+                int swap2 = exportHeight;
+                exportHeight = exportWidth;
+                exportWidth = swap2;
                 swap2 = Rows;
                 Rows = Columns;
                 Columns = swap2;
@@ -509,22 +509,22 @@ namespace App
         }
 
         /// <summary>
-        /// Shrinking below the photo count widens the grid until rows·Columns ≥ B.Count. Example: 7
-        /// photos on 3×3 with SetRows(2) becomes 2×4. rows must be positive while B is non-empty,
+        /// Shrinking below the photo count widens the grid until rows·Columns ≥ imageIDs.Count. Example: 7
+        /// photos on 3×3 with SetRows(2) becomes 2×4. rows must be positive while imageIDs is non-empty,
         /// or the loop never ends. The rebuild resets card order and frames.
         /// </summary>
         public void SetRows(int rows)
         {
-            SC();
+            MakeValid();
 
             if (Rows != rows)
             {
-                if (rows * Columns < U.Count)
+                if (rows * Columns < cells.Count)
                 {
-                    if (rows * Columns < B.Count)
+                    if (rows * Columns < imageIDs.Count)
                     {
                         int col = Columns;
-                        while (rows * col < B.Count)
+                        while (rows * col < imageIDs.Count)
                         {
                             ++col;
                         }
@@ -539,20 +539,20 @@ namespace App
 
         /// <summary>
         /// Mirror of SetRows: rows grow until every photo fits, and columns must be positive while
-        /// B is non-empty.
+        /// imageIDs is non-empty.
         /// </summary>
         public void SetColumns(int columns)
         {
-            SC();
+            MakeValid();
 
             if (Columns != columns)
             {
-                if (Rows * columns < U.Count)
+                if (Rows * columns < cells.Count)
                 {
-                    if (columns * Rows < B.Count)
+                    if (columns * Rows < imageIDs.Count)
                     {
                         int row = Rows;
-                        while (row * columns < B.Count)
+                        while (row * columns < imageIDs.Count)
                         {
                             ++row;
                         }
@@ -599,79 +599,79 @@ namespace App
         /// Draws cards at random without replacement. Cards move as objects, so each keeps its
         /// pan/zoom frame.
         /// </summary>
-        public override void Shuffle()
+        public override void Relayout()
         {
-            if (B.Count > 0)
+            if (imageIDs.Count > 0)
             {
-                SC();
+                MakeValid();
 
-                ArrayList cells = new ArrayList();
+                ArrayList cards = new ArrayList();
 
-                foreach (object cell in U)
+                foreach (object cell in cells)
                 {
-                    cells.Add(cell);
+                    cards.Add(cell);
                 }
 
-                U.Clear();
+                cells.Clear();
 
-                while (cells.Count > 0)
+                while (cards.Count > 0)
                 {
-                    int index = RandomHelper.V() % cells.Count;
+                    int index = RandomHelper.Next() % cards.Count;
 
-                    Card card = (Card)cells[index];
-                    U.Add(card);
+                    TileBase card = (TileBase)cards[index];
+                    cells.Add(card);
 
-                    cells.RemoveAt(index);
+                    cards.RemoveAt(index);
                 }
             }
         }
 
         /// <summary>
-        /// The selected photo leaves B completely. Every cell that showed it is refilled from the
+        /// The selected photo leaves imageIDs completely. Every cell that showed it is refilled from the
         /// remaining photos, and the board is then shuffled.
         /// </summary>
-        public override void RemoveMatch()
+        public override void DeleteSelected()
         {
-            if (f >= 0)
+            if (focusIndex >= 0)
             {
-                int i = B.IndexOf(((Card)U[f]).A);
+                int i = imageIDs.IndexOf(((TileBase)cells[focusIndex]).id);
 
                 ArrayList indices = new ArrayList();
                 indices.Add(i);
 
-                RemovePages(indices);
+                RemoveImages(indices);
 
-                TC();
-                Shuffle();
+                ClearSelection();
+                Relayout();
             }
         }
 
-        public override void ShowCurrentImage()
+        public override void EditSelected()
         {
-            if (f >= 0)
+            if (focusIndex >= 0)
             {
-                string text = ((Card)U[f]).A;
-                MD(text);
+                string text = ((TileBase)cells[focusIndex]).id;
+                ChoosePic(text);
             }
         }
 
         /// <summary>
-        /// DB records the press point as the drag origin. A handle hit takes precedence over
-        /// selecting a cell, and handles exist only while a card is selected. QB records the card's
+        /// mPtStart records the press point as the drag origin. A handle hit takes precedence over
+        /// selecting a cell, and handles exist only while a card is selected. currentScaleFactor records the card's
         /// current scale as the zoom baseline.
         /// </summary>
-        public override void HandleMouseDown(RenderHost host, Point position, double width, double height)
+        public override void OnMouseDown(RenderHost host, Point position, double width, double height)
         {
-            DB = position;
-            FB = position;
-            EB = position;
+            mPtStart = position;
+            mPtDownAndMove = position;
+            mPtThis = position;
             IsOverLeftHandle = false;
             IsOverRightHandle = false;
-            if (f >= 0)
+            if (focusIndex >= 0)
             {
-                Point leftHandle = GB;
-                Rect rect = new Rect(leftHandle.X, leftHandle.Y, JB.Width, JB.Height);
-                if (rect.Contains(DB))
+                Point leftHandle = infomationPoint;
+                Rect rect = new Rect(leftHandle.X, leftHandle.Y, infomationBitmap.Width, infomationBitmap.Height);
+                if (rect.Contains(mPtStart))
                 {
                     IsOverLeftHandle = true;
                     IsOverRightHandle = false;
@@ -679,9 +679,9 @@ namespace App
                 }
                 else
                 {
-                    Point rightHandle = IB;
-                    Rect rect2 = new Rect(rightHandle.X, rightHandle.Y, LB.Width, LB.Height);
-                    if (rect2.Contains(DB))
+                    Point rightHandle = handlePoint;
+                    Rect rect2 = new Rect(rightHandle.X, rightHandle.Y, handleBitmap.Width, handleBitmap.Height);
+                    if (rect2.Contains(mPtStart))
                     {
                         IsOverLeftHandle = false;
                         IsOverRightHandle = true;
@@ -691,57 +691,57 @@ namespace App
             }
             if (!IsOverLeftHandle && !IsOverRightHandle)
             {
-                TC();
+                ClearSelection();
                 int index = HitTestCell(position, width, height);
                 if (index >= 0)
                 {
-                    UC();
-                    f = index;
+                    OnSelectionChanging();
+                    focusIndex = index;
                     PositionHandles(width, height);
                     host.Cursor = System.Windows.Input.Cursors.Hand;
                 }
             }
-            if (f >= 0)
+            if (focusIndex >= 0)
             {
-                TileBase tile = (TileBase)U[f];
-                if (tile.B != null)
+                TileBase tile = (TileBase)cells[focusIndex];
+                if (tile.state != null)
                 {
-                    QB = tile.B.Scale;
+                    currentScaleFactor = tile.state.Scale;
                 }
             }
         }
 
-        public override void HandleMouseMove(RenderHost host, Point position, double width, double height)
+        public override void OnMouseMove(RenderHost host, Point position, double width, double height)
         {
-            Y = true;
-            FB = EB;
-            EB = position;
-            if (f >= 0)
+            DragState = true;
+            mPtDownAndMove = mPtThis;
+            mPtThis = position;
+            if (focusIndex >= 0)
             {
                 double cellWidth = width / Columns;
                 double cellHeight = height / Rows;
-                double spacing = (cellWidth < cellHeight) ? (cellWidth * N) : (cellHeight * N);
+                double spacing = (cellWidth < cellHeight) ? (cellWidth * actualAreaRatio) : (cellHeight * actualAreaRatio);
                 cellWidth = (width - (Columns + 1) * spacing) / Columns;
                 cellHeight = (height - (Rows + 1) * spacing) / Rows;
                 if (IsOverLeftHandle || IsOverRightHandle)
                 {
-                    // Panning uses the step since the last move (EB − FB), not the total drag.
-                    double deltaX = EB.X - FB.X;
-                    double deltaY = EB.Y - FB.Y;
-                    ImageFrame frame = ((Card)U[f]).B;
+                    // Panning uses the step since the last move (mPtThis − mPtDownAndMove), not the total drag.
+                    double deltaX = mPtThis.X - mPtDownAndMove.X;
+                    double deltaY = mPtThis.Y - mPtDownAndMove.Y;
+                    ImageFrame frame = ((TileBase)cells[focusIndex]).state;
                     BitmapImage bitmapImage;
-                    bitmapImage = C[((Card)U[f]).A];
+                    bitmapImage = cachedImages[((TileBase)cells[focusIndex]).id];
                     if (frame == null)
                     {
                         frame = ImageFrame.CreateFitted(bitmapImage, cellWidth, cellHeight);
-                        QB = frame.Scale;
+                        currentScaleFactor = frame.Scale;
                     }
                     // The frame is fitted to the current cell before the change and again after
-                    // it. Each time it reports an adjustment, QB re-bases so later zoom steps
+                    // it. Each time it reports an adjustment, currentScaleFactor re-bases so later zoom steps
                     // start from the adjusted scale.
                     if (frame.FitInside(bitmapImage, cellWidth, cellHeight))
                     {
-                        QB = frame.Scale;
+                        currentScaleFactor = frame.Scale;
                     }
                     if (IsOverLeftHandle)
                     {
@@ -749,17 +749,17 @@ namespace App
                     }
                     else if (IsOverRightHandle)
                     {
-                        int row = f / Columns;
-                        int col = f % Columns;
+                        int row = focusIndex / Columns;
+                        int col = focusIndex % Columns;
                         Rect rect = new Rect(col * cellWidth + (col + 1) * spacing, row * cellHeight + (row + 1) * spacing, cellWidth, cellHeight);
                         Point point = new Point(rect.X + rect.Width / 2.0, rect.Y + rect.Height / 2.0);
-                        double startDistance = RandomHelper.B(point, DB);
-                        double currentDistance = RandomHelper.B(point, EB);
+                        double startDistance = RandomHelper.Distance(point, mPtStart);
+                        double currentDistance = RandomHelper.Distance(point, mPtThis);
                         // Zoom is the baseline times the ratio of the press distance to the
                         // current distance from the cell centre, capped at 1. Example: pressed 100
-                        // away and now 200 away gives QB·0.5. With the pointer exactly on the
+                        // away and now 200 away gives currentScaleFactor·0.5. With the pointer exactly on the
                         // centre the ratio is infinite and the cap yields 1.
-                        double scale = QB * (startDistance / currentDistance);
+                        double scale = currentScaleFactor * (startDistance / currentDistance);
                         if (scale > 1.0)
                         {
                             scale = 1.0;
@@ -768,9 +768,9 @@ namespace App
                     }
                     if (frame.FitInside(bitmapImage, cellWidth, cellHeight))
                     {
-                        QB = frame.Scale;
+                        currentScaleFactor = frame.Scale;
                     }
-                    ((Card)U[f]).B = frame;
+                    ((TileBase)cells[focusIndex]).state = frame;
                 }
             }
         }
@@ -779,24 +779,24 @@ namespace App
         /// Dropping on another cell swaps the two cards, and the selection follows the moved card.
         /// Dropping in a gap or on the same cell keeps the order.
         /// </summary>
-        public override void HandleMouseUp(RenderHost host, Point position, double width, double height)
+        public override void OnMouseUp(RenderHost host, Point position, double width, double height)
         {
-            Y = false;
-            FB = EB;
-            EB = position;
-            if (f >= 0)
+            DragState = false;
+            mPtDownAndMove = mPtThis;
+            mPtThis = position;
+            if (focusIndex >= 0)
             {
                 host.Cursor = System.Windows.Input.Cursors.Arrow;
                 if (!IsOverLeftHandle && !IsOverRightHandle)
                 {
                     int index = HitTestCell(position, width, height);
-                    if (index >= 0 && f != index)
+                    if (index >= 0 && focusIndex != index)
                     {
-                        Card card = (Card)U[f];
-                        Card card2 = (Card)U[index];
-                        U[f] = card2;
-                        U[index] = card;
-                        f = index;
+                        TileBase card = (TileBase)cells[focusIndex];
+                        TileBase card2 = (TileBase)cells[index];
+                        cells[focusIndex] = card2;
+                        cells[index] = card;
+                        focusIndex = index;
                     }
                 }
                 PositionHandles(width, height);

@@ -603,7 +603,7 @@ namespace App
 
             int temp = arrDelete.Add(deleteIndex);
             RemoveImages(arrDelete);
-            ClearCache();
+            ClearSelection();
             Relayout();
          }
       }
@@ -675,8 +675,8 @@ namespace App
 
          if (!LeftHandleActive && !RightHandleActive)
          {
-            // A press in a gap keeps the previous focus.
-            ClearCache();
+            // A press in a gap clears the focus.
+            ClearSelection();
 
             // MouseDown后此时鼠标下的cell才为focus
             int index = HitTestTile(pt, width, height);
@@ -748,8 +748,8 @@ namespace App
                   Rect layoutRect = GetTileContentRect(cell, margin, width, height);
 
                   Point ptCellCenter = new Point(layoutRect.X + layoutRect.Width / 2.0, layoutRect.Y + layoutRect.Height / 2.0);
-                  double distStart = RandomHelper.Dist(ptCellCenter, this.mPtStart);
-                  double distCur = RandomHelper.Dist(ptCellCenter, this.mPtThis);
+                  double distStart = RandomHelper.Distance(ptCellCenter, this.mPtStart);
+                  double distCur = RandomHelper.Distance(ptCellCenter, this.mPtThis);
                   // Zoom is absolute, not cumulative: start scale × press distance / current
                   // distance. Example: scale 0.8, pressed 100 px from the centre, now 200 px away
                   // gives 0.4. The result is capped at 1.0, and a pointer exactly on the centre

@@ -33,7 +33,7 @@ namespace App
         protected override Delegate CreateDelegate(Type delegateType, object target, string handler)
         {
             return ((Delegate) target.GetType().
-                InvokeMember(StringLookup.Get(9676), BindingFlags.InvokeMethod | 
+                InvokeMember(StringTable.GetStr(9676), BindingFlags.InvokeMethod | 
                     BindingFlags.NonPublic | BindingFlags.Instance, 
                 null, 
                 target, 

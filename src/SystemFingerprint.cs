@@ -21,7 +21,7 @@ namespace App
             {
                 // combine disk serial number, board serial number and MAC address.  New combo is
                 // md5'd and returned in it's string form.
-                cachedId = HashString(StringLookup.Get(9014) + GetDiskId() + StringLookup.Get(9029) + GetBoardId() + StringLookup.Get(9048) + GetMacId());
+                cachedId = HashString(StringTable.GetStr(9014) + GetDiskId() + StringTable.GetStr(9029) + GetBoardId() + StringTable.GetStr(9048) + GetMacId());
             }
             return cachedId;
         }
@@ -53,7 +53,7 @@ namespace App
                     result += low.ToString();				   // convert to corresponding hex
                 if ((index + 1) != bytes.Length && ((index + 1) % 2) == 0)  // add a dash every 2 bytes
                 {
-                    result += StringLookup.Get(9067);                         // add dash to serial
+                    result += StringTable.GetStr(9067);                         // add dash to serial
                 }
             }
             return result;
@@ -86,19 +86,19 @@ namespace App
 
         private static string GetDiskId()
         {	// retrieve hard disk serial or simulated data if none
-            string id = QueryWmi(StringLookup.Get(9079), StringLookup.Get(9110)); // retrieve serial of machine HDD, in essence its id
+            string id = QueryWmi(StringTable.GetStr(9079), StringTable.GetStr(9110)); // retrieve serial of machine HDD, in essence its id
             if (id == "")  // someting went wrong
             {
                 // try to return at least c drive id before resorting to simulation
-                id = QueryWmi(StringLookup.Get(9079), StringLookup.Get(9127));
+                id = QueryWmi(StringTable.GetStr(9079), StringTable.GetStr(9127));
                 if (id == "")
                 {
                     // the hash drive serial seam to be disabled, resort to physical memory serial
                     // and simulation as last resorts
-                    id = QueryWmi(StringLookup.Get(9079), StringLookup.Get(9150)); // get the serial to the physical memory usually more unique
+                    id = QueryWmi(StringTable.GetStr(9079), StringTable.GetStr(9150)); // get the serial to the physical memory usually more unique
                     if (id == "")	// something gone wrong when retrieving serial, return a simulation
-                        id = QueryWmi(StringLookup.Get(9079), StringLookup.Get(9159));
-                    id += QueryWmi(StringLookup.Get(9079), StringLookup.Get(9184));		// add the volume id of C drive
+                        id = QueryWmi(StringTable.GetStr(9079), StringTable.GetStr(9159));
+                    id += QueryWmi(StringTable.GetStr(9079), StringTable.GetStr(9184));		// add the volume id of C drive
                 }
             }
             return id;
@@ -106,15 +106,15 @@ namespace App
 
         private static string GetBoardId()
         {	// retrieve mainboard serial or simulation if none
-            return QueryWmi(StringLookup.Get(9211), StringLookup.Get(9159)) + QueryWmi(StringLookup.Get(9211), StringLookup.Get(9232)) +
-                QueryWmi(StringLookup.Get(9211), StringLookup.Get(9267)) + QueryWmi(StringLookup.Get(9211), StringLookup.Get(9304)) +
-                QueryWmi(StringLookup.Get(9211), StringLookup.Get(9329)) + QueryWmi(StringLookup.Get(9211), StringLookup.Get(9352));
+            return QueryWmi(StringTable.GetStr(9211), StringTable.GetStr(9159)) + QueryWmi(StringTable.GetStr(9211), StringTable.GetStr(9232)) +
+                QueryWmi(StringTable.GetStr(9211), StringTable.GetStr(9267)) + QueryWmi(StringTable.GetStr(9211), StringTable.GetStr(9304)) +
+                QueryWmi(StringTable.GetStr(9211), StringTable.GetStr(9329)) + QueryWmi(StringTable.GetStr(9211), StringTable.GetStr(9352));
         }
 
         private static string GetMacId()
         {   // retrieve mac-id
-            string id = QueryWmi(StringLookup.Get(9449), StringLookup.Get(9398)) + QueryWmi(StringLookup.Get(9449), StringLookup.Get(9159)) +
-                QueryWmi(StringLookup.Get(9449), StringLookup.Get(9150)) + QueryWmi(StringLookup.Get(9449), StringLookup.Get(9304));
+            string id = QueryWmi(StringTable.GetStr(9449), StringTable.GetStr(9398)) + QueryWmi(StringTable.GetStr(9449), StringTable.GetStr(9159)) +
+                QueryWmi(StringTable.GetStr(9449), StringTable.GetStr(9150)) + QueryWmi(StringTable.GetStr(9449), StringTable.GetStr(9304));
             return id;
         }
     }

@@ -21,8 +21,8 @@ namespace App
 
         public CurveEditor()
         {
-            AssignMethod = StringTable.Get(1477);
-            CutOffDarkBackground = 0.06d;
+            title = StringTable.GetStr(1477);
+            actualAreaRatio = 0.06d;
 
 
             IsDraggingStart = false;
@@ -39,16 +39,16 @@ namespace App
         /// </summary>
         public virtual int FindHighestIndex()
         {
-            if (m_listTextures.Count <= 0)
+            if (cells.Count <= 0)
                 return -1;
 
             int index = 0;
-            RoundedPolygon textureItem = (RoundedPolygon)m_listTextures[0];
-            double dMaxSimilarity = textureItem.GetAngleExtremes(RangeEnd, RangeStart)["WF_result"];
-            for (int i = 1; i < m_listTextures.Count; i++)
+            RoundedPolygon textureItem = (RoundedPolygon)cells[0];
+            double dMaxSimilarity = textureItem.GetAngleExtremes(exportWidth, exportHeight)["WF_result"];
+            for (int i = 1; i < cells.Count; i++)
             {
-                textureItem = (RoundedPolygon)m_listTextures[i];
-                double dSimilarity = textureItem.GetAngleExtremes(RangeEnd, RangeStart)["WF_result"];
+                textureItem = (RoundedPolygon)cells[i];
+                double dSimilarity = textureItem.GetAngleExtremes(exportWidth, exportHeight)["WF_result"];
                 if(dSimilarity > dMaxSimilarity)
                 {
                     dMaxSimilarity = dSimilarity;
@@ -65,12 +65,12 @@ namespace App
         /// </summary>
         public ArrayList SplitSegment(int index)
         {
-            RoundedPolygon textureItem = (RoundedPolygon)m_listTextures[index];
+            RoundedPolygon textureItem = (RoundedPolygon)cells[index];
             // Split fraction along each cut edge: a remainder r in 0..16 gives 0.42 + r/100, so
             // 0.42 to 0.58. For example, r = 8 cuts at 0.50.
-            double dRandom1 = 0.42 + (RandomHelper.GetNaturalRandom() % 17) / 100.0;
-            double dRandom2 = 0.42 + (RandomHelper.GetNaturalRandom() % 17) / 100.0;
-            int nSubdivide = (int)textureItem.GetAngleExtremes(RangeEnd, RangeStart)["nSubdivide"];
+            double dRandom1 = 0.42 + (RandomHelper.Next() % 17) / 100.0;
+            double dRandom2 = 0.42 + (RandomHelper.Next() % 17) / 100.0;
+            int nSubdivide = (int)textureItem.GetAngleExtremes(exportWidth, exportHeight)["nSubdivide"];
 
             ArrayList listPointOfTextureItem = textureItem.points;
             Point pt1 = (Point)listPointOfTextureItem[0];
@@ -126,12 +126,12 @@ namespace App
         {
             // Returns 0 when there are no tiles, which makes both the hit tolerance and the
             // spacing 0.
-            if (m_listTextures.Count <= 0)
+            if (cells.Count <= 0)
                 return 0;
 
-            RoundedPolygon textureItem = (RoundedPolygon)m_listTextures[0];
+            RoundedPolygon textureItem = (RoundedPolygon)cells[0];
             double dMinDis = (double)textureItem.GetAngleExtremes(width, height)["Distance"];
-            foreach (RoundedPolygon item in m_listTextures)
+            foreach (RoundedPolygon item in cells)
             {
                 double dDis = (double)item.GetAngleExtremes(width, height)["Distance"];
                 if(dDis<dMinDis)
@@ -144,22 +144,22 @@ namespace App
 
         public double HitTolerance(double width, double height)
         {
-            // For example, a minimum distance of 100 and CutOffDarkBackground 0.06 give 100 * 0.7
+            // For example, a minimum distance of 100 and actualAreaRatio 0.06 give 100 * 0.7
             // * 0.06 = 4.2.
-            return MinimumValue(width, height) * 0.7 * CutOffDarkBackground;
+            return MinimumValue(width, height) * 0.7 * actualAreaRatio;
         }
 
         public double ScaledMinimum(double width, double height)
         {
-            return MinimumValue(width, height) * TextureInterval;
+            return MinimumValue(width, height) * outMarginRatio;
         }
 
         public int HitTestItem(Point ptMouse, double width, double height)
         {
             double dDistanceEpsilon = HitTolerance(width, height);
-            for (int i = 0; i < m_listTextures.Count; i++)
+            for (int i = 0; i < cells.Count; i++)
             {
-                RoundedPolygon textureItem = (RoundedPolygon)m_listTextures[i];
+                RoundedPolygon textureItem = (RoundedPolygon)cells[i];
                 // The last argument is 0 here, while drawing passes the scaled interval. On
                 // overlap, the first tile in list order wins.
                 System.Windows.Media.Geometry geoTexture = textureItem.BuildRoundedGeometry(width, height, dDistanceEpsilon, 0);
@@ -175,10 +175,10 @@ namespace App
         #region 컨트롤 호출위치 재설정
         public void PositionHandles(double width, double height)
         {
-            if(m_nCurrentSelectedItemIIndex<0)
+            if(focusIndex<0)
                 return;
 
-            RoundedPolygon textureItem = (RoundedPolygon)m_listTextures[m_nCurrentSelectedItemIIndex];
+            RoundedPolygon textureItem = (RoundedPolygon)cells[focusIndex];
             Rect rect = textureItem.GetBounds();
 
             // Bounds are in unit coordinates, so they are scaled by the render size to get pixels.
@@ -188,69 +188,69 @@ namespace App
             // puts them on the left.
             if (ptPos.X < (width-160))
             {
-                m_MoveIconPos = new Point(ptPos.X + 80, ptPos.Y - m_imgMoveIcon.Height / 2.0);
-                m_ScaleIconPos = new Point(ptPos.X + 120, ptPos.Y  - m_imgScaleIcon.Height / 2.0);
+                infomationPoint = new Point(ptPos.X + 80, ptPos.Y - infomationBitmap.Height / 2.0);
+                handlePoint = new Point(ptPos.X + 120, ptPos.Y  - handleBitmap.Height / 2.0);
             }
             else
             {
-                m_MoveIconPos = new Point(ptPos.X - 80, ptPos.Y - m_imgMoveIcon.Height / 2.0);
-                m_ScaleIconPos = new Point(ptPos.X - 120, ptPos.Y  - m_imgScaleIcon.Height / 2.0);
+                infomationPoint = new Point(ptPos.X - 80, ptPos.Y - infomationBitmap.Height / 2.0);
+                handlePoint = new Point(ptPos.X - 120, ptPos.Y  - handleBitmap.Height / 2.0);
             }
         }
 
         public void RenumberItems()
         {
-            if (m_listTextures.Count <= 0)
+            if (cells.Count <= 0)
                 return;
 
             ItemOrderComparer csTextureItemA = new ItemOrderComparer();
-            m_listTextures.Sort(csTextureItemA);
+            cells.Sort(csTextureItemA);
 
             // Tiles are sorted by aspect ratio, widest first, and image names are sorted with the
             // image-size comparer. They are then paired by position, so each shape gets the image
             // at the same rank. Old framing belongs to the old image, so it is cleared.
             ArrayList listTemp = new ArrayList();
-            foreach (RoundedPolygon CurItem in m_listTextures)
+            foreach (RoundedPolygon CurItem in cells)
             {
-                listTemp.Add(CurItem.ImageName);
+                listTemp.Add(CurItem.id);
             }
             ImageAspectComparer csRenderImage = new ImageAspectComparer();
-            csRenderImage.ImageSizes = m_dicRenderImages;
+            csRenderImage.ImageSizes = cachedImages;
             listTemp.Sort(csRenderImage);
 
-            for (int i = 0; i < m_listTextures.Count; i++)
+            for (int i = 0; i < cells.Count; i++)
             {
-                RoundedPolygon CurItem = (RoundedPolygon)m_listTextures[i];
-                CurItem.ImageName = (string)listTemp[i];
-                CurItem.RenderResult = null;
+                RoundedPolygon CurItem = (RoundedPolygon)cells[i];
+                CurItem.id = (string)listTemp[i];
+                CurItem.state = null;
             }
         }
         #endregion
         #region Base Class Virtual Functions
-        public override Dictionary<Object, Object> ExportState(Dictionary<Object, Object> daArray)
+        public override Dictionary<Object, Object> SaveState(Dictionary<Object, Object> daArray)
         {
-            Dictionary<Object, Object> daArrayResult = base.ExportState(daArray);
+            Dictionary<Object, Object> daArrayResult = base.SaveState(daArray);
             return daArray;
         }
-        public override void ImportState(Dictionary<Object, Object> daArray)
+        public override void RestoreState(Dictionary<Object, Object> daArray)
         {
-            base.ImportState(daArray);
+            base.RestoreState(daArray);
         }
-        public override TileBase CreateItem()
+        public override TileBase CreateTile()
         {
             return new RoundedPolygon();
         }
 
-        public override void LoadItems(ArrayList listAddImages, Dictionary<string, BitmapImage> dicBitmap)
+        public override void AddImages(ArrayList listAddImages, Dictionary<string, BitmapImage> dicBitmap)
         {
-            SetFirstClick();
+            MakeValid();
 
             // 파라미터가 null 인지 여부 검사 & 추가할 아이템이 하나도 없는지 검사.
             if (listAddImages == null || listAddImages.Count == 0)
                 return;
 
             bool bIsFirstGenerate = false;
-            if (m_listTextures.Count <= 0)
+            if (cells.Count <= 0)
             {
                 bIsFirstGenerate = true;
             }
@@ -276,13 +276,13 @@ namespace App
                     ArrayList listTempPoint = SplitSegment(nist);
                     item = new RoundedPolygon(strImg, listTempPoint);
                 }
-                m_listTextures.Add(item);
+                cells.Add(item);
             }
             foreach (String ImgItem in listAddImages)
             {
-                m_listUseTextures.Add(ImgItem);
+                imageIDs.Add(ImgItem);
                 // Every name in listAddImages must be a key in dicBitmap, or the indexer throws.
-                m_dicRenderImages[ImgItem] = dicBitmap[ImgItem];
+                cachedImages[ImgItem] = dicBitmap[ImgItem];
             }
             // Tiles are only re-paired with images on the first load. Later loads leave existing
             // assignments alone.
@@ -292,30 +292,30 @@ namespace App
             }
         }
 
-        public override void RemoveItems(ArrayList listRemoveIndexes)
+        public override void RemoveImages(ArrayList listRemoveIndexes)
         {
-            SetFirstClick();
+            MakeValid();
 
-            if (listRemoveIndexes == null || listRemoveIndexes.Count == 0 || m_listUseTextures == null || m_listUseTextures.Count <= 0)
+            if (listRemoveIndexes == null || listRemoveIndexes.Count == 0 || imageIDs == null || imageIDs.Count <= 0)
                 return;
 
             // After sorting, checking the first and last index bounds the whole list from above.
             listRemoveIndexes.Sort();
-            if ((int)listRemoveIndexes[0] >= m_listUseTextures.Count)
+            if ((int)listRemoveIndexes[0] >= imageIDs.Count)
                 return;
-            if ((int)listRemoveIndexes[listRemoveIndexes.Count - 1] >= m_listUseTextures.Count)
+            if ((int)listRemoveIndexes[listRemoveIndexes.Count - 1] >= imageIDs.Count)
                 return;
 
             // Names are collected before anything is removed, because the indexes refer to
-            // positions in m_listUseTextures as it is now.
+            // positions in imageIDs as it is now.
             ArrayList listRemoveImages = new ArrayList();
             foreach (int nIndex in listRemoveIndexes)
             {
-                listRemoveImages.Add(m_listUseTextures[nIndex]);
+                listRemoveImages.Add(imageIDs[nIndex]);
             }
 
             ArrayList listRemainImages = new ArrayList();
-            foreach (String strImg in m_listUseTextures)
+            foreach (String strImg in imageIDs)
             {
                 if (!listRemoveImages.Contains(strImg))
                 {
@@ -326,21 +326,21 @@ namespace App
             // When every image is removed, no image is left to reassign, so all tiles are dropped.
             if (listRemainImages.Count <= 0)
             {
-                m_listTextures.Clear();
+                cells.Clear();
             }
             else
             {
                 // Tiles that showed a removed image take the remaining images in turn from a
                 // random start, so the tile count stays the same. For example, with 3 remaining
                 // and a start of 2, they get images 2, 0, 1, 2 and so on.
-                int nNext = RandomHelper.GetNaturalRandom() % listRemainImages.Count;
-                for (int i = 0; i < m_listTextures.Count; i++)
+                int nNext = RandomHelper.Next() % listRemainImages.Count;
+                for (int i = 0; i < cells.Count; i++)
                 {
-                    RoundedPolygon item = (RoundedPolygon)m_listTextures[i];
-                    if (listRemoveImages.Contains(item.ImageName))
+                    RoundedPolygon item = (RoundedPolygon)cells[i];
+                    if (listRemoveImages.Contains(item.id))
                     {
-                        item.ImageName = (string)listRemainImages[nNext % listRemainImages.Count];
-                        item.RenderResult = null;
+                        item.id = (string)listRemainImages[nNext % listRemainImages.Count];
+                        item.state = null;
                         nNext++;
                     }
                 }
@@ -348,27 +348,27 @@ namespace App
 
             foreach (String strImg in listRemoveImages)
             {
-                m_listUseTextures.Remove(strImg);
-                m_dicRenderImages.Remove(strImg);
+                imageIDs.Remove(strImg);
+                cachedImages.Remove(strImg);
             }
         }
 
-        public override void RenderItems(ContainerVisual channel, double width, double height, bool bExportMode)
+        public override void Render(ContainerVisual channel, double width, double height, bool bExportMode)
         {
-            if (m_listTextures.Count <= 0)
+            if (cells.Count <= 0)
                 return;
             ContainerVisual columnChildVisual = new ContainerVisual();
 
-            if (Shadows)
+            if (hasShadow)
             {
                 DropShadowEffect effShadowEffect = new DropShadowEffect();
                 // Shadow sizes scale with the render width against a 2400 px base, so the shadow
-                // keeps its share of the page on screen and in export. At width 1200, ShadowSpread
+                // keeps its share of the page on screen and in export. At width 1200, shadowiness
                 // 1 gives a blur of 15.
-                effShadowEffect.BlurRadius = ShadowSpread * 30 * (width / 2400);
+                effShadowEffect.BlurRadius = shadowiness * 30 * (width / 2400);
                 effShadowEffect.Opacity = 0.7;
-                double dShadowXOffset = (ShadowXOffset) * (width / 2400) * 30;
-                double dShadowYOffset = (ShadowYOffset) * (width / 2400) * 30;
+                double dShadowXOffset = (shadowShiftX) * (width / 2400) * 30;
+                double dShadowYOffset = (shadowShiftY) * (width / 2400) * 30;
                 // Converts the x/y offsets to the angle in degrees and length that
                 // DropShadowEffect uses. Offsets of 30 and 30 give 45 degrees and a depth of about
                 // 42.4.
@@ -388,7 +388,7 @@ namespace App
             double dDistanceEpsilon = HitTolerance(width, height);
             double dOpacity = 1;
 
-            if (m_nCurrentSelectedItemIIndex >= 0)
+            if (focusIndex >= 0)
             {
                 // While the move or scale icon is dragged, the selected photo is drawn first,
                 // unclipped and at full strength, so it sits below every tile. The other tiles
@@ -398,9 +398,9 @@ namespace App
                 {
                     if (!bExportMode)
                     {
-                        RoundedPolygon item = (RoundedPolygon)m_listTextures[m_nCurrentSelectedItemIIndex];
+                        RoundedPolygon item = (RoundedPolygon)cells[focusIndex];
                         Rect rectTile = item.GetInsetBounds(dDistanceEpsilon, width, height);
-                        DrawRenderedTile(columnChildVisual, GetTextureRenderItem(item.ImageName, bExportMode, -1), rectTile, item.RenderResult, 1.0);
+                        DrawBitmap(columnChildVisual, GetBitmap(item.id, bExportMode, -1), rectTile, item.state, 1.0);
                         dOpacity = 0.2;
                     }
                 }
@@ -409,20 +409,20 @@ namespace App
             Rect rectFirstHandle;
             rectFirstHandle = new Rect();
 
-            for (int i = 0; i < m_listTextures.Count; i++)
+            for (int i = 0; i < cells.Count; i++)
             {
-                RoundedPolygon item = (RoundedPolygon)m_listTextures[i];
+                RoundedPolygon item = (RoundedPolygon)cells[i];
                 Geometry geoWorkingTile = item.BuildRoundedGeometry(width, height, dDistanceEpsilon, dTextureInterval);
                 
                 DrawingVisual tileVisual = new DrawingVisual();
                 tileVisual.Clip = geoWorkingTile;
                 Rect rectTile = item.GetInsetBounds(dDistanceEpsilon, width, height);
-                if (m_nCurrentSelectedItemIIndex != i || (!IsDraggingStart && !IsDraggingEnd) || bExportMode)
+                if (focusIndex != i || (!IsDraggingStart && !IsDraggingEnd) || bExportMode)
                 {
-                    DrawTile(tileVisual, item.ImageName, bExportMode, false, rectTile, item.RenderResult, dOpacity);
+                    DrawImage(tileVisual, item.id, bExportMode, false, rectTile, item.state, dOpacity);
                 }
                 columnChildVisual.Children.Add(tileVisual);
-                if (!bExportMode && m_nCurrentSelectedItemIIndex == i)
+                if (!bExportMode && focusIndex == i)
                 {
                     rectFirstHandle = rectTile;
 
@@ -439,60 +439,60 @@ namespace App
             }
             channel.Children.Add(columnChildVisual);
 
-            if (m_nCurrentSelectedItemIIndex >= 0 && !bExportMode)
+            if (focusIndex >= 0 && !bExportMode)
             {
-                RoundedPolygon item = (RoundedPolygon)m_listTextures[m_nCurrentSelectedItemIIndex];
+                RoundedPolygon item = (RoundedPolygon)cells[focusIndex];
                 // A plain tile drag draws a 0.7-opacity copy offset by the total mouse movement.
                 // It returns early so the icons are hidden while a tile is carried.
-                if (m_bDraged && !IsDraggingStart && !IsDraggingEnd)
+                if (DragState && !IsDraggingStart && !IsDraggingEnd)
                 {
-                    Rect rectDragTile = new Rect(rectFirstHandle.X + (m_ptCurMouseDownPoint.X - m_ptFirstMouseDownPoint.X), rectFirstHandle.Y + (m_ptCurMouseDownPoint.Y - m_ptFirstMouseDownPoint.Y), rectFirstHandle.Width, rectFirstHandle.Height);
-                    DrawTile(channel, item.ImageName, bExportMode, false, rectDragTile, item.RenderResult, 0.7);
+                    Rect rectDragTile = new Rect(rectFirstHandle.X + (mPtThis.X - mPtStart.X), rectFirstHandle.Y + (mPtThis.Y - mPtStart.Y), rectFirstHandle.Width, rectFirstHandle.Height);
+                    DrawImage(channel, item.id, bExportMode, false, rectDragTile, item.state, 0.7);
                     return;
                 }
-                if (!m_bDraged || IsDraggingStart)
+                if (!DragState || IsDraggingStart)
                 {
-                    Point ptMoveIconPos = m_MoveIconPos;
-                    if (m_bDraged && IsDraggingStart)
+                    Point ptMoveIconPos = infomationPoint;
+                    if (DragState && IsDraggingStart)
                     {
-                        ptMoveIconPos.X = ptMoveIconPos.X + (m_ptCurMouseDownPoint.X - m_ptFirstMouseDownPoint.X);
-                        ptMoveIconPos.Y = ptMoveIconPos.Y + (m_ptCurMouseDownPoint.Y - m_ptFirstMouseDownPoint.Y);
+                        ptMoveIconPos.X = ptMoveIconPos.X + (mPtThis.X - mPtStart.X);
+                        ptMoveIconPos.Y = ptMoveIconPos.Y + (mPtThis.Y - mPtStart.Y);
                     }
                     DrawingVisual magicVisual1 = new DrawingVisual();
                     using (DrawingContext drawingContext1 = magicVisual1.RenderOpen())
                     {
-                        drawingContext1.DrawImage(m_imgMoveIcon, new Rect(ptMoveIconPos.X, ptMoveIconPos.Y, m_imgMoveIcon.Width, m_imgMoveIcon.Height));
+                        drawingContext1.DrawImage(infomationBitmap, new Rect(ptMoveIconPos.X, ptMoveIconPos.Y, infomationBitmap.Width, infomationBitmap.Height));
                     }
                     channel.Children.Add(magicVisual1);
                 }
-                if (!m_bDraged || IsDraggingEnd)
+                if (!DragState || IsDraggingEnd)
                 {
-                    Point ptScaleIconPos = m_ScaleIconPos;
-                    if (m_bDraged && IsDraggingEnd)
+                    Point ptScaleIconPos = handlePoint;
+                    if (DragState && IsDraggingEnd)
                     {
-                        ptScaleIconPos.X = ptScaleIconPos.X + (m_ptCurMouseDownPoint.X - m_ptFirstMouseDownPoint.X);
-                        ptScaleIconPos.Y = ptScaleIconPos.Y + (m_ptCurMouseDownPoint.Y - m_ptFirstMouseDownPoint.Y);
+                        ptScaleIconPos.X = ptScaleIconPos.X + (mPtThis.X - mPtStart.X);
+                        ptScaleIconPos.Y = ptScaleIconPos.Y + (mPtThis.Y - mPtStart.Y);
                     }
                     DrawingVisual magicVisual2 = new DrawingVisual();
                     using (DrawingContext drawingContext2 = magicVisual2.RenderOpen())
                     {
-                        drawingContext2.DrawImage(m_imgScaleIcon, new Rect(ptScaleIconPos.X, ptScaleIconPos.Y, m_imgScaleIcon.Width, m_imgScaleIcon.Height));
+                        drawingContext2.DrawImage(handleBitmap, new Rect(ptScaleIconPos.X, ptScaleIconPos.Y, handleBitmap.Width, handleBitmap.Height));
                     }
                     channel.Children.Add(magicVisual2);
                 }
             }
         }
-        public override void RebuildItems()
+        public override void Relayout()
         {
-            SetFirstClick();
-            if (m_listTextures.Count <= 0)
+            MakeValid();
+            if (cells.Count <= 0)
                 return;
 
             // The list is cleared first, so the first shuffled image always starts from the unit
             // square.
-            m_listTextures.Clear();
+            cells.Clear();
 
-            ArrayList listChangedImages = GetShuffledTextures();
+            ArrayList listChangedImages = GetImageNameTable();
 
             foreach (String strImg in listChangedImages)
             {
@@ -513,67 +513,67 @@ namespace App
                     ArrayList listTempPoint = SplitSegment(nist);
                     item = new RoundedPolygon(strImg, listTempPoint);
                 }
-                m_listTextures.Add(item);
+                cells.Add(item);
             }
             RenumberItems();
         }
         public override void DeleteSelected()
         {
-            if (m_nCurrentSelectedItemIIndex >= 0)
+            if (focusIndex >= 0)
             {
-                RoundedPolygon item = (RoundedPolygon)m_listTextures[m_nCurrentSelectedItemIIndex];
-                int nSelectAImageName = m_listUseTextures.IndexOf(item.ImageName);
+                RoundedPolygon item = (RoundedPolygon)cells[focusIndex];
+                int nSelectAImageName = imageIDs.IndexOf(item.id);
                 ArrayList listTemp = new ArrayList();
                 listTemp.Add(nSelectAImageName);
-                RemoveItems(listTemp);
+                RemoveImages(listTemp);
                 ClearSelection();
                 // Rebuilding re-lays out the board so the tile count matches the images that are
                 // left.
-                RebuildItems();
+                Relayout();
             }
         }
 
         public override void EditSelected()
         {
-            if (m_nCurrentSelectedItemIIndex >= 0)
+            if (focusIndex >= 0)
             {
-                String strImageName = ((RoundedPolygon)m_listTextures[m_nCurrentSelectedItemIIndex]).ImageName;
-                EditImage(strImageName);
+                String strImageName = ((RoundedPolygon)cells[focusIndex]).id;
+                ChoosePic(strImageName);
             }
         }
 
-        public override void FlipRange(int nDirection)
+        public override void ToggleOrientation(int nDirection)
         {
-            SetFirstClick();
+            MakeValid();
 
-            // Direction 0 makes RangeStart <= RangeEnd, and direction 1 makes RangeStart >=
-            // RangeEnd. The layout is only rebuilt when a swap actually happens.
+            // Direction 0 makes exportHeight <= exportWidth, and direction 1 makes exportHeight >=
+            // exportWidth. The layout is only rebuilt when a swap actually happens.
             if (nDirection == 0)
             {
-                if (RangeStart > RangeEnd)
+                if (exportHeight > exportWidth)
                 {
-                    int nTemp = RangeStart;
-                    RangeStart = RangeEnd;
-                    RangeEnd = nTemp;
-                    RebuildItems();
+                    int nTemp = exportHeight;
+                    exportHeight = exportWidth;
+                    exportWidth = nTemp;
+                    Relayout();
                     return;
                 }
             }
-            else if (nDirection == 1 && RangeStart < RangeEnd)
+            else if (nDirection == 1 && exportHeight < exportWidth)
             {
-                int nTemp = RangeStart;
-                RangeStart = RangeEnd;
-                RangeEnd = nTemp;
-                RebuildItems();
+                int nTemp = exportHeight;
+                exportHeight = exportWidth;
+                exportWidth = nTemp;
+                Relayout();
             }
         }
         #endregion
         #region GUI Mouse Event
-        public override void BeginDrag(RenderHost gridTotalPalette, Point ptMouse, double width, double height)
+        public override void OnMouseDown(RenderHost gridTotalPalette, Point ptMouse, double width, double height)
         {
-            m_ptFirstMouseDownPoint = ptMouse;
-            m_ptLastMouseDownPoint = ptMouse;
-            m_ptCurMouseDownPoint = ptMouse;
+            mPtStart = ptMouse;
+            mPtDownAndMove = ptMouse;
+            mPtThis = ptMouse;
 
             IsDraggingStart = false;
             IsDraggingEnd = false;
@@ -581,15 +581,15 @@ namespace App
 
             // A press on the move or scale icon takes priority over picking a tile, and the icons
             // are only live while a tile is selected.
-            if (m_nCurrentSelectedItemIIndex >= 0)
+            if (focusIndex >= 0)
             {
-                if (new Rect(m_MoveIconPos.X, m_MoveIconPos.Y, m_imgMoveIcon.Width, m_imgMoveIcon.Height).Contains(m_ptFirstMouseDownPoint))
+                if (new Rect(infomationPoint.X, infomationPoint.Y, infomationBitmap.Width, infomationBitmap.Height).Contains(mPtStart))
                 {
                     IsDraggingStart = true;
                     IsDraggingEnd = false;
                     gridTotalPalette.Cursor = System.Windows.Input.Cursors.Hand;
                 }
-                else if (new Rect(m_ScaleIconPos.X, m_ScaleIconPos.Y, m_imgScaleIcon.Width, m_imgScaleIcon.Height).Contains(m_ptFirstMouseDownPoint))
+                else if (new Rect(handlePoint.X, handlePoint.Y, handleBitmap.Width, handleBitmap.Height).Contains(mPtStart))
                 {
                     IsDraggingStart = false;
                     IsDraggingEnd = true;
@@ -603,54 +603,54 @@ namespace App
                 int nSelected = HitTestItem(ptMouse, width, height);
                 if (nSelected >= 0)
                 {
-                    PrepareSelection();
-                    m_nCurrentSelectedItemIIndex = nSelected;
+                    OnSelectionChanging();
+                    focusIndex = nSelected;
                     PositionHandles(width, height);
                     gridTotalPalette.Cursor = System.Windows.Input.Cursors.Hand;
                 }
             }
 
-            // The scale at mouse-down is kept so zooming during Drag is measured from it.
-            if (m_nCurrentSelectedItemIIndex >= 0)
+            // The scale at mouse-down is kept so zooming during OnMouseMove is measured from it.
+            if (focusIndex >= 0)
             {
-                TileBase item = (TileBase)m_listTextures[m_nCurrentSelectedItemIIndex];
-                if (item.RenderResult != null)
+                TileBase item = (TileBase)cells[focusIndex];
+                if (item.state != null)
                 {
-                    m_dKeepScale = item.RenderResult.Scale;
+                    currentScaleFactor = item.state.Scale;
                 }
             }
         }
-        public override void Drag(RenderHost gridTotalPalette, Point ptMouse, double width, double height)
+        public override void OnMouseMove(RenderHost gridTotalPalette, Point ptMouse, double width, double height)
         {
-            m_bDraged = true;
-            m_ptLastMouseDownPoint = m_ptCurMouseDownPoint;
-            m_ptCurMouseDownPoint = ptMouse;
-            if (m_nCurrentSelectedItemIIndex >= 0)
+            DragState = true;
+            mPtDownAndMove = mPtThis;
+            mPtThis = ptMouse;
+            if (focusIndex >= 0)
             {
                 double dDistanceEpsilon = HitTolerance(width, height);
-                RoundedPolygon item = (RoundedPolygon)m_listTextures[m_nCurrentSelectedItemIIndex];
+                RoundedPolygon item = (RoundedPolygon)cells[focusIndex];
                 double dTileWidth = item.GetBounds().Width * width - 2 * dDistanceEpsilon;
                 double dTileHeight = item.GetBounds().Height * height - 2 * dDistanceEpsilon;
                 if (IsDraggingStart || IsDraggingEnd)
                 {
-                    // Pan uses the step since the previous Drag call, not since the press, so each
+                    // Pan uses the step since the previous OnMouseMove call, not since the press, so each
                     // call moves the frame only by the latest increment.
-                    double dMoveX = m_ptCurMouseDownPoint.X - m_ptLastMouseDownPoint.X;
-                    double dMoveY = m_ptCurMouseDownPoint.Y - m_ptLastMouseDownPoint.Y;
-                    ImageFrame frame = item.RenderResult;
-                    BitmapImage image = m_dicRenderImages[item.ImageName];
+                    double dMoveX = mPtThis.X - mPtDownAndMove.X;
+                    double dMoveY = mPtThis.Y - mPtDownAndMove.Y;
+                    ImageFrame frame = item.state;
+                    BitmapImage image = cachedImages[item.id];
                     // A tile that has never been framed gets a fitted frame here. The kept scale
                     // starts from it so the first zoom step has a base.
                     if (frame == null)
                     {
                         frame = ImageFrame.CreateFitted(image, dTileWidth, dTileHeight);
-                        m_dKeepScale = frame.Scale;
+                        currentScaleFactor = frame.Scale;
                     }
                     // When FitInside reports true, the kept scale follows the frame's scale so the
                     // next zoom step starts from the corrected value.
                     if (frame.FitInside(image, dTileWidth, dTileHeight))
                     {
-                        m_dKeepScale = frame.Scale;
+                        currentScaleFactor = frame.Scale;
                     }
                     if (IsDraggingStart)
                     {
@@ -660,14 +660,14 @@ namespace App
                     {
                         Rect rectTile = item.GetInsetBounds(dDistanceEpsilon, width, height);
                         Point ptCenter = new Point(rectTile.X + rectTile.Width / 2.0, rectTile.Y + rectTile.Height / 2.0);
-                        double dFirstDistance = RandomHelper.Distance(ptCenter, m_ptFirstMouseDownPoint);
-                        double dCurDistance = RandomHelper.Distance(ptCenter, m_ptCurMouseDownPoint);
+                        double dFirstDistance = RandomHelper.Distance(ptCenter, mPtStart);
+                        double dCurDistance = RandomHelper.Distance(ptCenter, mPtThis);
                         // Zoom is a ratio of distances from the tile centre, taken from the press
                         // point and the current point. It is relative to the scale kept at
                         // mouse-down. For example, kept 0.8, first 100, current 200 gives 0.4.
                         // Dragging away from the centre lowers Scale, and results above 1 are
                         // capped at 1.
-                        double dScale = m_dKeepScale * (dFirstDistance / dCurDistance);
+                        double dScale = currentScaleFactor * (dFirstDistance / dCurDistance);
                         if (dScale > 1)
                         {
                             dScale = 1;
@@ -676,19 +676,19 @@ namespace App
                     }
                     if (frame.FitInside(image, dTileWidth, dTileHeight))
                     {
-                        m_dKeepScale = frame.Scale;
+                        currentScaleFactor = frame.Scale;
                     }
-                    ((TileBase)m_listTextures[m_nCurrentSelectedItemIIndex]).RenderResult = frame;
+                    ((TileBase)cells[focusIndex]).state = frame;
                 }
             }
         }
 
-        public override void EndDrag(RenderHost gridTotalPalette, Point ptMouse, double width, double height)
+        public override void OnMouseUp(RenderHost gridTotalPalette, Point ptMouse, double width, double height)
         {
-            m_bDraged = false;
-            m_ptLastMouseDownPoint = m_ptCurMouseDownPoint;
-            m_ptCurMouseDownPoint = ptMouse;
-            if (m_nCurrentSelectedItemIIndex >= 0)
+            DragState = false;
+            mPtDownAndMove = mPtThis;
+            mPtThis = ptMouse;
+            if (focusIndex >= 0)
             {
                 gridTotalPalette.Cursor = System.Windows.Input.Cursors.Arrow;
                 if (!IsDraggingStart && !IsDraggingEnd)
@@ -696,19 +696,19 @@ namespace App
                     int nSelected = HitTestItem(ptMouse, width, height);
                     // Dropping on another tile swaps both the image and its framing, and the
                     // selection follows the dragged image to its new tile.
-                    if (nSelected >= 0 && m_nCurrentSelectedItemIIndex != nSelected)
+                    if (nSelected >= 0 && focusIndex != nSelected)
                     {
-                        RoundedPolygon operatedSelectedItem = (RoundedPolygon)m_listTextures[m_nCurrentSelectedItemIIndex];
-                        RoundedPolygon selectedItem = (RoundedPolygon)m_listTextures[nSelected];
+                        RoundedPolygon operatedSelectedItem = (RoundedPolygon)cells[focusIndex];
+                        RoundedPolygon selectedItem = (RoundedPolygon)cells[nSelected];
 
-                        String strItemForSwap = operatedSelectedItem.ImageName;
-                        ImageFrame frameForSwap = operatedSelectedItem.RenderResult;
-                        operatedSelectedItem.ImageName = selectedItem.ImageName;
-                        operatedSelectedItem.RenderResult = selectedItem.RenderResult;
+                        String strItemForSwap = operatedSelectedItem.id;
+                        ImageFrame frameForSwap = operatedSelectedItem.state;
+                        operatedSelectedItem.id = selectedItem.id;
+                        operatedSelectedItem.state = selectedItem.state;
 
-                        selectedItem.ImageName = strItemForSwap;
-                        selectedItem.RenderResult = frameForSwap;
-                        m_nCurrentSelectedItemIIndex = nSelected;
+                        selectedItem.id = strItemForSwap;
+                        selectedItem.state = frameForSwap;
+                        focusIndex = nSelected;
                     }
                 }
 

@@ -77,47 +77,7 @@ namespace App
         public Geometry CreateRoundedShape(double inset, double size, double radius, double width, double height, int rows, int columns)
         {
             ArrayList arrayList = GetInsetVertices(inset, size, width, height, rows, columns);
-            ArrayList arrayList2 = new ArrayList();
-            PathFigure pathFigure = new PathFigure();
-            PathSegmentCollection pathSegmentCollection = new PathSegmentCollection();
-            for (int i = 0; i < arrayList.Count; i++)
-            {
-                Point point = (Point)arrayList[i % arrayList.Count];
-                Point point2 = (Point)arrayList[(i + 1) % arrayList.Count];
-                Point point3 = (Point)arrayList[(i + 2) % arrayList.Count];
-                double sideA = RandomHelper.B(point, point2);
-                double sideB = RandomHelper.B(point2, point3);
-                double diagonal = RandomHelper.B(point, point3);
-                double halfAngle = Math.Acos((sideA * sideA + sideB * sideB - diagonal * diagonal) / (2.0 * sideA * sideB)) / 2.0;
-                double offset = radius / Math.Tan(halfAngle);
-                double x = point2.X + offset * ((point.X - point2.X) / sideA);
-                double y = point2.Y + offset * ((point.Y - point2.Y) / sideA);
-                double x2 = point2.X + offset * ((point3.X - point2.X) / sideB);
-                double y2 = point2.Y + offset * ((point3.Y - point2.Y) / sideB);
-                // Each iteration stores the entry and exit points for the corner at i+1. The path
-                // therefore starts at the entry of vertex 1, and the 2j+1 / 2j+2 indices alternate
-                // arc-to-exit and line-to-next-entry, wrapping back to the start.
-                arrayList2.Add(new Point(x, y));
-                arrayList2.Add(new Point(x2, y2));
-            }
-
-            pathFigure.StartPoint = (Point)arrayList2[0];
-            for (int j = 0; j < arrayList.Count; j++)
-            {
-                ArcSegment arcSegment = new ArcSegment((Point)arrayList2[(j * 2 + 1) % arrayList2.Count], new Size(radius, radius), 0.0, false, SweepDirection.Clockwise, true);
-                arcSegment.IsSmoothJoin = true;
-                pathSegmentCollection.Add(arcSegment);
-                LineSegment lineSegment = new LineSegment();
-                lineSegment.Point = (Point)arrayList2[(j * 2 + 2) % arrayList2.Count];
-                pathSegmentCollection.Add(lineSegment);
-            }
-
-            pathFigure.Segments = pathSegmentCollection;
-            PathFigureCollection pathFigureCollection = new PathFigureCollection();
-            pathFigureCollection.Add(pathFigure);
-            PathGeometry pathGeometry = new PathGeometry();
-            pathGeometry.Figures = pathFigureCollection;
-            return pathGeometry;
+            return GeometryHelper.CreateRoundedShape(arrayList, radius);
         }
 
         /// <summary>
@@ -129,29 +89,7 @@ namespace App
         public ArrayList GetInsetVertices(double inset, double size, double width, double height, int rows, int columns)
         {
             ArrayList arrayList = GetVertices(size, width, height, rows, columns);
-            ArrayList arrayList2 = new ArrayList();
-            for (int i = 0; i < arrayList.Count; i++)
-            {
-                Point point = (Point)arrayList[(i - 1 + arrayList.Count) % arrayList.Count];
-                Point point2 = (Point)arrayList[(i + arrayList.Count) % arrayList.Count];
-                Point point3 = (Point)arrayList[(i + 1 + arrayList.Count) % arrayList.Count];
-                double sideA = RandomHelper.B(point, point2);
-                double sideB = RandomHelper.B(point2, point3);
-                double diagonal = RandomHelper.B(point, point3);
-                double halfAngle = Math.Acos((sideA * sideA + sideB * sideB - diagonal * diagonal) / (2.0 * sideA * sideB)) / 2.0;
-                double towardPreviousX = (point.X - point2.X) / sideA;
-                double towardPreviousY = (point.Y - point2.Y) / sideA;
-                double towardNextX = (point3.X - point2.X) / sideB;
-                double towardNextY = (point3.Y - point2.Y) / sideB;
-                double bisectorX = towardPreviousX + towardNextX;
-                double bisectorY = towardPreviousY + towardNextY;
-                double length = Math.Sqrt(bisectorX * bisectorX + bisectorY * bisectorY);
-                bisectorX = bisectorX / length * (inset / Math.Sin(halfAngle));
-                bisectorY = bisectorY / length * (inset / Math.Sin(halfAngle));
-                arrayList2.Add(new Point(point2.X + bisectorX, point2.Y + bisectorY));
-            }
-
-            return arrayList2;
+            return GeometryHelper.GetInsetVertices(arrayList, inset);
         }
 
         public Rect GetInsetBounds(double inset, double size, double width, double height, int rows, int columns)
@@ -160,24 +98,24 @@ namespace App
             return RandomHelper.C(arrayList);
         }
 
-        public override System.Collections.Generic.Dictionary<object, object> WriteCellState(System.Collections.Generic.Dictionary<object, object> state)
+        public override System.Collections.Generic.Dictionary<object, object> SaveState(System.Collections.Generic.Dictionary<object, object> state)
         {
-            base.WriteCellState(state);
-            state.Add(StringTable.B(1731), Row);
-            state.Add(StringTable.B(1742), Column);
+            base.SaveState(state);
+            state.Add(StringTable.GetStr(1731), Row);
+            state.Add(StringTable.GetStr(1742), Column);
             return state;
         }
-        public override void ReadCellState(System.Collections.Generic.Dictionary<object, object> state)
+        public override void RestoreState(System.Collections.Generic.Dictionary<object, object> state)
         {
-            base.ReadCellState(state);
-            if (state.ContainsKey(StringTable.B(1731)))
+            base.RestoreState(state);
+            if (state.ContainsKey(StringTable.GetStr(1731)))
             {
-                // Read back as long, as in MemoryBoard.ReadState.
-                Row = (int)(long)state[StringTable.B(1731)];
+                // Read back as long, as in MemoryBoard.RestoreState.
+                Row = (int)(long)state[StringTable.GetStr(1731)];
             }
-            if (state.ContainsKey(StringTable.B(1742)))
+            if (state.ContainsKey(StringTable.GetStr(1742)))
             {
-                Column = (int)(long)state[StringTable.B(1742)];
+                Column = (int)(long)state[StringTable.GetStr(1742)];
             }
         }
     }
