@@ -93,7 +93,7 @@ namespace App
                         key = PayloadCodec.GetPublicKeyToken(Assembly.GetExecutingAssembly());
                     }
                     des.Key = key;
-                    PayloadCodec.decryptBuffer.Position = 0L;
+                    PayloadCodec.decryptBuffer.SetLength(0L);
                     System.Security.Cryptography.ICryptoTransform decryptor = des.CreateDecryptor();
                     int inputBlockSize = decryptor.InputBlockSize;
                     byte[] outputBlock = new byte[decryptor.OutputBlockSize];
@@ -124,7 +124,7 @@ namespace App
                 {
                     try
                     {
-                        PayloadCodec.inflateBuffer.Position = 0L;
+                        PayloadCodec.inflateBuffer.SetLength(0L);
                         System.IO.Compression.DeflateStream deflateStream = new System.IO.Compression.DeflateStream(source, System.IO.Compression.CompressionMode.Decompress);
                         int bufferSize = 1000;
                         byte[] buffer = new byte[bufferSize];
