@@ -158,19 +158,19 @@ namespace App
 
         public virtual void Resize(int type, int width, int height)
         {
+            MakeValid();
             exportWidth = width;
             exportHeight = height;
         }
 
         /// <summary>
-        /// Runs before every layout change: the focus stays only on a tile that still exists.
+        /// Runs before every layout change: the tiles may move or go, so the selection is dropped
+        /// and any drag ends.
         /// </summary>
         public void MakeValid()
         {
-            if (focusIndex >= cells.Count)
-            {
-                focusIndex = -1;
-            }
+            focusIndex = -1;
+            DragState = false;
         }
 
         public void ClearSelection()
@@ -197,6 +197,9 @@ namespace App
                 return;
 
             string path = dialog.FileName;
+            // A photo is listed once: one already on the board leaves the board as it was.
+            if (imageIDs.Contains(path))
+                return;
             BitmapImage bitmap = LoadBitmap(path);
             imageIDs[imageIDs.IndexOf(id)] = path;
             cachedImages.Remove(id);
@@ -247,13 +250,20 @@ namespace App
         /// <summary>
         /// Draws the whole photo, unclipped, so that the part the frame selects fills rect. The
         /// frame's Scale is the visible share of the photo's width, ComputeHeight the share of its
-        /// height, and CenterX, CenterY the visible centre; a null frame fits the photo to rect.
+        /// height, and CenterX, CenterY the visible centre; a null frame fits the photo to rect, and
+        /// the photo always fills rect.
         /// </summary>
         public void DrawBitmap(ContainerVisual parent, BitmapImage bitmap, Rect rect, ImageFrame state, double opacity)
         {
             if (state == null)
             {
                 state = ImageFrame.CreateFitted(bitmap, rect.Width, rect.Height);
+            }
+            else
+            {
+                // A frame set for another tile shape is fitted inside the photo for rect, on a copy.
+                state = new ImageFrame(state.CenterX, state.CenterY, state.Scale);
+                state.FitInside(bitmap, rect.Width, rect.Height);
             }
             double photoWidth = rect.Width / state.Scale;
             double photoHeight = rect.Height / state.ComputeHeight(bitmap, rect.Width, rect.Height);

@@ -803,7 +803,6 @@ namespace App
                 ArrayList aTemp = new ArrayList();
                 aTemp.Add(iIndex);
                 this.RemoveImages(aTemp);
-                // RemoveImages leaves focusIndex unchanged.
                 this.ClearSelection();
             }
         }

@@ -120,7 +120,7 @@ namespace App
 
             spacingSlider = new Slider { Maximum = 0.3, Width = 120 };
             spacingSlider.ValueChanged += delegate { board.actualAreaRatio = spacingSlider.Value; Refresh(); };
-            cornerSlider = new Slider { Maximum = 0.5, Width = 120 };
+            cornerSlider = new Slider { Maximum = 0.15, Width = 120 };
             cornerSlider.ValueChanged += delegate { board.outMarginRatio = cornerSlider.Value; Refresh(); };
             shadowBox = new CheckBox { Content = "Shadow", VerticalAlignment = VerticalAlignment.Center };
             shadowBox.Click += delegate { board.hasShadow = shadowBox.IsChecked == true; Refresh(); };
