@@ -340,12 +340,15 @@ namespace App
                   i++;
                }
 
-               string id = target.id;
-               ImageFrame state = target.state;
-               target.id = focusCell.id;
-               target.state = focusCell.state;
-               focusCell.id = id;
-               focusCell.state = state;
+               if (target.IsFlagged)
+               {
+                  string id = target.id;
+                  ImageFrame state = target.state;
+                  target.id = focusCell.id;
+                  target.state = focusCell.state;
+                  focusCell.id = id;
+                  focusCell.state = state;
+               }
             }
 
             MakeValid();

@@ -33,12 +33,18 @@ namespace App
 
         /// <summary>
         /// Discards every card, along with its pan/zoom frame, and refills the cells row-major by
-        /// cycling through imageIDs. Example: 3 photos on 2×3 gives A B C A B C. imageIDs must be non-empty while
-        /// the grid has cells, since i % imageIDs.Count would divide by zero.
+        /// cycling through imageIDs. Example: 3 photos on 2×3 gives A B C A B C. With no photos the
+        /// grid goes back to 0×0 with no cells, as RemoveImages leaves it.
         /// </summary>
         public void RebuildCells()
         {
             cells.Clear();
+
+            if (imageIDs.Count == 0)
+            {
+                Rows = 0;
+                Columns = 0;
+            }
 
             for (int i = 0; i < Rows * Columns; i++)
             {

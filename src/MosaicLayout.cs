@@ -715,8 +715,8 @@ namespace App
             double margin = ComputePadding(width, height);
 
             Tile2 cell = (Tile2)cells[focusIndex];
-            double pictureWidth = cell.Bounds.Width * width - 2.0 * margin;
-            double pictureHeight = cell.Bounds.Height * height - 2.0 * margin;
+            double pictureWidth = GetTileContentRect(cell, margin, width, height).Width;
+            double pictureHeight = GetTileContentRect(cell, margin, width, height).Height;
 
             if (LeftHandleActive || RightHandleActive)
             {
