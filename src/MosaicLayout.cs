@@ -715,8 +715,9 @@ namespace App
             double margin = ComputePadding(width, height);
 
             Tile2 cell = (Tile2)cells[focusIndex];
-            double pictureWidth = GetTileContentRect(cell, margin, width, height).Width;
-            double pictureHeight = GetTileContentRect(cell, margin, width, height).Height;
+            Rect layoutRect = GetTileContentRect(cell, margin, width, height);
+            double pictureWidth = layoutRect.Width;
+            double pictureHeight = layoutRect.Height;
 
             if (LeftHandleActive || RightHandleActive)
             {
@@ -745,8 +746,6 @@ namespace App
                else if (RightHandleActive)
                {
                   // 按鼠标到块中心距离的比例缩放
-                  Rect layoutRect = GetTileContentRect(cell, margin, width, height);
-
                   Point ptCellCenter = new Point(layoutRect.X + layoutRect.Width / 2.0, layoutRect.Y + layoutRect.Height / 2.0);
                   double distStart = RandomHelper.Distance(ptCellCenter, this.mPtStart);
                   double distCur = RandomHelper.Distance(ptCellCenter, this.mPtThis);
