@@ -21,8 +21,8 @@ namespace App
 
         public string title;
         // Spacing and corner radius, each a fraction of the shortest tile side.
-        public double actualAreaRatio;
-        public double outMarginRatio;
+        public double spacingRatio;
+        public double cornerRadiusRatio;
         public int exportWidth;
         public int exportHeight;
         public ArrayList cells;
@@ -31,7 +31,7 @@ namespace App
         public int focusIndex;
 
         public bool hasShadow;
-        public double shadowiness;
+        public double shadowBlur;
         public double shadowShiftX;
         public double shadowShiftY;
 
@@ -39,12 +39,12 @@ namespace App
         // The press, the current and the previous pointer position.
         public Point mPtStart;
         public Point mPtThis;
-        public Point mPtDownAndMove;
+        public Point mPtPrevious;
         // The move handle pans the photo and the scale handle zooms it.
-        public Point infomationPoint;
-        public BitmapImage infomationBitmap;
-        public Point handlePoint;
-        public BitmapImage handleBitmap;
+        public Point moveHandlePoint;
+        public BitmapImage moveHandleBitmap;
+        public Point scaleHandlePoint;
+        public BitmapImage scaleHandleBitmap;
         public double currentScaleFactor;
 
         protected BoardBase()
@@ -55,12 +55,12 @@ namespace App
             imageIDs = new ArrayList();
             cachedImages = new Dictionary<string, BitmapImage>();
             focusIndex = -1;
-            shadowiness = 1;
+            shadowBlur = 1;
             shadowShiftX = 1;
             shadowShiftY = 1;
             string images = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Images");
-            infomationBitmap = LoadBitmap(Path.Combine(images, "move.png"));
-            handleBitmap = LoadBitmap(Path.Combine(images, "scale.png"));
+            moveHandleBitmap = LoadBitmap(Path.Combine(images, "move.png"));
+            scaleHandleBitmap = LoadBitmap(Path.Combine(images, "scale.png"));
         }
 
         public static BitmapImage LoadBitmap(string path)
@@ -91,10 +91,10 @@ namespace App
             jsonDic.Add(TitleKey, title);
             jsonDic.Add(AppConstants.WidthKey, exportWidth);
             jsonDic.Add(AppConstants.HeightKey, exportHeight);
-            jsonDic.Add(AppConstants.SpacingKey, actualAreaRatio);
-            jsonDic.Add(AppConstants.CornerRadiusKey, outMarginRatio);
+            jsonDic.Add(AppConstants.SpacingKey, spacingRatio);
+            jsonDic.Add(AppConstants.CornerRadiusKey, cornerRadiusRatio);
             jsonDic.Add("shadow", hasShadow);
-            jsonDic.Add(AppConstants.ShadowBlurKey, shadowiness);
+            jsonDic.Add(AppConstants.ShadowBlurKey, shadowBlur);
             jsonDic.Add("shadowx", shadowShiftX);
             jsonDic.Add("shadowy", shadowShiftY);
             jsonDic.Add(AppConstants.ImageDataSourceKey, imageIDs);
@@ -122,13 +122,13 @@ namespace App
             if (jsonDic.TryGetValue(AppConstants.HeightKey, out value))
                 exportHeight = (int)(long)value;
             if (jsonDic.TryGetValue(AppConstants.SpacingKey, out value))
-                actualAreaRatio = (double)value;
+                spacingRatio = (double)value;
             if (jsonDic.TryGetValue(AppConstants.CornerRadiusKey, out value))
-                outMarginRatio = (double)value;
+                cornerRadiusRatio = (double)value;
             if (jsonDic.TryGetValue("shadow", out value))
                 hasShadow = (bool)value;
             if (jsonDic.TryGetValue(AppConstants.ShadowBlurKey, out value))
-                shadowiness = (double)value;
+                shadowBlur = (double)value;
             if (jsonDic.TryGetValue("shadowx", out value))
                 shadowShiftX = (double)value;
             if (jsonDic.TryGetValue("shadowy", out value))

@@ -22,7 +22,7 @@ namespace App
         public CurveEditor()
         {
             title = StringTable.GetStr(1477);
-            actualAreaRatio = 0.06d;
+            spacingRatio = 0.06d;
 
 
             IsDraggingStart = false;
@@ -144,14 +144,14 @@ namespace App
 
         public double HitTolerance(double width, double height)
         {
-            // For example, a minimum distance of 100 and actualAreaRatio 0.06 give 100 * 0.7
+            // For example, a minimum distance of 100 and spacingRatio 0.06 give 100 * 0.7
             // * 0.06 = 4.2.
-            return MinimumValue(width, height) * 0.7 * actualAreaRatio;
+            return MinimumValue(width, height) * 0.7 * spacingRatio;
         }
 
         public double ScaledMinimum(double width, double height)
         {
-            return MinimumValue(width, height) * outMarginRatio;
+            return MinimumValue(width, height) * cornerRadiusRatio;
         }
 
         public int HitTestItem(Point ptMouse, double width, double height)
@@ -188,13 +188,13 @@ namespace App
             // puts them on the left.
             if (ptPos.X < (width-160))
             {
-                infomationPoint = new Point(ptPos.X + 80, ptPos.Y - infomationBitmap.Height / 2.0);
-                handlePoint = new Point(ptPos.X + 120, ptPos.Y  - handleBitmap.Height / 2.0);
+                moveHandlePoint = new Point(ptPos.X + 80, ptPos.Y - moveHandleBitmap.Height / 2.0);
+                scaleHandlePoint = new Point(ptPos.X + 120, ptPos.Y  - scaleHandleBitmap.Height / 2.0);
             }
             else
             {
-                infomationPoint = new Point(ptPos.X - 80, ptPos.Y - infomationBitmap.Height / 2.0);
-                handlePoint = new Point(ptPos.X - 120, ptPos.Y  - handleBitmap.Height / 2.0);
+                moveHandlePoint = new Point(ptPos.X - 80, ptPos.Y - moveHandleBitmap.Height / 2.0);
+                scaleHandlePoint = new Point(ptPos.X - 120, ptPos.Y  - scaleHandleBitmap.Height / 2.0);
             }
         }
 
@@ -363,9 +363,9 @@ namespace App
             {
                 DropShadowEffect effShadowEffect = new DropShadowEffect();
                 // Shadow sizes scale with the render width against a 2400 px base, so the shadow
-                // keeps its share of the page on screen and in export. At width 1200, shadowiness
+                // keeps its share of the page on screen and in export. At width 1200, shadowBlur
                 // 1 gives a blur of 15.
-                effShadowEffect.BlurRadius = shadowiness * 30 * (width / 2400);
+                effShadowEffect.BlurRadius = shadowBlur * 30 * (width / 2400);
                 effShadowEffect.Opacity = 0.7;
                 double dShadowXOffset = (shadowShiftX) * (width / 2400) * 30;
                 double dShadowYOffset = (shadowShiftY) * (width / 2400) * 30;
@@ -452,7 +452,7 @@ namespace App
                 }
                 if (!DragState || IsDraggingStart)
                 {
-                    Point ptMoveIconPos = infomationPoint;
+                    Point ptMoveIconPos = moveHandlePoint;
                     if (DragState && IsDraggingStart)
                     {
                         ptMoveIconPos.X = ptMoveIconPos.X + (mPtThis.X - mPtStart.X);
@@ -461,13 +461,13 @@ namespace App
                     DrawingVisual magicVisual1 = new DrawingVisual();
                     using (DrawingContext drawingContext1 = magicVisual1.RenderOpen())
                     {
-                        drawingContext1.DrawImage(infomationBitmap, new Rect(ptMoveIconPos.X, ptMoveIconPos.Y, infomationBitmap.Width, infomationBitmap.Height));
+                        drawingContext1.DrawImage(moveHandleBitmap, new Rect(ptMoveIconPos.X, ptMoveIconPos.Y, moveHandleBitmap.Width, moveHandleBitmap.Height));
                     }
                     channel.Children.Add(magicVisual1);
                 }
                 if (!DragState || IsDraggingEnd)
                 {
-                    Point ptScaleIconPos = handlePoint;
+                    Point ptScaleIconPos = scaleHandlePoint;
                     if (DragState && IsDraggingEnd)
                     {
                         ptScaleIconPos.X = ptScaleIconPos.X + (mPtThis.X - mPtStart.X);
@@ -476,7 +476,7 @@ namespace App
                     DrawingVisual magicVisual2 = new DrawingVisual();
                     using (DrawingContext drawingContext2 = magicVisual2.RenderOpen())
                     {
-                        drawingContext2.DrawImage(handleBitmap, new Rect(ptScaleIconPos.X, ptScaleIconPos.Y, handleBitmap.Width, handleBitmap.Height));
+                        drawingContext2.DrawImage(scaleHandleBitmap, new Rect(ptScaleIconPos.X, ptScaleIconPos.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height));
                     }
                     channel.Children.Add(magicVisual2);
                 }
@@ -572,7 +572,7 @@ namespace App
         public override void OnMouseDown(RenderHost gridTotalPalette, Point ptMouse, double width, double height)
         {
             mPtStart = ptMouse;
-            mPtDownAndMove = ptMouse;
+            mPtPrevious = ptMouse;
             mPtThis = ptMouse;
 
             IsDraggingStart = false;
@@ -583,13 +583,13 @@ namespace App
             // are only live while a tile is selected.
             if (focusIndex >= 0)
             {
-                if (new Rect(infomationPoint.X, infomationPoint.Y, infomationBitmap.Width, infomationBitmap.Height).Contains(mPtStart))
+                if (new Rect(moveHandlePoint.X, moveHandlePoint.Y, moveHandleBitmap.Width, moveHandleBitmap.Height).Contains(mPtStart))
                 {
                     IsDraggingStart = true;
                     IsDraggingEnd = false;
                     gridTotalPalette.Cursor = System.Windows.Input.Cursors.Hand;
                 }
-                else if (new Rect(handlePoint.X, handlePoint.Y, handleBitmap.Width, handleBitmap.Height).Contains(mPtStart))
+                else if (new Rect(scaleHandlePoint.X, scaleHandlePoint.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height).Contains(mPtStart))
                 {
                     IsDraggingStart = false;
                     IsDraggingEnd = true;
@@ -623,7 +623,7 @@ namespace App
         public override void OnMouseMove(RenderHost gridTotalPalette, Point ptMouse, double width, double height)
         {
             DragState = true;
-            mPtDownAndMove = mPtThis;
+            mPtPrevious = mPtThis;
             mPtThis = ptMouse;
             if (focusIndex >= 0)
             {
@@ -635,8 +635,8 @@ namespace App
                 {
                     // Pan uses the step since the previous OnMouseMove call, not since the press, so each
                     // call moves the frame only by the latest increment.
-                    double dMoveX = mPtThis.X - mPtDownAndMove.X;
-                    double dMoveY = mPtThis.Y - mPtDownAndMove.Y;
+                    double dMoveX = mPtThis.X - mPtPrevious.X;
+                    double dMoveY = mPtThis.Y - mPtPrevious.Y;
                     ImageFrame frame = item.state;
                     BitmapImage image = cachedImages[item.id];
                     // A tile that has never been framed gets a fitted frame here. The kept scale
@@ -686,7 +686,7 @@ namespace App
         public override void OnMouseUp(RenderHost gridTotalPalette, Point ptMouse, double width, double height)
         {
             DragState = false;
-            mPtDownAndMove = mPtThis;
+            mPtPrevious = mPtThis;
             mPtThis = ptMouse;
             if (focusIndex >= 0)
             {

@@ -21,7 +21,7 @@ namespace App
       {
          title = StringTable.GetStr(2311);
 
-         actualAreaRatio = 0.06;
+         spacingRatio = 0.06;
          FixedGridEnabled = true;
       }
 

@@ -15,8 +15,8 @@ namespace App
         public int Columns;//正六边形X方向个数
         public int Rows;//正六边形Y方向个数
         /// <summary>
-        /// Set in OnMouseDown when the press lands on the Del handle; OnMouseMove then pans the
-        /// image. DraggingEnd does the same for the Replace handle and scales the image. At most
+        /// Set in OnMouseDown when the press lands on the move handle; OnMouseMove then pans the
+        /// image. DraggingEnd does the same for the scale handle and scales the image. At most
         /// one is true, and OnMouseUp clears both.
         /// </summary>
         public bool DraggingStart;//检测是否移动了布局
@@ -27,8 +27,8 @@ namespace App
 
             // These are fractions of the edge length. An edge of 200 gives an inset of 12 and a
             // spacing of 24.
-            actualAreaRatio = 0.06;
-            outMarginRatio = 0.12;
+            spacingRatio = 0.06;
+            cornerRadiusRatio = 0.12;
 
             Columns = 0;
             Rows = 0;
@@ -71,12 +71,12 @@ namespace App
         }
         public double ComputeInset(double fWidth,double fHeight)
         {
-            return ComputeCellSize(fWidth,fHeight) * actualAreaRatio;
+            return ComputeCellSize(fWidth,fHeight) * spacingRatio;
         }
 
         public double ComputeSpacing(double fWidth ,double fHeight)
         {
-            return ComputeCellSize(fWidth,fHeight) * outMarginRatio;
+            return ComputeCellSize(fWidth,fHeight) * cornerRadiusRatio;
         }
 
         /// <summary>
@@ -389,13 +389,13 @@ namespace App
             // centre is within 160 px of the right edge. They are centred vertically on it.
             if(pCenter.X < fWidth - 80*2)
             {
-                this.infomationPoint = new Point (pCenter.X + 80 ,pCenter.Y - infomationBitmap.Height /2 );
-                this.handlePoint = new Point (pCenter.X + 80 +40  ,pCenter.Y - handleBitmap.Height /2 );
+                this.moveHandlePoint = new Point (pCenter.X + 80 ,pCenter.Y - moveHandleBitmap.Height /2 );
+                this.scaleHandlePoint = new Point (pCenter.X + 80 +40  ,pCenter.Y - scaleHandleBitmap.Height /2 );
             }
             else
             {
-                this.infomationPoint = new Point (pCenter.X - 80,pCenter.Y - infomationBitmap.Height /2);
-                this.handlePoint = new Point (pCenter.X - 80 -40,pCenter.Y - handleBitmap.Height /2);
+                this.moveHandlePoint = new Point (pCenter.X - 80,pCenter.Y - moveHandleBitmap.Height /2);
+                this.scaleHandlePoint = new Point (pCenter.X - 80 -40,pCenter.Y - scaleHandleBitmap.Height /2);
             }
         }        
         public override Dictionary<object , object > SaveState(Dictionary<object , object> dKeyValues)
@@ -552,7 +552,7 @@ namespace App
                 // Shadow values are in units of 30 px at width 2400 and scale with the canvas.
                 // Example: offsets 1, 1 at width 1200 give 15, 15, so the depth is about 21.2 and
                 // the direction 45°.
-                dse.BlurRadius = (this.shadowiness * 30) * (actualWidth / 2400);
+                dse.BlurRadius = (this.shadowBlur * 30) * (actualWidth / 2400);
                 dse.Opacity = 0.7;
                 double tempX = this.shadowShiftX *(actualWidth /2400) * 30;
                 double tempY = this.shadowShiftY *(actualWidth /2400) * 30;
@@ -701,15 +701,15 @@ namespace App
                     
 
                 }
-                // The Del handle is hidden during a snap layout except while it is the one being
-                // dragged, when it follows the pointer. The Replace handle below works the same
+                // The move handle is hidden during a snap layout except while it is the one being
+                // dragged, when it follows the pointer. The scale handle below works the same
                 // way with DraggingEnd.
                 if(!DragState || this.DraggingStart)
                 {
                     DrawingVisual dvTemp = new DrawingVisual();
                     // Point is a struct, so adding the drag offset moves this copy and leaves the
                     // stored handle position unchanged.
-                    Point pOverLayTemp = this.infomationPoint;
+                    Point pOverLayTemp = this.moveHandlePoint;
                     if(DragState && this.DraggingStart)
                     {
                         pOverLayTemp.X += (mPtThis.X - mPtStart.X);
@@ -719,14 +719,14 @@ namespace App
                     using(DrawingContext dc =   dvTemp.RenderOpen())
                     {
        
-                        dc.DrawImage(infomationBitmap ,new Rect(pOverLayTemp.X, pOverLayTemp.Y , infomationBitmap.Width ,infomationBitmap.Height));
+                        dc.DrawImage(moveHandleBitmap ,new Rect(pOverLayTemp.X, pOverLayTemp.Y , moveHandleBitmap.Width ,moveHandleBitmap.Height));
 
                     }
                     container.Children.Add(dvTemp);
                 }
                 if(!DragState || DraggingEnd) 
                 {
-                    Point pOverLayTemp = this.handlePoint;
+                    Point pOverLayTemp = this.scaleHandlePoint;
                     if(DragState && this.DraggingEnd)
                     {
                         pOverLayTemp.X += (mPtThis.X - mPtStart.X);
@@ -737,7 +737,7 @@ namespace App
                     {
 
 
-                        dc.DrawImage(handleBitmap ,new Rect(pOverLayTemp.X, pOverLayTemp.Y , handleBitmap.Width ,handleBitmap.Height));
+                        dc.DrawImage(scaleHandleBitmap ,new Rect(pOverLayTemp.X, pOverLayTemp.Y , scaleHandleBitmap.Width ,scaleHandleBitmap.Height));
 
                     }
                     container.Children.Add(dvTemp);
@@ -889,18 +889,18 @@ namespace App
         {
             DraggingStart = false;
             DraggingEnd = false;
-            // All three points start at the press point. mPtDownAndMove is the previous pointer position
+            // All three points start at the press point. mPtPrevious is the previous pointer position
             // and mPtStart the press.
             this.mPtStart = pPoint;
             this.mPtThis = pPoint;
-            this.mPtDownAndMove = pPoint;
+            this.mPtPrevious = pPoint;
 
             if(focusIndex >= 0)
             {
 
                 // Hit tests use handle positions from the last UpdateHandlePositions. The Del
                 // handle is checked first and wins where the two overlap.
-                Rect rectTemp = new Rect(this.infomationPoint.X , this.infomationPoint.Y , this.infomationBitmap.Width , this.infomationBitmap.Height);
+                Rect rectTemp = new Rect(this.moveHandlePoint.X , this.moveHandlePoint.Y , this.moveHandleBitmap.Width , this.moveHandleBitmap.Height);
                 if(rectTemp.Contains(this.mPtStart))
                 {
                     DraggingStart = true;
@@ -910,7 +910,7 @@ namespace App
                 }
                 else
                 {
-                    rectTemp = new Rect(this.handlePoint.X , this.handlePoint.Y , this.handleBitmap.Width , this.handleBitmap.Height);
+                    rectTemp = new Rect(this.scaleHandlePoint.X , this.scaleHandlePoint.Y , this.scaleHandleBitmap.Width , this.scaleHandleBitmap.Height);
                     if(rectTemp.Contains(this.mPtStart))
                     {
                         DraggingStart = false;
@@ -955,7 +955,7 @@ namespace App
             // Any move shows the snap layout, and OnMouseUp hides it again.
             this.DragState = true;
 
-            this.mPtDownAndMove = mPtThis;
+            this.mPtPrevious = mPtThis;
             this.mPtThis = pPoint;
             if(focusIndex >= 0)
             {
@@ -972,8 +972,8 @@ namespace App
                 {
 
                     //图片中距离
-                    double fDistX = this.mPtThis.X - this.mPtDownAndMove.X;
-                    double fDistY = this.mPtThis.Y - this.mPtDownAndMove.Y;
+                    double fDistX = this.mPtThis.X - this.mPtPrevious.X;
+                    double fDistY = this.mPtThis.Y - this.mPtPrevious.Y;
 
                     ImageFrame  filter = eHexTemp.state;
                     // The path must be a key of cachedImages, or the indexer throws
@@ -1026,7 +1026,7 @@ namespace App
         public override void OnMouseUp(RenderHost cCanvas , Point pPoint ,double fWidth , double fHeight)
         {
             this.DragState = false;
-            this.mPtDownAndMove = mPtThis;
+            this.mPtPrevious = mPtThis;
             this.mPtThis = pPoint;
             if(this.focusIndex >= 0)
             {

@@ -119,9 +119,9 @@ namespace App
             AddPageSize(page, AppConstants.MediumSize, AppConstants.MediumSize);
 
             spacingSlider = new Slider { Maximum = 0.3, Width = 120 };
-            spacingSlider.ValueChanged += delegate { board.actualAreaRatio = spacingSlider.Value; Refresh(); };
+            spacingSlider.ValueChanged += delegate { board.spacingRatio = spacingSlider.Value; Refresh(); };
             cornerSlider = new Slider { Maximum = 0.15, Width = 120 };
-            cornerSlider.ValueChanged += delegate { board.outMarginRatio = cornerSlider.Value; Refresh(); };
+            cornerSlider.ValueChanged += delegate { board.cornerRadiusRatio = cornerSlider.Value; Refresh(); };
             shadowBox = new CheckBox { Content = "Shadow", VerticalAlignment = VerticalAlignment.Center };
             shadowBox.Click += delegate { board.hasShadow = shadowBox.IsChecked == true; Refresh(); };
             StackPanel style = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(4) };
@@ -223,8 +223,8 @@ namespace App
         private void ShowBoard()
         {
             Title = board.title;
-            spacingSlider.Value = board.actualAreaRatio;
-            cornerSlider.Value = board.outMarginRatio;
+            spacingSlider.Value = board.spacingRatio;
+            cornerSlider.Value = board.cornerRadiusRatio;
             shadowBox.IsChecked = board.hasShadow;
             GridMosaicLayout centerFrame = board as GridMosaicLayout;
             fixedGridItem.IsEnabled = centerFrame != null;

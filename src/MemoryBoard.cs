@@ -23,7 +23,7 @@ namespace App
             : base()
         {
             title = StringTable.GetStr(1722);
-            actualAreaRatio = 0.06;
+            spacingRatio = 0.06;
             Rows = 0;
             Columns = 0;
 
@@ -63,11 +63,11 @@ namespace App
             double cellWidth = width / Columns;
             double cellHeight = height / Rows;
 
-            // The spacing is fraction actualAreaRatio of the smaller provisional cell side, then the cells
+            // The spacing is fraction spacingRatio of the smaller provisional cell side, then the cells
             // shrink so Columns+1 gaps fit. Example: 1000×600 with 4 columns and 3 rows gives
             // 250×200, spacing 12, cells 235×184. Render, PositionHandles and OnMouseMove
             // repeat this formula, and all copies must match so that hits land on the drawn cells.
-            double spacing = (cellWidth < cellHeight) ? cellWidth * actualAreaRatio : cellHeight * actualAreaRatio;
+            double spacing = (cellWidth < cellHeight) ? cellWidth * spacingRatio : cellHeight * spacingRatio;
 
             cellWidth = (width - (Columns + 1) * spacing) / Columns;
             cellHeight = (height - (Rows + 1) * spacing) / Rows;
@@ -109,7 +109,7 @@ namespace App
         }
 
         /// <summary>
-        /// Places handle infomationBitmap (at infomationPoint) and handle handleBitmap (at handlePoint) 40 and 80 units beyond the selected
+        /// Places the move handle (at moveHandlePoint) and the scale handle (at scaleHandlePoint) 40 and 80 units beyond the selected
         /// cell's edge. They go on the side facing the board centre, so that they stay on the
         /// board.
         /// </summary>
@@ -123,7 +123,7 @@ namespace App
             double cellWidth = width / Columns;
             double cellHeight = height / Rows;
 
-            double spacing = (cellWidth < cellHeight) ? cellWidth * actualAreaRatio : cellHeight * actualAreaRatio;
+            double spacing = (cellWidth < cellHeight) ? cellWidth * spacingRatio : cellHeight * spacingRatio;
 
             cellWidth = (width - (Columns + 1) * spacing) / Columns;
             cellHeight = (height - (Rows + 1) * spacing) / Rows;
@@ -137,13 +137,13 @@ namespace App
 
             if (centerPoint.X < width / 2.0)
             {
-                infomationPoint = new Point(centerPoint.X + cellWidth / 2.0 + 40.0, centerPoint.Y - infomationBitmap.Height / 2.0);
-                handlePoint = new Point(centerPoint.X + cellWidth / 2.0 + 80.0, centerPoint.Y - handleBitmap.Height / 2.0);
+                moveHandlePoint = new Point(centerPoint.X + cellWidth / 2.0 + 40.0, centerPoint.Y - moveHandleBitmap.Height / 2.0);
+                scaleHandlePoint = new Point(centerPoint.X + cellWidth / 2.0 + 80.0, centerPoint.Y - scaleHandleBitmap.Height / 2.0);
             }
             else
             {
-                infomationPoint = new Point(centerPoint.X - cellWidth / 2.0 - 40.0, centerPoint.Y - infomationBitmap.Height / 2.0);
-                handlePoint = new Point(centerPoint.X - cellWidth / 2.0 - 80.0, centerPoint.Y - handleBitmap.Height / 2.0);
+                moveHandlePoint = new Point(centerPoint.X - cellWidth / 2.0 - 40.0, centerPoint.Y - moveHandleBitmap.Height / 2.0);
+                scaleHandlePoint = new Point(centerPoint.X - cellWidth / 2.0 - 80.0, centerPoint.Y - scaleHandleBitmap.Height / 2.0);
             }
         }
 
@@ -358,7 +358,7 @@ namespace App
                     // direction: 57.2957… is 180/π, so the angle comes out in degrees. Example:
                     // width 1200, shadowShiftX = shadowShiftY = 1 gives offsets 15 and 15, direction 45° and depth ≈
                     // 21.2.
-                    dropShadowEffect.BlurRadius = shadowiness * 30.0 * (width / 2400.0);
+                    dropShadowEffect.BlurRadius = shadowBlur * 30.0 * (width / 2400.0);
                     dropShadowEffect.Opacity = 0.7;
                     double offsetX = shadowShiftX * (width / 2400.0) * 30.0;
                     double offsetY = shadowShiftY * (width / 2400.0) * 30.0;
@@ -379,8 +379,8 @@ namespace App
 
                 double cellWidth = width / Columns;
                 double cellHeight = height / Rows;
-                double radius = (cellWidth < cellHeight) ? (cellWidth * outMarginRatio) : (cellHeight * outMarginRatio);
-                double spacing = (cellWidth < cellHeight) ? (cellWidth * actualAreaRatio) : (cellHeight * actualAreaRatio);
+                double radius = (cellWidth < cellHeight) ? (cellWidth * cornerRadiusRatio) : (cellHeight * cornerRadiusRatio);
+                double spacing = (cellWidth < cellHeight) ? (cellWidth * spacingRatio) : (cellHeight * spacingRatio);
                 cellWidth = (width - (Columns + 1) * spacing) / Columns;
                 cellHeight = (height - (Rows + 1) * spacing) / Rows;
                 double opacity = 1.0;
@@ -444,7 +444,7 @@ namespace App
 
                     if (!DragState || IsOverLeftHandle)
                     {
-                        Point leftHandle = infomationPoint;
+                        Point leftHandle = moveHandlePoint;
 
                         if (DragState && IsOverLeftHandle)
                         {
@@ -455,7 +455,7 @@ namespace App
                         DrawingVisual leftVisual = new DrawingVisual();
                         using (DrawingContext drawingContext2 = leftVisual.RenderOpen())
                         {
-                            drawingContext2.DrawImage(infomationBitmap, new Rect(leftHandle.X, leftHandle.Y, infomationBitmap.Width, infomationBitmap.Height));
+                            drawingContext2.DrawImage(moveHandleBitmap, new Rect(leftHandle.X, leftHandle.Y, moveHandleBitmap.Width, moveHandleBitmap.Height));
                         }
 
                         container.Children.Add(leftVisual);
@@ -463,7 +463,7 @@ namespace App
 
                     if (!DragState || IsOverRightHandle)
                     {
-                        Point rightHandle = handlePoint;
+                        Point rightHandle = scaleHandlePoint;
 
                         if (DragState && IsOverRightHandle)
                         {
@@ -474,7 +474,7 @@ namespace App
                         DrawingVisual rightVisual = new DrawingVisual();
                         using (DrawingContext drawingContext3 = rightVisual.RenderOpen())
                         {
-                            drawingContext3.DrawImage(handleBitmap, new Rect(rightHandle.X, rightHandle.Y, handleBitmap.Width, handleBitmap.Height));
+                            drawingContext3.DrawImage(scaleHandleBitmap, new Rect(rightHandle.X, rightHandle.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height));
                         }
 
                         container.Children.Add(rightVisual);
@@ -669,14 +669,14 @@ namespace App
         public override void OnMouseDown(RenderHost host, Point position, double width, double height)
         {
             mPtStart = position;
-            mPtDownAndMove = position;
+            mPtPrevious = position;
             mPtThis = position;
             IsOverLeftHandle = false;
             IsOverRightHandle = false;
             if (focusIndex >= 0)
             {
-                Point leftHandle = infomationPoint;
-                Rect rect = new Rect(leftHandle.X, leftHandle.Y, infomationBitmap.Width, infomationBitmap.Height);
+                Point leftHandle = moveHandlePoint;
+                Rect rect = new Rect(leftHandle.X, leftHandle.Y, moveHandleBitmap.Width, moveHandleBitmap.Height);
                 if (rect.Contains(mPtStart))
                 {
                     IsOverLeftHandle = true;
@@ -685,8 +685,8 @@ namespace App
                 }
                 else
                 {
-                    Point rightHandle = handlePoint;
-                    Rect rect2 = new Rect(rightHandle.X, rightHandle.Y, handleBitmap.Width, handleBitmap.Height);
+                    Point rightHandle = scaleHandlePoint;
+                    Rect rect2 = new Rect(rightHandle.X, rightHandle.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height);
                     if (rect2.Contains(mPtStart))
                     {
                         IsOverLeftHandle = false;
@@ -720,20 +720,20 @@ namespace App
         public override void OnMouseMove(RenderHost host, Point position, double width, double height)
         {
             DragState = true;
-            mPtDownAndMove = mPtThis;
+            mPtPrevious = mPtThis;
             mPtThis = position;
             if (focusIndex >= 0)
             {
                 double cellWidth = width / Columns;
                 double cellHeight = height / Rows;
-                double spacing = (cellWidth < cellHeight) ? (cellWidth * actualAreaRatio) : (cellHeight * actualAreaRatio);
+                double spacing = (cellWidth < cellHeight) ? (cellWidth * spacingRatio) : (cellHeight * spacingRatio);
                 cellWidth = (width - (Columns + 1) * spacing) / Columns;
                 cellHeight = (height - (Rows + 1) * spacing) / Rows;
                 if (IsOverLeftHandle || IsOverRightHandle)
                 {
-                    // Panning uses the step since the last move (mPtThis − mPtDownAndMove), not the total drag.
-                    double deltaX = mPtThis.X - mPtDownAndMove.X;
-                    double deltaY = mPtThis.Y - mPtDownAndMove.Y;
+                    // Panning uses the step since the last move (mPtThis − mPtPrevious), not the total drag.
+                    double deltaX = mPtThis.X - mPtPrevious.X;
+                    double deltaY = mPtThis.Y - mPtPrevious.Y;
                     ImageFrame frame = ((TileBase)cells[focusIndex]).state;
                     BitmapImage bitmapImage;
                     bitmapImage = cachedImages[((TileBase)cells[focusIndex]).id];
@@ -788,7 +788,7 @@ namespace App
         public override void OnMouseUp(RenderHost host, Point position, double width, double height)
         {
             DragState = false;
-            mPtDownAndMove = mPtThis;
+            mPtPrevious = mPtThis;
             mPtThis = position;
             if (focusIndex >= 0)
             {

@@ -19,9 +19,9 @@ namespace App
       {
          title = StringTable.GetStr(2287);
 
-         // actualAreaRatio sets the gap size: padding is 0.7 × 0.06 = 4.2% of the shortest tile
+         // spacingRatio sets the gap size: padding is 0.7 × 0.06 = 4.2% of the shortest tile
          // side.
-         actualAreaRatio = 0.06;
+         spacingRatio = 0.06;
          LeftHandleActive = false;  // 是否拖动信息框移动图片
          RightHandleActive = false; // 是否拖动手柄缩放图片
       }
@@ -119,14 +119,14 @@ namespace App
 
       public double ComputePadding(double width, double height)
       {
-         // Example: a shortest side of 250 with actualAreaRatio 0.06 gives 250 × 0.7 × 0.06 = 10.5
+         // Example: a shortest side of 250 with spacingRatio 0.06 gives 250 × 0.7 × 0.06 = 10.5
          // px per side.
-         return ComputeMinimumTileSize(width, height) * 0.7 * actualAreaRatio;
+         return ComputeMinimumTileSize(width, height) * 0.7 * spacingRatio;
       }
 
       public double ComputeCornerRadius(double width, double height)
       {
-         return ComputeMinimumTileSize(width, height) * outMarginRatio;
+         return ComputeMinimumTileSize(width, height) * cornerRadiusRatio;
       }
 
       /// <summary>
@@ -186,8 +186,8 @@ namespace App
       /// <param name="height">画布的高度</param>
       public void PositionHandles(double width, double height)
       {
-         // infomationBitmap and handleBitmap must be loaded. The info box sits 80 px and the
-         // handle 120 px right of the tile centre, both vertically centred. If the centre is
+         // moveHandleBitmap and scaleHandleBitmap must be loaded. The move handle sits 80 px and the
+         // scale handle 120 px right of the tile centre, both vertically centred. If the centre is
          // within 160 px of the right edge, both mirror to the left. OnMouseDown hit-tests these
          // positions, so call this again whenever focus or canvas size changes.
          if (focusIndex < 0)
@@ -200,13 +200,13 @@ namespace App
 
          if (ptFocusCenter.X < (width - 160))
          {
-            infomationPoint = new Point(ptFocusCenter.X + 80, ptFocusCenter.Y - infomationBitmap.Height / 2.0);
-            handlePoint = new Point(ptFocusCenter.X + 120, ptFocusCenter.Y - handleBitmap.Height / 2.0);
+            moveHandlePoint = new Point(ptFocusCenter.X + 80, ptFocusCenter.Y - moveHandleBitmap.Height / 2.0);
+            scaleHandlePoint = new Point(ptFocusCenter.X + 120, ptFocusCenter.Y - scaleHandleBitmap.Height / 2.0);
          }
          else
          {
-            infomationPoint = new Point(ptFocusCenter.X - 80, ptFocusCenter.Y - infomationBitmap.Height / 2.0);
-            handlePoint = new Point(ptFocusCenter.X - 120, ptFocusCenter.Y - handleBitmap.Height / 2.0);
+            moveHandlePoint = new Point(ptFocusCenter.X - 80, ptFocusCenter.Y - moveHandleBitmap.Height / 2.0);
+            scaleHandlePoint = new Point(ptFocusCenter.X - 120, ptFocusCenter.Y - scaleHandleBitmap.Height / 2.0);
          }
       }
 
@@ -415,9 +415,9 @@ namespace App
             System.Windows.Media.Effects.DropShadowEffect shadowEffect = new System.Windows.Media.Effects.DropShadowEffect();
 
             // Shadow sizes scale with width / 2400 so preview and export look alike; at width 1200
-            // with shadowiness 1 the blur radius is 15. Direction is the offset angle in degrees
+            // with shadowBlur 1 the blur radius is 15. Direction is the offset angle in degrees
             // and depth is its length: shift (1,1) at width 2400 gives depth ≈ 42.4 at 45°.
-            shadowEffect.BlurRadius = this.shadowiness * 30.0 * (width / 2400);
+            shadowEffect.BlurRadius = this.shadowBlur * 30.0 * (width / 2400);
             shadowEffect.Opacity = 0.7;
 
             double shadeX = shadowShiftX * (width / 2400) * 30;
@@ -438,7 +438,7 @@ namespace App
 
          // 添加图
          double margin = ComputePadding(width, height);
-         double outMargin = ComputeCornerRadius(width, height);
+         double cornerRadius = ComputeCornerRadius(width, height);
 
          double opacity = 1.0;
          // 拖动手柄时先在原处画选中的图，其他图变淡
@@ -468,7 +468,7 @@ namespace App
             Rect layoutRect = GetTileContentRect(cellRight, margin, width, height);
             if (focusIndex != index || !(LeftHandleActive || RightHandleActive) || isSnapshot)
             {
-               DrawImage(layoutAndPicture, cellRight.id, isSnapshot, false, layoutRect, cellRight.state, opacity, outMargin);
+               DrawImage(layoutAndPicture, cellRight.id, isSnapshot, false, layoutRect, cellRight.state, opacity, cornerRadius);
             }
 
             if (!isSnapshot)
@@ -483,8 +483,8 @@ namespace App
                   {
                      // A white 2.5 px frame sits under a blue 1.5 px one, so the frame shows on
                      // both dark and light photos.
-                     dc.DrawRoundedRectangle(null, new Pen(new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 255, 255, 255)), 2.5), layoutRect, outMargin, outMargin);
-                     dc.DrawRoundedRectangle(null, new Pen(new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 0, 0, 255)), 1.5), layoutRect, outMargin, outMargin);
+                     dc.DrawRoundedRectangle(null, new Pen(new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 255, 255, 255)), 2.5), layoutRect, cornerRadius, cornerRadius);
+                     dc.DrawRoundedRectangle(null, new Pen(new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 0, 0, 255)), 1.5), layoutRect, cornerRadius, cornerRadius);
                   }
                   layoutAndPicture.Children.Add(dv);
                }
@@ -492,7 +492,7 @@ namespace App
 
             index++;
          }
-         // The ghost, info box and handle go on parent, not layoutAndPicture, so the drop shadow
+         // The ghost, move handle and scale handle go on parent, not layoutAndPicture, so the drop shadow
          // does not apply to them.
          parent.Children.Add(layoutAndPicture);
 
@@ -503,7 +503,7 @@ namespace App
                Tile2 fSpace = (Tile2)cells[focusIndex];
 
                // During a tile drag the ghost moves by the total mouse movement since the press.
-               // Returning here hides the info box and handle for the drag.
+               // Returning here hides both handles for the drag.
                if (DragState && !LeftHandleActive && !RightHandleActive)
                {
                   // 拖动图片时画跟随鼠标的半透明图
@@ -518,18 +518,18 @@ namespace App
                if (!DragState || LeftHandleActive)
                {
                   // 画信息框
-                  Point infoPoint = infomationPoint;
+                  Point movePoint = moveHandlePoint;
                   if (DragState && LeftHandleActive)
                   {
                      // 拖动时信息框跟随鼠标一起动
-                     infoPoint.X += mPtThis.X - mPtStart.X;
-                     infoPoint.Y += mPtThis.Y - mPtStart.Y;
+                     movePoint.X += mPtThis.X - mPtStart.X;
+                     movePoint.Y += mPtThis.Y - mPtStart.Y;
                   }
 
                   DrawingVisual dv = new DrawingVisual();
                   using (DrawingContext dc = dv.RenderOpen())
                   {
-                     dc.DrawImage(infomationBitmap, new Rect(infoPoint.X, infoPoint.Y, infomationBitmap.Width, infomationBitmap.Height));
+                     dc.DrawImage(moveHandleBitmap, new Rect(movePoint.X, movePoint.Y, moveHandleBitmap.Width, moveHandleBitmap.Height));
                   }
                   parent.Children.Add(dv);
                }
@@ -537,17 +537,17 @@ namespace App
                if (!DragState || RightHandleActive)
                {
                   // 画拖动手柄
-                  Point handlePoint1 = handlePoint;
+                  Point scalePoint = scaleHandlePoint;
                   if (DragState && RightHandleActive)
                   {
-                     handlePoint1.X += mPtThis.X - mPtStart.X;
-                     handlePoint1.Y += mPtThis.Y - mPtStart.Y;
+                     scalePoint.X += mPtThis.X - mPtStart.X;
+                     scalePoint.Y += mPtThis.Y - mPtStart.Y;
                   }
 
                   DrawingVisual dv = new DrawingVisual();
                   using (DrawingContext dc = dv.RenderOpen())
                   {
-                     dc.DrawImage(handleBitmap, new Rect(handlePoint1.X, handlePoint1.Y, handleBitmap.Width, handleBitmap.Height));
+                     dc.DrawImage(scaleHandleBitmap, new Rect(scalePoint.X, scalePoint.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height));
                   }
                   parent.Children.Add(dv);
                }
@@ -651,7 +651,7 @@ namespace App
          // Handle情况
          mPtStart = pt;
          mPtThis = pt;
-         mPtDownAndMove = pt;
+         mPtPrevious = pt;
          LeftHandleActive = false;
          RightHandleActive = false;
 
@@ -659,13 +659,13 @@ namespace App
          // a handle lying over another tile keeps the focus.
          if (focusIndex >= 0)
          {
-            if (new Rect(infomationPoint.X, infomationPoint.Y, infomationBitmap.Width, infomationBitmap.Height).Contains(mPtStart))
+            if (new Rect(moveHandlePoint.X, moveHandlePoint.Y, moveHandleBitmap.Width, moveHandleBitmap.Height).Contains(mPtStart))
             {
                LeftHandleActive = true;
                RightHandleActive = false;
                host.Cursor = System.Windows.Input.Cursors.Hand;
             }
-            else if (new Rect(handlePoint.X, handlePoint.Y, handleBitmap.Width, handleBitmap.Height).Contains(mPtStart))
+            else if (new Rect(scaleHandlePoint.X, scaleHandlePoint.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height).Contains(mPtStart))
             {
                LeftHandleActive = false;
                RightHandleActive = true;
@@ -705,9 +705,9 @@ namespace App
       {
          // 拖动时记录上一个点与当前点
          DragState = true;
-         // mPtDownAndMove becomes the previous point, so panning moves by each event's step, while
+         // mPtPrevious becomes the previous point, so panning moves by each event's step, while
          // zoom is measured from the press point.
-         mPtDownAndMove = mPtThis;
+         mPtPrevious = mPtThis;
          mPtThis = pt;
 
          if (focusIndex >= 0)
@@ -721,8 +721,8 @@ namespace App
 
             if (LeftHandleActive || RightHandleActive)
             {
-               double outerOffsetX = this.mPtThis.X - this.mPtDownAndMove.X;
-               double outerOffsetY = this.mPtThis.Y - this.mPtDownAndMove.Y;
+               double outerOffsetX = this.mPtThis.X - this.mPtPrevious.X;
+               double outerOffsetY = this.mPtThis.Y - this.mPtPrevious.Y;
 
                System.Windows.Media.Imaging.BitmapImage img = cachedImages[cell.id];
 
@@ -771,7 +771,7 @@ namespace App
       public override void OnMouseUp(RenderHost host, Point pt, double width, double height)
       {
          DragState = false;
-         mPtDownAndMove = mPtThis;
+         mPtPrevious = mPtThis;
          mPtThis = pt;
 
          if (focusIndex >= 0)
