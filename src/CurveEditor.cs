@@ -14,8 +14,8 @@ namespace App
 {
     class CurveEditor : BoardBase
     {
-        public bool IsDraggingStart;
-        public bool IsDraggingEnd;
+        public bool MoveHandleActive;
+        public bool ScaleHandleActive;
 
         #region Construct
 
@@ -25,8 +25,8 @@ namespace App
             spacingRatio = 0.06d;
 
 
-            IsDraggingStart = false;
-            IsDraggingEnd = false;
+            MoveHandleActive = false;
+            ScaleHandleActive = false;
         }
 
         #endregion
@@ -394,7 +394,7 @@ namespace App
                 // unclipped and at full strength, so it sits below every tile. The other tiles
                 // then drop to 0.2 opacity and its own slot is left empty, so the whole image
                 // shows through while it is panned or zoomed. Export ignores all of this.
-                if (IsDraggingStart || IsDraggingEnd)
+                if (MoveHandleActive || ScaleHandleActive)
                 {
                     if (!bExportMode)
                     {
@@ -417,7 +417,7 @@ namespace App
                 DrawingVisual tileVisual = new DrawingVisual();
                 tileVisual.Clip = geoWorkingTile;
                 Rect rectTile = item.GetInsetBounds(dDistanceEpsilon, width, height);
-                if (focusIndex != i || (!IsDraggingStart && !IsDraggingEnd) || bExportMode)
+                if (focusIndex != i || (!MoveHandleActive && !ScaleHandleActive) || bExportMode)
                 {
                     DrawImage(tileVisual, item.id, bExportMode, false, rectTile, item.state, dOpacity);
                 }
@@ -444,16 +444,16 @@ namespace App
                 RoundedPolygon item = (RoundedPolygon)cells[focusIndex];
                 // A plain tile drag draws a 0.7-opacity copy offset by the total mouse movement.
                 // It returns early so the icons are hidden while a tile is carried.
-                if (DragState && !IsDraggingStart && !IsDraggingEnd)
+                if (DragState && !MoveHandleActive && !ScaleHandleActive)
                 {
                     Rect rectDragTile = new Rect(rectFirstHandle.X + (mPtThis.X - mPtStart.X), rectFirstHandle.Y + (mPtThis.Y - mPtStart.Y), rectFirstHandle.Width, rectFirstHandle.Height);
                     DrawImage(channel, item.id, bExportMode, false, rectDragTile, item.state, 0.7);
                     return;
                 }
-                if (!DragState || IsDraggingStart)
+                if (!DragState || MoveHandleActive)
                 {
                     Point ptMoveIconPos = moveHandlePoint;
-                    if (DragState && IsDraggingStart)
+                    if (DragState && MoveHandleActive)
                     {
                         ptMoveIconPos.X = ptMoveIconPos.X + (mPtThis.X - mPtStart.X);
                         ptMoveIconPos.Y = ptMoveIconPos.Y + (mPtThis.Y - mPtStart.Y);
@@ -465,10 +465,10 @@ namespace App
                     }
                     channel.Children.Add(magicVisual1);
                 }
-                if (!DragState || IsDraggingEnd)
+                if (!DragState || ScaleHandleActive)
                 {
                     Point ptScaleIconPos = scaleHandlePoint;
-                    if (DragState && IsDraggingEnd)
+                    if (DragState && ScaleHandleActive)
                     {
                         ptScaleIconPos.X = ptScaleIconPos.X + (mPtThis.X - mPtStart.X);
                         ptScaleIconPos.Y = ptScaleIconPos.Y + (mPtThis.Y - mPtStart.Y);
@@ -575,8 +575,8 @@ namespace App
             mPtPrevious = ptMouse;
             mPtThis = ptMouse;
 
-            IsDraggingStart = false;
-            IsDraggingEnd = false;
+            MoveHandleActive = false;
+            ScaleHandleActive = false;
             
 
             // A press on the move or scale icon takes priority over picking a tile, and the icons
@@ -585,19 +585,19 @@ namespace App
             {
                 if (new Rect(moveHandlePoint.X, moveHandlePoint.Y, moveHandleBitmap.Width, moveHandleBitmap.Height).Contains(mPtStart))
                 {
-                    IsDraggingStart = true;
-                    IsDraggingEnd = false;
+                    MoveHandleActive = true;
+                    ScaleHandleActive = false;
                     gridTotalPalette.Cursor = System.Windows.Input.Cursors.Hand;
                 }
                 else if (new Rect(scaleHandlePoint.X, scaleHandlePoint.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height).Contains(mPtStart))
                 {
-                    IsDraggingStart = false;
-                    IsDraggingEnd = true;
+                    MoveHandleActive = false;
+                    ScaleHandleActive = true;
                     gridTotalPalette.Cursor = System.Windows.Input.Cursors.Hand;
                 }
             }
 
-            if (!IsDraggingStart && !IsDraggingEnd)
+            if (!MoveHandleActive && !ScaleHandleActive)
             {
                 ClearSelection();
                 int nSelected = HitTestItem(ptMouse, width, height);
@@ -631,7 +631,7 @@ namespace App
                 RoundedPolygon item = (RoundedPolygon)cells[focusIndex];
                 double dTileWidth = item.GetBounds().Width * width - 2 * dDistanceEpsilon;
                 double dTileHeight = item.GetBounds().Height * height - 2 * dDistanceEpsilon;
-                if (IsDraggingStart || IsDraggingEnd)
+                if (MoveHandleActive || ScaleHandleActive)
                 {
                     // Pan uses the step since the previous OnMouseMove call, not since the press, so each
                     // call moves the frame only by the latest increment.
@@ -652,11 +652,11 @@ namespace App
                     {
                         currentScaleFactor = frame.Scale;
                     }
-                    if (IsDraggingStart)
+                    if (MoveHandleActive)
                     {
                         frame.MoveBy(image, dTileWidth, dTileHeight, dMoveX, dMoveY);
                     }
-                    else if (IsDraggingEnd)
+                    else if (ScaleHandleActive)
                     {
                         Rect rectTile = item.GetInsetBounds(dDistanceEpsilon, width, height);
                         Point ptCenter = new Point(rectTile.X + rectTile.Width / 2.0, rectTile.Y + rectTile.Height / 2.0);
@@ -691,7 +691,7 @@ namespace App
             if (focusIndex >= 0)
             {
                 gridTotalPalette.Cursor = System.Windows.Input.Cursors.Arrow;
-                if (!IsDraggingStart && !IsDraggingEnd)
+                if (!MoveHandleActive && !ScaleHandleActive)
                 {
                     int nSelected = HitTestItem(ptMouse, width, height);
                     // Dropping on another tile swaps both the image and its framing, and the
@@ -717,8 +717,8 @@ namespace App
 
             // Icon-drag state is reset even when nothing is selected, so the next press starts
             // clean.
-            IsDraggingStart = false;
-            IsDraggingEnd = false;
+            MoveHandleActive = false;
+            ScaleHandleActive = false;
         }
         #endregion
 

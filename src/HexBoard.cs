@@ -16,11 +16,11 @@ namespace App
         public int Rows;//正六边形Y方向个数
         /// <summary>
         /// Set in OnMouseDown when the press lands on the move handle; OnMouseMove then pans the
-        /// image. DraggingEnd does the same for the scale handle and scales the image. At most
+        /// image. ScaleHandleActive does the same for the scale handle and scales the image. At most
         /// one is true, and OnMouseUp clears both.
         /// </summary>
-        public bool DraggingStart;//检测是否移动了布局
-        public bool DraggingEnd;
+        public bool MoveHandleActive;//检测是否移动了布局
+        public bool ScaleHandleActive;
         public HexBoard():base()
         {
             title = "正六边形只切勿弃";
@@ -33,8 +33,8 @@ namespace App
             Columns = 0;
             Rows = 0;
 
-            DraggingStart = false;
-            DraggingEnd = false;
+            MoveHandleActive = false;
+            ScaleHandleActive = false;
 
             
 
@@ -579,7 +579,7 @@ namespace App
             // beneath the other tiles, which fade to 0.2.
             if(focusIndex >= 0)
             {
-                if(this.DraggingStart || this.DraggingEnd)
+                if(this.MoveHandleActive || this.ScaleHandleActive)
                 {
                     if(!isStatic)
                     {
@@ -611,7 +611,7 @@ namespace App
                 // && binds tighter than ||. The tile is skipped only when it is selected, a handle
                 // drag is active and the render is interactive, because it was already drawn
                 // unclipped above.
-                if(focusIndex != i || !DraggingStart && !this.DraggingEnd || isStatic)
+                if(focusIndex != i || !MoveHandleActive && !this.ScaleHandleActive || isStatic)
                 {
  
                      DrawImage((ContainerVisual)dv , tempHex.id , isStatic , false ,
@@ -650,7 +650,7 @@ namespace App
 
                 Tile tempHex = (Tile)cells[focusIndex];
 
-                if(DragState && !this.DraggingStart && !this.DraggingEnd )
+                if(DragState && !this.MoveHandleActive && !this.ScaleHandleActive )
                 {
                     //画一个snap layout
 
@@ -703,14 +703,14 @@ namespace App
                 }
                 // The move handle is hidden during a snap layout except while it is the one being
                 // dragged, when it follows the pointer. The scale handle below works the same
-                // way with DraggingEnd.
-                if(!DragState || this.DraggingStart)
+                // way with ScaleHandleActive.
+                if(!DragState || this.MoveHandleActive)
                 {
                     DrawingVisual dvTemp = new DrawingVisual();
                     // Point is a struct, so adding the drag offset moves this copy and leaves the
                     // stored handle position unchanged.
                     Point pOverLayTemp = this.moveHandlePoint;
-                    if(DragState && this.DraggingStart)
+                    if(DragState && this.MoveHandleActive)
                     {
                         pOverLayTemp.X += (mPtThis.X - mPtStart.X);
                         pOverLayTemp.Y += (mPtThis.Y - mPtStart.Y);
@@ -724,10 +724,10 @@ namespace App
                     }
                     container.Children.Add(dvTemp);
                 }
-                if(!DragState || DraggingEnd) 
+                if(!DragState || ScaleHandleActive) 
                 {
                     Point pOverLayTemp = this.scaleHandlePoint;
-                    if(DragState && this.DraggingEnd)
+                    if(DragState && this.ScaleHandleActive)
                     {
                         pOverLayTemp.X += (mPtThis.X - mPtStart.X);
                         pOverLayTemp.Y += (mPtThis.Y - mPtStart.Y);
@@ -887,8 +887,8 @@ namespace App
         }
         public override void OnMouseDown(RenderHost cCanvas , Point pPoint, double fWidth, double fHeight)
         {
-            DraggingStart = false;
-            DraggingEnd = false;
+            MoveHandleActive = false;
+            ScaleHandleActive = false;
             // All three points start at the press point. mPtPrevious is the previous pointer position
             // and mPtStart the press.
             this.mPtStart = pPoint;
@@ -903,8 +903,8 @@ namespace App
                 Rect rectTemp = new Rect(this.moveHandlePoint.X , this.moveHandlePoint.Y , this.moveHandleBitmap.Width , this.moveHandleBitmap.Height);
                 if(rectTemp.Contains(this.mPtStart))
                 {
-                    DraggingStart = true;
-                    DraggingEnd = false;
+                    MoveHandleActive = true;
+                    ScaleHandleActive = false;
                     cCanvas.Cursor = Cursors.Hand;
                     
                 }
@@ -913,14 +913,14 @@ namespace App
                     rectTemp = new Rect(this.scaleHandlePoint.X , this.scaleHandlePoint.Y , this.scaleHandleBitmap.Width , this.scaleHandleBitmap.Height);
                     if(rectTemp.Contains(this.mPtStart))
                     {
-                        DraggingStart = false;
-                        DraggingEnd = true;
+                        MoveHandleActive = false;
+                        ScaleHandleActive = true;
                         cCanvas.Cursor = Cursors.Hand;
                     }
                 }
 
             }
-            if(!DraggingStart && !DraggingEnd)
+            if(!MoveHandleActive && !ScaleHandleActive)
             {
                 //预先把其他元素的selected 都去了
                 this.ClearSelection();
@@ -968,7 +968,7 @@ namespace App
                 double fWidthImageTemp =  (double) rHexTemp.Width  - fEdgetemp * 2;
                 double fHeightImageTemp = (double) rHexTemp.Height  - fEdgetemp * 2;
 
-                if(this.DraggingStart || this.DraggingEnd)
+                if(this.MoveHandleActive || this.ScaleHandleActive)
                 {
 
                     //图片中距离
@@ -989,12 +989,12 @@ namespace App
                     {
                         this.currentScaleFactor = filter.Scale;
                     }
-                    if(this.DraggingStart)
+                    if(this.MoveHandleActive)
                     {
                         filter.MoveBy((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp , fDistX  ,fDistY );
 
                     }
-                    else if(this.DraggingEnd)
+                    else if(this.ScaleHandleActive)
                     {
                         Rect rTemp = eHexTemp.GetInsetBounds(fEdgetemp,fEdgeProportion, fWidth,  fHeight , Columns , Rows);
                         Point pCenterTemp = new Point(rTemp.X + rTemp.Width/2 ,rTemp.Y + rTemp.Height /2);
@@ -1031,7 +1031,7 @@ namespace App
             if(this.focusIndex >= 0)
             {
                 cCanvas.Cursor = Cursors.Arrow;
-                if(!DraggingEnd && !DraggingStart)
+                if(!ScaleHandleActive && !MoveHandleActive)
                 {
                     int iTempIndex = HitTestTile(pPoint ,fWidth , fHeight);
                     // Dropping on another tile swaps path and frame. Both tiles keep their cells,
@@ -1096,8 +1096,8 @@ namespace App
 
             // Both flags are cleared even without a selection, so no handle drag carries over to
             // the next press.
-            this.DraggingEnd = false;
-            this.DraggingStart = false;
+            this.ScaleHandleActive = false;
+            this.MoveHandleActive = false;
         }
 
 

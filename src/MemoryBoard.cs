@@ -16,8 +16,8 @@ namespace App
         public int Rows;
         public int Columns;
 
-        public bool IsOverLeftHandle;
-        public bool IsOverRightHandle;
+        public bool MoveHandleActive;
+        public bool ScaleHandleActive;
 
         public MemoryBoard()
             : base()
@@ -27,8 +27,8 @@ namespace App
             Rows = 0;
             Columns = 0;
 
-            IsOverLeftHandle = false;
-            IsOverRightHandle = false;
+            MoveHandleActive = false;
+            ScaleHandleActive = false;
         }
 
         /// <summary>
@@ -390,7 +390,7 @@ namespace App
                 // drawn twice.
                 if (focusIndex >= 0)
                 {
-                    if (IsOverLeftHandle || IsOverRightHandle)
+                    if (MoveHandleActive || ScaleHandleActive)
                     {
                         if (!highQuality)
                         {
@@ -409,7 +409,7 @@ namespace App
                     for (int j = 0; j < Columns; j++)
                     {
                         Rect rect = new Rect(j * cellWidth + (j + 1) * spacing, i * cellHeight + (i + 1) * spacing, cellWidth, cellHeight);
-                        if (focusIndex != i * Columns + j || (!IsOverLeftHandle && !IsOverRightHandle) || highQuality)
+                        if (focusIndex != i * Columns + j || (!MoveHandleActive && !ScaleHandleActive) || highQuality)
                         {
                             DrawImage(board, ((TileBase)cells[i * Columns + j]).id, highQuality, false, rect, ((TileBase)cells[i * Columns + j]).state, opacity, radius);
                         }
@@ -435,49 +435,49 @@ namespace App
                 // and during a handle drag only that handle shows, following the pointer.
                 if (focusIndex >= 0 && !highQuality)
                 {
-                    if (DragState && !IsOverLeftHandle && !IsOverRightHandle)
+                    if (DragState && !MoveHandleActive && !ScaleHandleActive)
                     {
                         Rect draggedRect = new Rect(selectedRect.X + (mPtThis.X - mPtStart.X), selectedRect.Y + (mPtThis.Y - mPtStart.Y), selectedRect.Width, selectedRect.Height);
                         DrawImage(container, ((TileBase)cells[focusIndex]).id, highQuality, false, draggedRect, ((TileBase)cells[focusIndex]).state, 0.7);
                         return;
                     }
 
-                    if (!DragState || IsOverLeftHandle)
+                    if (!DragState || MoveHandleActive)
                     {
-                        Point leftHandle = moveHandlePoint;
+                        Point movePoint = moveHandlePoint;
 
-                        if (DragState && IsOverLeftHandle)
+                        if (DragState && MoveHandleActive)
                         {
-                            leftHandle.X += mPtThis.X - mPtStart.X;
-                            leftHandle.Y += mPtThis.Y - mPtStart.Y;
+                            movePoint.X += mPtThis.X - mPtStart.X;
+                            movePoint.Y += mPtThis.Y - mPtStart.Y;
                         }
 
-                        DrawingVisual leftVisual = new DrawingVisual();
-                        using (DrawingContext drawingContext2 = leftVisual.RenderOpen())
+                        DrawingVisual moveVisual = new DrawingVisual();
+                        using (DrawingContext drawingContext2 = moveVisual.RenderOpen())
                         {
-                            drawingContext2.DrawImage(moveHandleBitmap, new Rect(leftHandle.X, leftHandle.Y, moveHandleBitmap.Width, moveHandleBitmap.Height));
+                            drawingContext2.DrawImage(moveHandleBitmap, new Rect(movePoint.X, movePoint.Y, moveHandleBitmap.Width, moveHandleBitmap.Height));
                         }
 
-                        container.Children.Add(leftVisual);
+                        container.Children.Add(moveVisual);
                     }
 
-                    if (!DragState || IsOverRightHandle)
+                    if (!DragState || ScaleHandleActive)
                     {
-                        Point rightHandle = scaleHandlePoint;
+                        Point scalePoint = scaleHandlePoint;
 
-                        if (DragState && IsOverRightHandle)
+                        if (DragState && ScaleHandleActive)
                         {
-                            rightHandle.X += mPtThis.X - mPtStart.X;
-                            rightHandle.Y += mPtThis.Y - mPtStart.Y;
+                            scalePoint.X += mPtThis.X - mPtStart.X;
+                            scalePoint.Y += mPtThis.Y - mPtStart.Y;
                         }
 
-                        DrawingVisual rightVisual = new DrawingVisual();
-                        using (DrawingContext drawingContext3 = rightVisual.RenderOpen())
+                        DrawingVisual scaleVisual = new DrawingVisual();
+                        using (DrawingContext drawingContext3 = scaleVisual.RenderOpen())
                         {
-                            drawingContext3.DrawImage(scaleHandleBitmap, new Rect(rightHandle.X, rightHandle.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height));
+                            drawingContext3.DrawImage(scaleHandleBitmap, new Rect(scalePoint.X, scalePoint.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height));
                         }
 
-                        container.Children.Add(rightVisual);
+                        container.Children.Add(scaleVisual);
                     }
                 }
             }
@@ -671,31 +671,31 @@ namespace App
             mPtStart = position;
             mPtPrevious = position;
             mPtThis = position;
-            IsOverLeftHandle = false;
-            IsOverRightHandle = false;
+            MoveHandleActive = false;
+            ScaleHandleActive = false;
             if (focusIndex >= 0)
             {
-                Point leftHandle = moveHandlePoint;
-                Rect rect = new Rect(leftHandle.X, leftHandle.Y, moveHandleBitmap.Width, moveHandleBitmap.Height);
+                Point movePoint = moveHandlePoint;
+                Rect rect = new Rect(movePoint.X, movePoint.Y, moveHandleBitmap.Width, moveHandleBitmap.Height);
                 if (rect.Contains(mPtStart))
                 {
-                    IsOverLeftHandle = true;
-                    IsOverRightHandle = false;
+                    MoveHandleActive = true;
+                    ScaleHandleActive = false;
                     host.Cursor = System.Windows.Input.Cursors.Hand;
                 }
                 else
                 {
-                    Point rightHandle = scaleHandlePoint;
-                    Rect rect2 = new Rect(rightHandle.X, rightHandle.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height);
+                    Point scalePoint = scaleHandlePoint;
+                    Rect rect2 = new Rect(scalePoint.X, scalePoint.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height);
                     if (rect2.Contains(mPtStart))
                     {
-                        IsOverLeftHandle = false;
-                        IsOverRightHandle = true;
+                        MoveHandleActive = false;
+                        ScaleHandleActive = true;
                         host.Cursor = System.Windows.Input.Cursors.Hand;
                     }
                 }
             }
-            if (!IsOverLeftHandle && !IsOverRightHandle)
+            if (!MoveHandleActive && !ScaleHandleActive)
             {
                 ClearSelection();
                 int index = HitTestCell(position, width, height);
@@ -729,7 +729,7 @@ namespace App
                 double spacing = (cellWidth < cellHeight) ? (cellWidth * spacingRatio) : (cellHeight * spacingRatio);
                 cellWidth = (width - (Columns + 1) * spacing) / Columns;
                 cellHeight = (height - (Rows + 1) * spacing) / Rows;
-                if (IsOverLeftHandle || IsOverRightHandle)
+                if (MoveHandleActive || ScaleHandleActive)
                 {
                     // Panning uses the step since the last move (mPtThis − mPtPrevious), not the total drag.
                     double deltaX = mPtThis.X - mPtPrevious.X;
@@ -749,11 +749,11 @@ namespace App
                     {
                         currentScaleFactor = frame.Scale;
                     }
-                    if (IsOverLeftHandle)
+                    if (MoveHandleActive)
                     {
                         frame.MoveBy(bitmapImage, cellWidth, cellHeight, deltaX, deltaY);
                     }
-                    else if (IsOverRightHandle)
+                    else if (ScaleHandleActive)
                     {
                         int row = focusIndex / Columns;
                         int col = focusIndex % Columns;
@@ -793,7 +793,7 @@ namespace App
             if (focusIndex >= 0)
             {
                 host.Cursor = System.Windows.Input.Cursors.Arrow;
-                if (!IsOverLeftHandle && !IsOverRightHandle)
+                if (!MoveHandleActive && !ScaleHandleActive)
                 {
                     int index = HitTestCell(position, width, height);
                     if (index >= 0 && focusIndex != index)
@@ -807,8 +807,8 @@ namespace App
                 }
                 PositionHandles(width, height);
             }
-            IsOverLeftHandle = false;
-            IsOverRightHandle = false;
+            MoveHandleActive = false;
+            ScaleHandleActive = false;
         }
     }
 }

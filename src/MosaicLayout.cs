@@ -12,8 +12,8 @@ namespace App
    /// </summary>
    internal class MosaicLayout : BoardBase
    {
-      public bool LeftHandleActive;  // 是否拖动信息框移动图片
-      public bool RightHandleActive; // 是否拖动手柄缩放图片
+      public bool MoveHandleActive;  // 是否拖动信息框移动图片
+      public bool ScaleHandleActive; // 是否拖动手柄缩放图片
 
       public MosaicLayout()
       {
@@ -22,8 +22,8 @@ namespace App
          // spacingRatio sets the gap size: padding is 0.7 × 0.06 = 4.2% of the shortest tile
          // side.
          spacingRatio = 0.06;
-         LeftHandleActive = false;  // 是否拖动信息框移动图片
-         RightHandleActive = false; // 是否拖动手柄缩放图片
+         MoveHandleActive = false;  // 是否拖动信息框移动图片
+         ScaleHandleActive = false; // 是否拖动手柄缩放图片
       }
 
       /// <summary>
@@ -447,7 +447,7 @@ namespace App
             // During an on-screen handle drag, the focused photo is drawn first at full opacity
             // and the others at 0.2. The loop below skips the focused tile so it is not drawn
             // twice. Snapshots are never dimmed.
-            if (LeftHandleActive || RightHandleActive)
+            if (MoveHandleActive || ScaleHandleActive)
             {
                if (!isSnapshot)
                {
@@ -466,7 +466,7 @@ namespace App
          {
             Tile2 cellRight = (Tile2)cells[index];
             Rect layoutRect = GetTileContentRect(cellRight, margin, width, height);
-            if (focusIndex != index || !(LeftHandleActive || RightHandleActive) || isSnapshot)
+            if (focusIndex != index || !(MoveHandleActive || ScaleHandleActive) || isSnapshot)
             {
                DrawImage(layoutAndPicture, cellRight.id, isSnapshot, false, layoutRect, cellRight.state, opacity, cornerRadius);
             }
@@ -504,7 +504,7 @@ namespace App
 
                // During a tile drag the ghost moves by the total mouse movement since the press.
                // Returning here hides both handles for the drag.
-               if (DragState && !LeftHandleActive && !RightHandleActive)
+               if (DragState && !MoveHandleActive && !ScaleHandleActive)
                {
                   // 拖动图片时画跟随鼠标的半透明图
                   Rect rectTemp = new Rect(temp.X + (mPtThis.X - mPtStart.X), temp.Y + (mPtThis.Y - mPtStart.Y),
@@ -515,11 +515,11 @@ namespace App
 
                // When idle, both are drawn. During a handle drag, only the dragged one shows,
                // shifted by the total movement.
-               if (!DragState || LeftHandleActive)
+               if (!DragState || MoveHandleActive)
                {
                   // 画信息框
                   Point movePoint = moveHandlePoint;
-                  if (DragState && LeftHandleActive)
+                  if (DragState && MoveHandleActive)
                   {
                      // 拖动时信息框跟随鼠标一起动
                      movePoint.X += mPtThis.X - mPtStart.X;
@@ -534,11 +534,11 @@ namespace App
                   parent.Children.Add(dv);
                }
 
-               if (!DragState || RightHandleActive)
+               if (!DragState || ScaleHandleActive)
                {
                   // 画拖动手柄
                   Point scalePoint = scaleHandlePoint;
-                  if (DragState && RightHandleActive)
+                  if (DragState && ScaleHandleActive)
                   {
                      scalePoint.X += mPtThis.X - mPtStart.X;
                      scalePoint.Y += mPtThis.Y - mPtStart.Y;
@@ -652,8 +652,8 @@ namespace App
          mPtStart = pt;
          mPtThis = pt;
          mPtPrevious = pt;
-         LeftHandleActive = false;
-         RightHandleActive = false;
+         MoveHandleActive = false;
+         ScaleHandleActive = false;
 
          // Handles are tested first, at the positions from the last PositionHandles, so a press on
          // a handle lying over another tile keeps the focus.
@@ -661,19 +661,19 @@ namespace App
          {
             if (new Rect(moveHandlePoint.X, moveHandlePoint.Y, moveHandleBitmap.Width, moveHandleBitmap.Height).Contains(mPtStart))
             {
-               LeftHandleActive = true;
-               RightHandleActive = false;
+               MoveHandleActive = true;
+               ScaleHandleActive = false;
                host.Cursor = System.Windows.Input.Cursors.Hand;
             }
             else if (new Rect(scaleHandlePoint.X, scaleHandlePoint.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height).Contains(mPtStart))
             {
-               LeftHandleActive = false;
-               RightHandleActive = true;
+               MoveHandleActive = false;
+               ScaleHandleActive = true;
                host.Cursor = System.Windows.Input.Cursors.Hand;
             }
          }
 
-         if (!LeftHandleActive && !RightHandleActive)
+         if (!MoveHandleActive && !ScaleHandleActive)
          {
             // A press in a gap clears the focus.
             ClearSelection();
@@ -719,7 +719,7 @@ namespace App
             double pictureWidth = layoutRect.Width;
             double pictureHeight = layoutRect.Height;
 
-            if (LeftHandleActive || RightHandleActive)
+            if (MoveHandleActive || ScaleHandleActive)
             {
                double outerOffsetX = this.mPtThis.X - this.mPtPrevious.X;
                double outerOffsetY = this.mPtThis.Y - this.mPtPrevious.Y;
@@ -739,11 +739,11 @@ namespace App
                   currentScaleFactor = state.Scale;
                }
 
-               if (LeftHandleActive)
+               if (MoveHandleActive)
                {
                   state.MoveBy(img, pictureWidth, pictureHeight, outerOffsetX, outerOffsetY);
                }
-               else if (RightHandleActive)
+               else if (ScaleHandleActive)
                {
                   // 按鼠标到块中心距离的比例缩放
                   Point ptCellCenter = new Point(layoutRect.X + layoutRect.Width / 2.0, layoutRect.Y + layoutRect.Height / 2.0);
@@ -778,7 +778,7 @@ namespace App
          {
             host.Cursor = System.Windows.Input.Cursors.Arrow;
 
-            if (!LeftHandleActive && !RightHandleActive)
+            if (!MoveHandleActive && !ScaleHandleActive)
             {
                // 松开的时候交换两个合适的位置
                int index = HitTestTile(pt, width, height);
@@ -805,8 +805,8 @@ namespace App
             PositionHandles(width, height);
          }
 
-         LeftHandleActive = false;
-         RightHandleActive = false;
+         MoveHandleActive = false;
+         ScaleHandleActive = false;
       }
    }
 }
