@@ -37,21 +37,21 @@ namespace App
         /// Returns -1 on an empty list. On ties the earliest tile wins, because only a strictly
         /// greater value replaces the maximum.
         /// </summary>
-        public virtual int FindHighestIndex()
+        public virtual int FindLargestTileIndex()
         {
             if (cells.Count <= 0)
                 return -1;
 
             int index = 0;
-            RoundedPolygon textureItem = (RoundedPolygon)cells[0];
-            double dMaxSimilarity = textureItem.GetAngleExtremes(exportWidth, exportHeight)["WF_result"];
+            RoundedPolygon tile = (RoundedPolygon)cells[0];
+            double dMaxSize = tile.GetAngleExtremes(exportWidth, exportHeight)["WF_result"];
             for (int i = 1; i < cells.Count; i++)
             {
-                textureItem = (RoundedPolygon)cells[i];
-                double dSimilarity = textureItem.GetAngleExtremes(exportWidth, exportHeight)["WF_result"];
-                if(dSimilarity > dMaxSimilarity)
+                tile = (RoundedPolygon)cells[i];
+                double dSize = tile.GetAngleExtremes(exportWidth, exportHeight)["WF_result"];
+                if(dSize > dMaxSize)
                 {
-                    dMaxSimilarity = dSimilarity;
+                    dMaxSize = dSize;
                     index = i;
                 }
             }
@@ -63,20 +63,20 @@ namespace App
         /// tile at index in place to one half and returns the other half's points, so the caller
         /// must add them as a new tile.
         /// </summary>
-        public ArrayList SplitSegment(int index)
+        public ArrayList SplitTilePoints(int index)
         {
-            RoundedPolygon textureItem = (RoundedPolygon)cells[index];
+            RoundedPolygon tile = (RoundedPolygon)cells[index];
             // Split fraction along each cut edge: a remainder r in 0..16 gives 0.42 + r/100, so
             // 0.42 to 0.58. For example, r = 8 cuts at 0.50.
             double dRandom1 = 0.42 + (RandomHelper.Next() % 17) / 100.0;
             double dRandom2 = 0.42 + (RandomHelper.Next() % 17) / 100.0;
-            int nSubdivide = (int)textureItem.GetAngleExtremes(exportWidth, exportHeight)["nSubdivide"];
+            int nSubdivide = (int)tile.GetAngleExtremes(exportWidth, exportHeight)["nSubdivide"];
 
-            ArrayList listPointOfTextureItem = textureItem.points;
-            Point pt1 = (Point)listPointOfTextureItem[0];
-            Point pt2 = (Point)listPointOfTextureItem[1];
-            Point pt3 = (Point)listPointOfTextureItem[2];
-            Point pt4 = (Point)listPointOfTextureItem[3];
+            ArrayList listPoints = tile.points;
+            Point pt1 = (Point)listPoints[0];
+            Point pt2 = (Point)listPoints[1];
+            Point pt3 = (Point)listPoints[2];
+            Point pt4 = (Point)listPoints[3];
 
             Point ptMiddle1, ptMiddle2;
             // Even nSubdivide cuts edges pt1-pt2 and pt3-pt4. Odd cuts edges pt2-pt3 and pt4-pt1.
@@ -90,7 +90,7 @@ namespace App
                 aListTemp1.Add((Point)ptMiddle1);
                 aListTemp1.Add((Point)ptMiddle2);
                 aListTemp1.Add((Point)pt4);
-                textureItem.points = aListTemp1;
+                tile.points = aListTemp1;
 
                 ArrayList aListTemp2 = new ArrayList();
                 aListTemp2.Add((Point)ptMiddle1);
@@ -109,7 +109,7 @@ namespace App
                 aListTemp1.Add((Point)pt2);
                 aListTemp1.Add((Point)ptMiddle3);
                 aListTemp1.Add((Point)ptMiddle4);
-                textureItem.points = aListTemp1;
+                tile.points = aListTemp1;
                 ArrayList aListTemp2 = new ArrayList();
                 aListTemp2.Add((Point)pt3);
                 aListTemp2.Add((Point)pt4);
@@ -122,15 +122,15 @@ namespace App
         #endregion
 
         #region 가장 가까운 텍스쳐 선택 영역 찾기
-        public double MinimumValue(double width, double height)
+        public double ComputeMinimumTileSize(double width, double height)
         {
-            // Returns 0 when there are no tiles, which makes both the hit tolerance and the
-            // spacing 0.
+            // Returns 0 when there are no tiles, which makes both the padding and the corner
+            // radius 0.
             if (cells.Count <= 0)
                 return 0;
 
-            RoundedPolygon textureItem = (RoundedPolygon)cells[0];
-            double dMinDis = (double)textureItem.GetAngleExtremes(width, height)["Distance"];
+            RoundedPolygon tile = (RoundedPolygon)cells[0];
+            double dMinDis = (double)tile.GetAngleExtremes(width, height)["Distance"];
             foreach (RoundedPolygon item in cells)
             {
                 double dDis = (double)item.GetAngleExtremes(width, height)["Distance"];
@@ -142,28 +142,28 @@ namespace App
             return dMinDis;
         }
 
-        public double HitTolerance(double width, double height)
+        public double ComputePadding(double width, double height)
         {
             // For example, a minimum distance of 100 and spacingRatio 0.06 give 100 * 0.7
             // * 0.06 = 4.2.
-            return MinimumValue(width, height) * 0.7 * spacingRatio;
+            return ComputeMinimumTileSize(width, height) * 0.7 * spacingRatio;
         }
 
-        public double ScaledMinimum(double width, double height)
+        public double ComputeCornerRadius(double width, double height)
         {
-            return MinimumValue(width, height) * cornerRadiusRatio;
+            return ComputeMinimumTileSize(width, height) * cornerRadiusRatio;
         }
 
-        public int HitTestItem(Point ptMouse, double width, double height)
+        public int HitTestTile(Point ptMouse, double width, double height)
         {
-            double dDistanceEpsilon = HitTolerance(width, height);
+            double dPadding = ComputePadding(width, height);
             for (int i = 0; i < cells.Count; i++)
             {
-                RoundedPolygon textureItem = (RoundedPolygon)cells[i];
-                // The last argument is 0 here, while drawing passes the scaled interval. On
+                RoundedPolygon tile = (RoundedPolygon)cells[i];
+                // The last argument is 0 here, while drawing passes the corner radius. On
                 // overlap, the first tile in list order wins.
-                System.Windows.Media.Geometry geoTexture = textureItem.BuildRoundedGeometry(width, height, dDistanceEpsilon, 0);
-                if (geoTexture.FillContains(ptMouse))
+                System.Windows.Media.Geometry geoTile = tile.BuildRoundedGeometry(width, height, dPadding, 0);
+                if (geoTile.FillContains(ptMouse))
                 {
                     return i;
                 }
@@ -178,8 +178,8 @@ namespace App
             if(focusIndex<0)
                 return;
 
-            RoundedPolygon textureItem = (RoundedPolygon)cells[focusIndex];
-            Rect rect = textureItem.GetBounds();
+            RoundedPolygon tile = (RoundedPolygon)cells[focusIndex];
+            Rect rect = tile.GetBounds();
 
             // Bounds are in unit coordinates, so they are scaled by the render size to get pixels.
             Point ptPos = new Point((rect.X + rect.Width / 2.0) * width, (rect.Y + rect.Height / 2.0) * height);
@@ -198,13 +198,13 @@ namespace App
             }
         }
 
-        public void RenumberItems()
+        public void AssignImagesByAspect()
         {
             if (cells.Count <= 0)
                 return;
 
-            ItemOrderComparer csTextureItemA = new ItemOrderComparer();
-            cells.Sort(csTextureItemA);
+            ItemOrderComparer comparer = new ItemOrderComparer();
+            cells.Sort(comparer);
 
             // Tiles are sorted by aspect ratio, widest first, and image names are sorted with the
             // image-size comparer. They are then paired by position, so each shape gets the image
@@ -214,9 +214,9 @@ namespace App
             {
                 listTemp.Add(CurItem.id);
             }
-            ImageAspectComparer csRenderImage = new ImageAspectComparer();
-            csRenderImage.ImageSizes = cachedImages;
-            listTemp.Sort(csRenderImage);
+            ImageAspectComparer imageComparer = new ImageAspectComparer();
+            imageComparer.ImageSizes = cachedImages;
+            listTemp.Sort(imageComparer);
 
             for (int i = 0; i < cells.Count; i++)
             {
@@ -254,14 +254,14 @@ namespace App
             {
                 bIsFirstGenerate = true;
             }
-            // Each new image splits the current highest-scoring tile, and the new half is added
+            // Each new image splits the current largest tile, and the new half is added
             // before the next pick so it can be split again. The first image on an empty board
             // gets the unit square.
             foreach (String strImg in listAddImages)
             {
-                int nist = FindHighestIndex();
+                int nLargest = FindLargestTileIndex();
                 RoundedPolygon item = null;
-                if (nist<0 )
+                if (nLargest<0 )
                 {
                     //데이터가 없을 경우 기본적으로 네모만 쌓임
                     ArrayList Temp = new ArrayList();
@@ -273,7 +273,7 @@ namespace App
                 }
                 else
                 {
-                    ArrayList listTempPoint = SplitSegment(nist);
+                    ArrayList listTempPoint = SplitTilePoints(nLargest);
                     item = new RoundedPolygon(strImg, listTempPoint);
                 }
                 cells.Add(item);
@@ -288,7 +288,7 @@ namespace App
             // assignments alone.
             if (bIsFirstGenerate)
             {
-                RenumberItems();
+                AssignImagesByAspect();
             }
         }
 
@@ -384,8 +384,8 @@ namespace App
                 }
                 columnChildVisual.Effect = effShadowEffect;
             }
-            double dTextureInterval = ScaledMinimum(width, height);
-            double dDistanceEpsilon = HitTolerance(width, height);
+            double dCornerRadius = ComputeCornerRadius(width, height);
+            double dPadding = ComputePadding(width, height);
             double dOpacity = 1;
 
             if (focusIndex >= 0)
@@ -399,24 +399,24 @@ namespace App
                     if (!bExportMode)
                     {
                         RoundedPolygon item = (RoundedPolygon)cells[focusIndex];
-                        Rect rectTile = item.GetInsetBounds(dDistanceEpsilon, width, height);
+                        Rect rectTile = item.GetInsetBounds(dPadding, width, height);
                         DrawBitmap(columnChildVisual, GetBitmap(item.id, bExportMode, -1), rectTile, item.state, 1.0);
                         dOpacity = 0.2;
                     }
                 }
             }
 
-            Rect rectFirstHandle;
-            rectFirstHandle = new Rect();
+            Rect rectSelectedTile;
+            rectSelectedTile = new Rect();
 
             for (int i = 0; i < cells.Count; i++)
             {
                 RoundedPolygon item = (RoundedPolygon)cells[i];
-                Geometry geoWorkingTile = item.BuildRoundedGeometry(width, height, dDistanceEpsilon, dTextureInterval);
+                Geometry geoWorkingTile = item.BuildRoundedGeometry(width, height, dPadding, dCornerRadius);
                 
                 DrawingVisual tileVisual = new DrawingVisual();
                 tileVisual.Clip = geoWorkingTile;
-                Rect rectTile = item.GetInsetBounds(dDistanceEpsilon, width, height);
+                Rect rectTile = item.GetInsetBounds(dPadding, width, height);
                 if (focusIndex != i || (!MoveHandleActive && !ScaleHandleActive) || bExportMode)
                 {
                     DrawImage(tileVisual, item.id, bExportMode, false, rectTile, item.state, dOpacity);
@@ -424,7 +424,7 @@ namespace App
                 columnChildVisual.Children.Add(tileVisual);
                 if (!bExportMode && focusIndex == i)
                 {
-                    rectFirstHandle = rectTile;
+                    rectSelectedTile = rectTile;
 
                     DrawingVisual drawingVisual = new DrawingVisual();
                     using (DrawingContext drawingContext = drawingVisual.RenderOpen())
@@ -446,7 +446,7 @@ namespace App
                 // It returns early so the icons are hidden while a tile is carried.
                 if (DragState && !MoveHandleActive && !ScaleHandleActive)
                 {
-                    Rect rectDragTile = new Rect(rectFirstHandle.X + (mPtThis.X - mPtStart.X), rectFirstHandle.Y + (mPtThis.Y - mPtStart.Y), rectFirstHandle.Width, rectFirstHandle.Height);
+                    Rect rectDragTile = new Rect(rectSelectedTile.X + (mPtThis.X - mPtStart.X), rectSelectedTile.Y + (mPtThis.Y - mPtStart.Y), rectSelectedTile.Width, rectSelectedTile.Height);
                     DrawImage(channel, item.id, bExportMode, false, rectDragTile, item.state, 0.7);
                     return;
                 }
@@ -458,12 +458,12 @@ namespace App
                         ptMoveIconPos.X = ptMoveIconPos.X + (mPtThis.X - mPtStart.X);
                         ptMoveIconPos.Y = ptMoveIconPos.Y + (mPtThis.Y - mPtStart.Y);
                     }
-                    DrawingVisual magicVisual1 = new DrawingVisual();
-                    using (DrawingContext drawingContext1 = magicVisual1.RenderOpen())
+                    DrawingVisual moveIconVisual = new DrawingVisual();
+                    using (DrawingContext drawingContext1 = moveIconVisual.RenderOpen())
                     {
                         drawingContext1.DrawImage(moveHandleBitmap, new Rect(ptMoveIconPos.X, ptMoveIconPos.Y, moveHandleBitmap.Width, moveHandleBitmap.Height));
                     }
-                    channel.Children.Add(magicVisual1);
+                    channel.Children.Add(moveIconVisual);
                 }
                 if (!DragState || ScaleHandleActive)
                 {
@@ -473,12 +473,12 @@ namespace App
                         ptScaleIconPos.X = ptScaleIconPos.X + (mPtThis.X - mPtStart.X);
                         ptScaleIconPos.Y = ptScaleIconPos.Y + (mPtThis.Y - mPtStart.Y);
                     }
-                    DrawingVisual magicVisual2 = new DrawingVisual();
-                    using (DrawingContext drawingContext2 = magicVisual2.RenderOpen())
+                    DrawingVisual scaleIconVisual = new DrawingVisual();
+                    using (DrawingContext drawingContext2 = scaleIconVisual.RenderOpen())
                     {
                         drawingContext2.DrawImage(scaleHandleBitmap, new Rect(ptScaleIconPos.X, ptScaleIconPos.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height));
                     }
-                    channel.Children.Add(magicVisual2);
+                    channel.Children.Add(scaleIconVisual);
                 }
             }
         }
@@ -496,9 +496,9 @@ namespace App
 
             foreach (String strImg in listChangedImages)
             {
-                int nist = FindHighestIndex();
+                int nLargest = FindLargestTileIndex();
                 RoundedPolygon item = null;
-                if (nist < 0)
+                if (nLargest < 0)
                 {
                     //데이터가 없을 경우 기본적으로 네모만 쌓임
                     ArrayList Temp = new ArrayList();
@@ -510,12 +510,12 @@ namespace App
                 }
                 else
                 {
-                    ArrayList listTempPoint = SplitSegment(nist);
+                    ArrayList listTempPoint = SplitTilePoints(nLargest);
                     item = new RoundedPolygon(strImg, listTempPoint);
                 }
                 cells.Add(item);
             }
-            RenumberItems();
+            AssignImagesByAspect();
         }
         public override void DeleteSelected()
         {
@@ -569,7 +569,7 @@ namespace App
         }
         #endregion
         #region GUI Mouse Event
-        public override void OnMouseDown(RenderHost gridTotalPalette, Point ptMouse, double width, double height)
+        public override void OnMouseDown(RenderHost host, Point ptMouse, double width, double height)
         {
             mPtStart = ptMouse;
             mPtPrevious = ptMouse;
@@ -587,26 +587,26 @@ namespace App
                 {
                     MoveHandleActive = true;
                     ScaleHandleActive = false;
-                    gridTotalPalette.Cursor = System.Windows.Input.Cursors.Hand;
+                    host.Cursor = System.Windows.Input.Cursors.Hand;
                 }
                 else if (new Rect(scaleHandlePoint.X, scaleHandlePoint.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height).Contains(mPtStart))
                 {
                     MoveHandleActive = false;
                     ScaleHandleActive = true;
-                    gridTotalPalette.Cursor = System.Windows.Input.Cursors.Hand;
+                    host.Cursor = System.Windows.Input.Cursors.Hand;
                 }
             }
 
             if (!MoveHandleActive && !ScaleHandleActive)
             {
                 ClearSelection();
-                int nSelected = HitTestItem(ptMouse, width, height);
+                int nSelected = HitTestTile(ptMouse, width, height);
                 if (nSelected >= 0)
                 {
                     OnSelectionChanging();
                     focusIndex = nSelected;
                     PositionHandles(width, height);
-                    gridTotalPalette.Cursor = System.Windows.Input.Cursors.Hand;
+                    host.Cursor = System.Windows.Input.Cursors.Hand;
                 }
             }
 
@@ -620,17 +620,17 @@ namespace App
                 }
             }
         }
-        public override void OnMouseMove(RenderHost gridTotalPalette, Point ptMouse, double width, double height)
+        public override void OnMouseMove(RenderHost host, Point ptMouse, double width, double height)
         {
             DragState = true;
             mPtPrevious = mPtThis;
             mPtThis = ptMouse;
             if (focusIndex >= 0)
             {
-                double dDistanceEpsilon = HitTolerance(width, height);
+                double dPadding = ComputePadding(width, height);
                 RoundedPolygon item = (RoundedPolygon)cells[focusIndex];
-                double dTileWidth = item.GetBounds().Width * width - 2 * dDistanceEpsilon;
-                double dTileHeight = item.GetBounds().Height * height - 2 * dDistanceEpsilon;
+                double dTileWidth = item.GetBounds().Width * width - 2 * dPadding;
+                double dTileHeight = item.GetBounds().Height * height - 2 * dPadding;
                 if (MoveHandleActive || ScaleHandleActive)
                 {
                     // Pan uses the step since the previous OnMouseMove call, not since the press, so each
@@ -658,7 +658,7 @@ namespace App
                     }
                     else if (ScaleHandleActive)
                     {
-                        Rect rectTile = item.GetInsetBounds(dDistanceEpsilon, width, height);
+                        Rect rectTile = item.GetInsetBounds(dPadding, width, height);
                         Point ptCenter = new Point(rectTile.X + rectTile.Width / 2.0, rectTile.Y + rectTile.Height / 2.0);
                         double dFirstDistance = RandomHelper.Distance(ptCenter, mPtStart);
                         double dCurDistance = RandomHelper.Distance(ptCenter, mPtThis);
@@ -683,31 +683,31 @@ namespace App
             }
         }
 
-        public override void OnMouseUp(RenderHost gridTotalPalette, Point ptMouse, double width, double height)
+        public override void OnMouseUp(RenderHost host, Point ptMouse, double width, double height)
         {
             DragState = false;
             mPtPrevious = mPtThis;
             mPtThis = ptMouse;
             if (focusIndex >= 0)
             {
-                gridTotalPalette.Cursor = System.Windows.Input.Cursors.Arrow;
+                host.Cursor = System.Windows.Input.Cursors.Arrow;
                 if (!MoveHandleActive && !ScaleHandleActive)
                 {
-                    int nSelected = HitTestItem(ptMouse, width, height);
+                    int nSelected = HitTestTile(ptMouse, width, height);
                     // Dropping on another tile swaps both the image and its framing, and the
                     // selection follows the dragged image to its new tile.
                     if (nSelected >= 0 && focusIndex != nSelected)
                     {
-                        RoundedPolygon operatedSelectedItem = (RoundedPolygon)cells[focusIndex];
-                        RoundedPolygon selectedItem = (RoundedPolygon)cells[nSelected];
+                        RoundedPolygon draggedItem = (RoundedPolygon)cells[focusIndex];
+                        RoundedPolygon targetItem = (RoundedPolygon)cells[nSelected];
 
-                        String strItemForSwap = operatedSelectedItem.id;
-                        ImageFrame frameForSwap = operatedSelectedItem.state;
-                        operatedSelectedItem.id = selectedItem.id;
-                        operatedSelectedItem.state = selectedItem.state;
+                        String strItemForSwap = draggedItem.id;
+                        ImageFrame frameForSwap = draggedItem.state;
+                        draggedItem.id = targetItem.id;
+                        draggedItem.state = targetItem.state;
 
-                        selectedItem.id = strItemForSwap;
-                        selectedItem.state = frameForSwap;
+                        targetItem.id = strItemForSwap;
+                        targetItem.state = frameForSwap;
                         focusIndex = nSelected;
                     }
                 }
