@@ -26,7 +26,7 @@ namespace App
             title = "正六边形只切勿弃";
 
             // These are fractions of the edge length. An edge of 200 gives an inset of 12 and a
-            // spacing of 24.
+            // corner radius of 24.
             spacingRatio = 0.06;
             cornerRadiusRatio = 0.12;
 
@@ -50,7 +50,7 @@ namespace App
         }
         public double ComputeCellSize(double fWidth,double fHeight)
         {
-            // An empty grid yields 0, and so do ComputeInset and ComputeSpacing.
+            // An empty grid yields 0, and so do ComputeInset and ComputeCornerRadius.
             if(Columns == 0 || Rows == 0)
             {
                 return 0;
@@ -74,7 +74,7 @@ namespace App
             return ComputeCellSize(fWidth,fHeight) * spacingRatio;
         }
 
-        public double ComputeSpacing(double fWidth ,double fHeight)
+        public double ComputeCornerRadius(double fWidth ,double fHeight)
         {
             return ComputeCellSize(fWidth,fHeight) * cornerRadiusRatio;
         }
@@ -337,13 +337,13 @@ namespace App
             {
                 return false;
             }
-            bool bIsOddTemp = (iPositionX % 2) == 0;
-            bool bIsEvenTemp = (iPositionY % 2) == 0;
+            bool bIsXEven = (iPositionX % 2) == 0;
+            bool bIsYEven = (iPositionY % 2) == 0;
             // A cell exists only where X and Y have the same parity, so the grid is a
             // checkerboard: (0,0), (2,0) and (1,1) are cells, but (1,0) is not. CountCapacity, the
             // neighbour offsets and the snap-layout loops all depend on this rule.
-            return (bIsOddTemp && bIsEvenTemp)
-                ||(!bIsOddTemp && !bIsEvenTemp);
+            return (bIsXEven && bIsYEven)
+                ||(!bIsXEven && !bIsYEven);
         }
         /// <summary>
         /// Returns the index in cells of the first tile whose outline contains the point, or
@@ -369,7 +369,7 @@ namespace App
         }
 
         //开始初始化overlay的位置
-        public void UpdateHandlePositions(double fWidth,double fHeight)
+        public void PositionHandles(double fWidth,double fHeight)
         {
             if(this.focusIndex < 0)
             {
@@ -570,7 +570,7 @@ namespace App
                 cV.Effect = dse;
             }
 
-            double fGapTemp = ComputeSpacing(actualWidth ,actualHeight);
+            double fRadiusTemp = ComputeCornerRadius(actualWidth ,actualHeight);
             double fEdgeTemp = ComputeInset(actualWidth , actualHeight);
             double fAlpha = 1d;
             double fEdgeProportion = ComputeCellSize(actualWidth,actualHeight);
@@ -596,17 +596,17 @@ namespace App
                 }
             }
  
-            Rect rTextHex;
-            rTextHex = new Rect();
+            Rect rSelectedHex;
+            rSelectedHex = new Rect();
             
             for(int i = 0; i < cells.Count ;i++)
             {
                 Tile tempHex = (Tile)cells[i];
-                Geometry gTemp = tempHex.CreateRoundedShape(fEdgeTemp ,fEdgeProportion , fGapTemp ,actualWidth , actualHeight,Columns ,Rows);
+                Geometry gTemp = tempHex.CreateRoundedShape(fEdgeTemp ,fEdgeProportion , fRadiusTemp ,actualWidth , actualHeight,Columns ,Rows);
 
                 DrawingVisual dv = new DrawingVisual();
                 dv.Clip = gTemp;
-                Rect fTemp = tempHex.GetInsetBounds(fEdgeTemp,fEdgeProportion ,actualWidth , actualHeight,Columns ,Rows);
+                Rect rImageTemp = tempHex.GetInsetBounds(fEdgeTemp,fEdgeProportion ,actualWidth , actualHeight,Columns ,Rows);
 
                 // && binds tighter than ||. The tile is skipped only when it is selected, a handle
                 // drag is active and the render is interactive, because it was already drawn
@@ -615,7 +615,7 @@ namespace App
                 {
  
                      DrawImage((ContainerVisual)dv , tempHex.id , isStatic , false ,
-                       fTemp, tempHex.state , fAlpha);
+                       rImageTemp, tempHex.state , fAlpha);
                 }
  
                
@@ -624,7 +624,7 @@ namespace App
 
                 if(!isStatic && focusIndex ==i)
                 {
-                    rTextHex = fTemp;
+                    rSelectedHex = rImageTemp;
                     DrawingVisual dv2 = new DrawingVisual();
                     using(DrawingContext dc =   dv2.RenderOpen())
                     {
@@ -660,10 +660,10 @@ namespace App
                    {
                        for(int j = 0 ; j < Rows ;j++)
                        {
-                            bool bIsOddTemp = (i % 2) == 0;
-                            bool bIsEvenTemp = (j % 2) == 0;
-                            if((bIsOddTemp && bIsEvenTemp)
-                                ||(!bIsOddTemp && !bIsEvenTemp))
+                            bool bIsXEven = (i % 2) == 0;
+                            bool bIsYEven = (j % 2) == 0;
+                            if((bIsXEven && bIsYEven)
+                                ||(!bIsXEven && !bIsYEven))
                             {
 
                                 Tile hexTemp = new Tile(null ,i ,j);
@@ -688,9 +688,9 @@ namespace App
                    {
                         // The dragged image follows the total offset from the press point and is
                         // drawn at 0.7 opacity over the grid outlines.
-                        Rect rHex = new Rect(rTextHex.X + (mPtThis.X - mPtStart.X) ,
-                            rTextHex.Y + (mPtThis.Y - mPtStart.Y) ,
-                            rTextHex.Width , rTextHex.Height);
+                        Rect rHex = new Rect(rSelectedHex.X + (mPtThis.X - mPtStart.X) ,
+                            rSelectedHex.Y + (mPtThis.Y - mPtStart.Y) ,
+                            rSelectedHex.Width , rSelectedHex.Height);
                 
                         DrawImage(container , tempHex.id , isStatic , false ,
                             rHex ,tempHex.state ,0.7);
@@ -771,8 +771,8 @@ namespace App
                 GrowGrid();
             }
 
-            ArrayList aStay = GetImageNameTable();
-            foreach(string sPath in aStay)
+            ArrayList aShuffled = GetImageNameTable();
+            foreach(string sPath in aShuffled)
             {
                 Point pTemp = PickRandomFreeCell();
                 Tile hexTemp = new Tile(sPath ,(int) pTemp.X ,(int) pTemp.Y); 
@@ -869,8 +869,8 @@ namespace App
                 GrowGrid();
             }
 
-            ArrayList aStay = GetImageNameTable();
-            foreach(string sPath in aStay)
+            ArrayList aShuffled = GetImageNameTable();
+            foreach(string sPath in aShuffled)
             {
                 Point pTemp = PickRandomFreeCell();
                 Tile hexTemp = new Tile(sPath ,(int) pTemp.X ,(int) pTemp.Y); 
@@ -898,7 +898,7 @@ namespace App
             if(focusIndex >= 0)
             {
 
-                // Hit tests use handle positions from the last UpdateHandlePositions. The Del
+                // Hit tests use handle positions from the last PositionHandles. The move
                 // handle is checked first and wins where the two overlap.
                 Rect rectTemp = new Rect(this.moveHandlePoint.X , this.moveHandlePoint.Y , this.moveHandleBitmap.Width , this.moveHandleBitmap.Height);
                 if(rectTemp.Contains(this.mPtStart))
@@ -930,7 +930,7 @@ namespace App
                 {
                     this.OnSelectionChanging();
                     focusIndex = iIndexTemp;
-                    UpdateHandlePositions(fWidth ,fHeight);
+                    PositionHandles(fWidth ,fHeight);
                     cCanvas.Cursor = Cursors.Hand;
                 }
             }
@@ -941,10 +941,10 @@ namespace App
                 eHex = (Tile)cells[focusIndex];
                 if(eHex.state != null)
                 {
-                    ImageFrame filter = eHex.state;
+                    ImageFrame frame = eHex.state;
                     // currentScaleFactor keeps the frame's Scale at the press as the baseline for the
                     // scale drag.
-                    this.currentScaleFactor = filter.Scale;
+                    this.currentScaleFactor = frame.Scale;
                 }
             }
 
@@ -975,23 +975,23 @@ namespace App
                     double fDistX = this.mPtThis.X - this.mPtPrevious.X;
                     double fDistY = this.mPtThis.Y - this.mPtPrevious.Y;
 
-                    ImageFrame  filter = eHexTemp.state;
+                    ImageFrame  frame = eHexTemp.state;
                     // The path must be a key of cachedImages, or the indexer throws
                     // KeyNotFoundException.
                     BitmapImage bTemp = this.cachedImages[eHexTemp.id] ;
 
-                    if( filter == null)
+                    if( frame == null)
                     {
-                        filter = ImageFrame.CreateFitted((BitmapImage)bTemp ,fWidthImageTemp ,fHeightImageTemp); 
-                        this.currentScaleFactor = filter.Scale;
+                        frame = ImageFrame.CreateFitted((BitmapImage)bTemp ,fWidthImageTemp ,fHeightImageTemp); 
+                        this.currentScaleFactor = frame.Scale;
                     }
-                    if(filter.FitInside((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp))
+                    if(frame.FitInside((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp))
                     {
-                        this.currentScaleFactor = filter.Scale;
+                        this.currentScaleFactor = frame.Scale;
                     }
                     if(this.MoveHandleActive)
                     {
-                        filter.MoveBy((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp , fDistX  ,fDistY );
+                        frame.MoveBy((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp , fDistX  ,fDistY );
 
                     }
                     else if(this.ScaleHandleActive)
@@ -1010,15 +1010,15 @@ namespace App
                         {
                             fTempRatio = 1;
                         }
-                        filter.Scale =fTempRatio;
+                        frame.Scale =fTempRatio;
 
                     }
                     // When FitInside returns true, the baseline becomes the frame's new Scale.
-                    if(filter.FitInside((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp))
+                    if(frame.FitInside((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp))
                     {
-                        this.currentScaleFactor = filter.Scale;
+                        this.currentScaleFactor = frame.Scale;
                     }
-                    ((Tile)this.cells[focusIndex]).state = filter;
+                    ((Tile)this.cells[focusIndex]).state = frame;
                 }
             }
         }
@@ -1062,10 +1062,10 @@ namespace App
                         {
                             for(int j = 0 ; j < Rows ;j++)
                             {
-                                bool bIsOddTemp = (i % 2) == 0;
-                                bool bIsEvenTemp = (j % 2) == 0;
-                                if((bIsOddTemp && bIsEvenTemp)
-                                    ||(!bIsOddTemp && !bIsEvenTemp))
+                                bool bIsXEven = (i % 2) == 0;
+                                bool bIsYEven = (j % 2) == 0;
+                                if((bIsXEven && bIsYEven)
+                                    ||(!bIsXEven && !bIsYEven))
                                 {
                                     if(!this.IsTileAt(i,j))
                                     {
@@ -1090,7 +1090,7 @@ namespace App
 
                 }
                 // Handles follow the selection to its new cell.
-                this.UpdateHandlePositions(fWidth , fHeight);
+                this.PositionHandles(fWidth , fHeight);
             }
 
 
