@@ -5,23 +5,23 @@ namespace App
 {
     class FlagObject : Tile2
     {
-        public bool IsFlagged;
+        public bool IsLocked;
 
         public FlagObject()
             : base()
         {
             
         }
-        public FlagObject(string name, Rect bounds, bool isFlagged)
+        public FlagObject(string name, Rect bounds, bool isLocked)
             : base(name, bounds)
         {
-            this.IsFlagged = isFlagged;
+            this.IsLocked = isLocked;
         }
 
         public override Dictionary<object, object> SaveState(Dictionary<object, object> state)
         {
             Dictionary<object, object> baseState = base.SaveState(state);
-            state.Add(StringTable.GetStr(9657), this.IsFlagged);
+            state.Add(StringTable.GetStr(9657), this.IsLocked);
             return state;
         }
 
@@ -30,7 +30,7 @@ namespace App
             base.RestoreState(state);
             if (state.ContainsKey(StringTable.GetStr(9657)))
             {
-                this.IsFlagged = (bool)state[StringTable.GetStr(9657)];
+                this.IsLocked = (bool)state[StringTable.GetStr(9657)];
             }
         }
     }

@@ -30,8 +30,8 @@ namespace App
       /// </summary>
       public override int FindLargestTileIndex()
       {
-         // Flagged tiles are never split. Returns -1 when there are no cells or every tile is
-         // flagged.
+         // Locked tiles are never split. Returns -1 when there are no cells or every tile is
+         // locked.
          if (cells.Count <= 0)
             return -1;
 
@@ -44,7 +44,7 @@ namespace App
          while (index < cells.Count)
          {
             cell = (FlagObject)cells[index];
-            if (!cell.IsFlagged)
+            if (!cell.IsLocked)
             {
                area = cell.ComputeFitSize(exportWidth, exportHeight);
                if (area > maxArea)
@@ -71,7 +71,7 @@ namespace App
          while (i < cells.Count)
          {
             candidateCell = (FlagObject)cells[i];
-            if (!candidateCell.IsFlagged)
+            if (!candidateCell.IsLocked)
             {
                candidateArea = candidateCell.ComputeFitSize(exportWidth, exportHeight);
                // Tiles within ±0.1% of the largest size count as equal, which absorbs rounding
@@ -218,7 +218,7 @@ namespace App
 
          // 剩下的图片装进最大的地方
          int k = used;
-         // Each image not yet placed splits the largest unflagged tile. After the first layout
+         // Each image not yet placed splits the largest unlocked tile. After the first layout
          // used is 7, so with seven or fewer images nothing is added here.
          while (k < imageNames.Count)
          {
@@ -321,26 +321,26 @@ namespace App
       /// <summary>
       /// 把选中的块与第一个锁定的块交换图片
       /// </summary>
-      public void SwapWithFirstUnlocked()
+      public void SwapWithFirstLocked()
       {
-         // Only a focused unflagged tile swaps image and frame with the first flagged tile.
+         // Only a focused unlocked tile swaps image and frame with the first locked tile.
          // MakeValid runs whenever a tile is focused.
          if (focusIndex >= 0)
          {
             FlagObject focusCell = (FlagObject)cells[focusIndex];
-            if (!focusCell.IsFlagged)
+            if (!focusCell.IsLocked)
             {
                FlagObject target = null;
                int i = 0;
                while (i < cells.Count)
                {
                   target = (FlagObject)cells[i];
-                  if (target.IsFlagged)
+                  if (target.IsLocked)
                      break;
                   i++;
                }
 
-               if (target.IsFlagged)
+               if (target.IsLocked)
                {
                   string id = target.id;
                   ImageFrame state = target.state;

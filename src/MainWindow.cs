@@ -100,7 +100,7 @@ namespace App
             {
                 GridMosaicLayout centerFrame = board as GridMosaicLayout;
                 if (centerFrame != null)
-                    centerFrame.SwapWithFirstUnlocked();
+                    centerFrame.SwapWithFirstLocked();
             });
             fixedGridItem = AddItem(edit, "Fixed Grid", delegate
             {

@@ -19,7 +19,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void FlagObjectKeepsPhotoFrameTile2BoundsAndFlag()
+        public void FlagObjectKeepsPhotoFrameTile2BoundsAndLock()
         {
             FlagObject saved = new FlagObject("a.jpg", new Rect(0.25, 0, 0.5, 1), true);
             saved.state = new ImageFrame(0.4, 0.6, 0.5);
@@ -31,7 +31,7 @@ namespace App.Tests
             Assert.Equal(0.6, restored.state.CenterY);
             Assert.Equal(0.5, restored.state.Scale);
             Assert.Equal(new Rect(0.25, 0, 0.5, 1), restored.Bounds);
-            Assert.True(restored.IsFlagged);
+            Assert.True(restored.IsLocked);
         }
 
         [Fact]
@@ -83,7 +83,7 @@ namespace App.Tests
             Assert.Equal("a.jpg", flag.id);
             Assert.NotNull(flag.state);
             Assert.Equal(new Rect(0, 0, 1, 1), flag.Bounds);
-            Assert.True(flag.IsFlagged);
+            Assert.True(flag.IsLocked);
             Assert.Equal(1, hexagon.Row);
             Assert.Equal(2, hexagon.Column);
             Assert.Equal(new Point(1, 2), annotation.Offset);
