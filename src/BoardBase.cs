@@ -217,7 +217,7 @@ namespace App
         /// <summary>
         /// A copy of imageIDs in random order.
         /// </summary>
-        public ArrayList GetImageNameTable()
+        public ArrayList GetShuffledImageIDs()
         {
             ArrayList remaining = new ArrayList(imageIDs);
             ArrayList shuffled = new ArrayList();

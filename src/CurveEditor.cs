@@ -44,11 +44,11 @@ namespace App
 
             int index = 0;
             RoundedPolygon tile = (RoundedPolygon)cells[0];
-            double dMaxSize = tile.GetAngleExtremes(exportWidth, exportHeight)["WF_result"];
+            double dMaxSize = tile.MeasureBounds(exportWidth, exportHeight)["LongSide"];
             for (int i = 1; i < cells.Count; i++)
             {
                 tile = (RoundedPolygon)cells[i];
-                double dSize = tile.GetAngleExtremes(exportWidth, exportHeight)["WF_result"];
+                double dSize = tile.MeasureBounds(exportWidth, exportHeight)["LongSide"];
                 if(dSize > dMaxSize)
                 {
                     dMaxSize = dSize;
@@ -70,7 +70,7 @@ namespace App
             // 0.42 to 0.58. For example, r = 8 cuts at 0.50.
             double dRandom1 = 0.42 + (RandomHelper.Next() % 17) / 100.0;
             double dRandom2 = 0.42 + (RandomHelper.Next() % 17) / 100.0;
-            int nSubdivide = (int)tile.GetAngleExtremes(exportWidth, exportHeight)["nSubdivide"];
+            int nSubdivide = (int)tile.MeasureBounds(exportWidth, exportHeight)["nSubdivide"];
 
             ArrayList listPoints = tile.points;
             Point pt1 = (Point)listPoints[0];
@@ -130,16 +130,16 @@ namespace App
                 return 0;
 
             RoundedPolygon tile = (RoundedPolygon)cells[0];
-            double dMinDis = (double)tile.GetAngleExtremes(width, height)["Distance"];
+            double dMinSide = (double)tile.MeasureBounds(width, height)["ShortSide"];
             foreach (RoundedPolygon item in cells)
             {
-                double dDis = (double)item.GetAngleExtremes(width, height)["Distance"];
-                if(dDis<dMinDis)
+                double dSide = (double)item.MeasureBounds(width, height)["ShortSide"];
+                if(dSide<dMinSide)
                 {
-                    dMinDis = dDis;
+                    dMinSide = dSide;
                 }                
             }
-            return dMinDis;
+            return dMinSide;
         }
 
         public double ComputePadding(double width, double height)
@@ -492,9 +492,9 @@ namespace App
             // square.
             cells.Clear();
 
-            ArrayList listChangedImages = GetImageNameTable();
+            ArrayList listShuffledImages = GetShuffledImageIDs();
 
-            foreach (String strImg in listChangedImages)
+            foreach (String strImg in listShuffledImages)
             {
                 int nLargest = FindLargestTileIndex();
                 RoundedPolygon item = null;

@@ -314,7 +314,7 @@ namespace App
 
          // The layout is built from scratch, so the middle row height and the splits are drawn
          // again.
-         AssignImagesToTiles(GetImageNameTable(), cachedImages);
+         AssignImagesToTiles(GetShuffledImageIDs(), cachedImages);
          AssignImagesByAspect();
       }
 

@@ -771,7 +771,7 @@ namespace App
                 GrowGrid();
             }
 
-            ArrayList aShuffled = GetImageNameTable();
+            ArrayList aShuffled = GetShuffledImageIDs();
             foreach(string sPath in aShuffled)
             {
                 Point pTemp = PickRandomFreeCell();
@@ -869,7 +869,7 @@ namespace App
                 GrowGrid();
             }
 
-            ArrayList aShuffled = GetImageNameTable();
+            ArrayList aShuffled = GetShuffledImageIDs();
             foreach(string sPath in aShuffled)
             {
                 Point pTemp = PickRandomFreeCell();

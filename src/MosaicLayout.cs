@@ -567,7 +567,7 @@ namespace App
          cells.Clear();
 
          // 增加图片块
-         ArrayList arrImageFileNames = this.GetImageNameTable();
+         ArrayList arrImageFileNames = this.GetShuffledImageIDs();
 
          foreach (string imageFileName in arrImageFileNames)
          {

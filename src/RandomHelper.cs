@@ -36,7 +36,7 @@ namespace App
         /// <summary>
         /// The bounding rect of a list of Points.
         /// </summary>
-        public static Rect C(ArrayList points)
+        public static Rect GetBounds(ArrayList points)
         {
             Point first = (Point)points[0];
             double left = first.X, top = first.Y, right = first.X, bottom = first.Y;

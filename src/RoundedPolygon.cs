@@ -25,7 +25,7 @@ namespace App
 
         public Rect GetBounds()
         {
-            return RandomHelper.C(points);
+            return RandomHelper.GetBounds(points);
         }
 
         public double GetAspectRatio()
@@ -36,11 +36,11 @@ namespace App
         }
 
         /// <summary>
-        /// Measures the bounds in pixels: "WF_result" is the longer side, "Distance" the shorter
+        /// Measures the bounds in pixels: "LongSide" is the longer side, "ShortSide" the shorter
         /// one, and "nSubdivide" is 0 when they are at least as wide as tall and 1 otherwise, so
         /// that a wide tile is cut across its width.
         /// </summary>
-        public Dictionary<string, double> GetAngleExtremes(double width, double height)
+        public Dictionary<string, double> MeasureBounds(double width, double height)
         {
             Rect bounds = GetBounds();
             double scaledWidth = width * bounds.Width;
@@ -48,9 +48,9 @@ namespace App
             bool isTall = scaledWidth < scaledHeight;
 
             Dictionary<string, double> result = new Dictionary<string, double>();
-            result.Add("WF_result", isTall ? scaledHeight : scaledWidth);
+            result.Add("LongSide", isTall ? scaledHeight : scaledWidth);
             result.Add("nSubdivide", isTall ? 1 : 0);
-            result.Add("Distance", isTall ? scaledWidth : scaledHeight);
+            result.Add("ShortSide", isTall ? scaledWidth : scaledHeight);
             return result;
         }
 
@@ -61,7 +61,7 @@ namespace App
 
         public Rect GetInsetBounds(double inset, double width, double height)
         {
-            return RandomHelper.C(GetInsetVertices(inset, width, height));
+            return RandomHelper.GetBounds(GetInsetVertices(inset, width, height));
         }
 
         private ArrayList GetInsetVertices(double inset, double width, double height)

@@ -31,7 +31,7 @@ namespace App
 
         public Rect GetBounds(double size, double width, double height, int rows, int columns)
         {
-            return RandomHelper.C(GetVertices(size, width, height, rows, columns));
+            return RandomHelper.GetBounds(GetVertices(size, width, height, rows, columns));
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace App
         public Rect GetInsetBounds(double inset, double size, double width, double height, int rows, int columns)
         {
             ArrayList arrayList = GetInsetVertices(inset, size, width, height, rows, columns);
-            return RandomHelper.C(arrayList);
+            return RandomHelper.GetBounds(arrayList);
         }
 
         public override System.Collections.Generic.Dictionary<object, object> SaveState(System.Collections.Generic.Dictionary<object, object> state)

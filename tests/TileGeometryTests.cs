@@ -66,17 +66,17 @@ namespace App.Tests
             RoundedPolygon half = new RoundedPolygon("a", new ArrayList { new Point(0, 0), new Point(0.5, 0), new Point(0.5, 1), new Point(0, 1) });
             RoundedPolygon slanted = new RoundedPolygon("b", new ArrayList { new Point(0.2, 0.1), new Point(0.9, 0.3), new Point(0.8, 0.7), new Point(0.1, 0.6) });
 
-            var onWidePage = half.GetAngleExtremes(1200, 400);
-            var onTallPage = half.GetAngleExtremes(600, 800);
+            var onWidePage = half.MeasureBounds(1200, 400);
+            var onTallPage = half.MeasureBounds(600, 800);
             ArrayList tiles = new ArrayList { half, slanted };
             tiles.Sort(new ItemOrderComparer());
 
-            Assert.Equal(600, onWidePage["WF_result"]);
+            Assert.Equal(600, onWidePage["LongSide"]);
             Assert.Equal(0, onWidePage["nSubdivide"]);
-            Assert.Equal(400, onWidePage["Distance"]);
-            Assert.Equal(800, onTallPage["WF_result"]);
+            Assert.Equal(400, onWidePage["ShortSide"]);
+            Assert.Equal(800, onTallPage["LongSide"]);
             Assert.Equal(1, onTallPage["nSubdivide"]);
-            Assert.Equal(300, onTallPage["Distance"]);
+            Assert.Equal(300, onTallPage["ShortSide"]);
             Rect bounds = slanted.GetBounds();
             Assert.Equal(0.1, bounds.X, 9);
             Assert.Equal(0.1, bounds.Y, 9);
