@@ -26,7 +26,7 @@ namespace App
 
       public override Dictionary<object, object> SaveState(Dictionary<object, object> jsonDic)
       {
-         Dictionary<object, object> dic1 = base.SaveState(jsonDic);
+         base.SaveState(jsonDic);
          jsonDic.Add(StringTable.GetStr(2334), RandomHelper.PointToDictionary(Offset));
          jsonDic.Add(StringTable.GetStr(2343), Rotation);
          jsonDic.Add(StringTable.GetStr(2352), Scale);
@@ -42,7 +42,7 @@ namespace App
          // doubles.
          if (jsonDic.ContainsKey(StringTable.GetStr(2334)))
          {
-            Offset = RandomHelper.DictionaryToPoint(((JToken)(JObject)jsonDic[StringTable.GetStr(2334)]).ToObject<Dictionary<object, object>>());
+            Offset = RandomHelper.DictionaryToPoint(((JObject)jsonDic[StringTable.GetStr(2334)]).ToObject<Dictionary<object, object>>());
          }
          if (jsonDic.ContainsKey(StringTable.GetStr(2343)))
          {

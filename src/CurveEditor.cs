@@ -86,17 +86,17 @@ namespace App
                 ptMiddle1 = new Point(pt1.X * dRandom1 + pt2.X * (1 - dRandom1), pt1.Y * dRandom1 + pt2.Y * (1 - dRandom1));
                 ptMiddle2 = new Point(pt3.X * dRandom2 + pt4.X * (1 - dRandom2), pt3.Y * dRandom2 + pt4.Y * (1 - dRandom2));
                 ArrayList aListTemp1 = new ArrayList();
-                aListTemp1.Add((Point)pt1);
-                aListTemp1.Add((Point)ptMiddle1);
-                aListTemp1.Add((Point)ptMiddle2);
-                aListTemp1.Add((Point)pt4);
+                aListTemp1.Add(pt1);
+                aListTemp1.Add(ptMiddle1);
+                aListTemp1.Add(ptMiddle2);
+                aListTemp1.Add(pt4);
                 tile.points = aListTemp1;
 
                 ArrayList aListTemp2 = new ArrayList();
-                aListTemp2.Add((Point)ptMiddle1);
-                aListTemp2.Add((Point)pt2);
-                aListTemp2.Add((Point)pt3);
-                aListTemp2.Add((Point)ptMiddle2);
+                aListTemp2.Add(ptMiddle1);
+                aListTemp2.Add(pt2);
+                aListTemp2.Add(pt3);
+                aListTemp2.Add(ptMiddle2);
                 return aListTemp2;
             }
             else
@@ -105,16 +105,16 @@ namespace App
                 Point ptMiddle4 = new Point(pt4.X * dRandom2 + pt1.X * (1 - dRandom2), pt4.Y * dRandom2 + pt1.Y * (1 - dRandom2));
 
                 ArrayList aListTemp1 = new ArrayList();
-                aListTemp1.Add((Point)pt1);
-                aListTemp1.Add((Point)pt2);
-                aListTemp1.Add((Point)ptMiddle3);
-                aListTemp1.Add((Point)ptMiddle4);
+                aListTemp1.Add(pt1);
+                aListTemp1.Add(pt2);
+                aListTemp1.Add(ptMiddle3);
+                aListTemp1.Add(ptMiddle4);
                 tile.points = aListTemp1;
                 ArrayList aListTemp2 = new ArrayList();
-                aListTemp2.Add((Point)pt3);
-                aListTemp2.Add((Point)pt4);
-                aListTemp2.Add((Point)ptMiddle4);
-                aListTemp2.Add((Point)ptMiddle3);
+                aListTemp2.Add(pt3);
+                aListTemp2.Add(pt4);
+                aListTemp2.Add(ptMiddle4);
+                aListTemp2.Add(ptMiddle3);
                 return aListTemp2;
             }
         }
@@ -130,10 +130,10 @@ namespace App
                 return 0;
 
             RoundedPolygon tile = (RoundedPolygon)cells[0];
-            double dMinSide = (double)tile.MeasureBounds(width, height)["ShortSide"];
+            double dMinSide = tile.MeasureBounds(width, height)["ShortSide"];
             foreach (RoundedPolygon item in cells)
             {
-                double dSide = (double)item.MeasureBounds(width, height)["ShortSide"];
+                double dSide = item.MeasureBounds(width, height)["ShortSide"];
                 if(dSide<dMinSide)
                 {
                     dMinSide = dSide;
@@ -229,7 +229,7 @@ namespace App
         #region Base Class Virtual Functions
         public override Dictionary<Object, Object> SaveState(Dictionary<Object, Object> daArray)
         {
-            Dictionary<Object, Object> daArrayResult = base.SaveState(daArray);
+            base.SaveState(daArray);
             return daArray;
         }
         public override void RestoreState(Dictionary<Object, Object> daArray)
@@ -406,8 +406,7 @@ namespace App
                 }
             }
 
-            Rect rectSelectedTile;
-            rectSelectedTile = new Rect();
+            Rect rectSelectedTile = new Rect();
 
             for (int i = 0; i < cells.Count; i++)
             {

@@ -20,7 +20,7 @@ namespace App
 
         public override Dictionary<object, object> SaveState(Dictionary<object, object> state)
         {
-            Dictionary<object, object> baseState = base.SaveState(state);
+            base.SaveState(state);
             state.Add(StringTable.GetStr(9657), this.IsLocked);
             return state;
         }

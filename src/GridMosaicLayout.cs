@@ -246,7 +246,7 @@ namespace App
 
       public override Dictionary<object, object> SaveState(Dictionary<object, object> jsonDic)
       {
-         Dictionary<object, object> dic1 = base.SaveState(jsonDic);
+         base.SaveState(jsonDic);
          jsonDic.Add(StringTable.GetStr(2300), FixedGridEnabled);
          return jsonDic;
       }

@@ -196,8 +196,7 @@ namespace App
 
 
 
-            Point pResult = (Point)aVailablePositions[RandomHelper.Next() % aVailablePositions.Count];
-            return pResult;
+            return (Point)aVailablePositions[RandomHelper.Next() % aVailablePositions.Count];
 
         }
 
@@ -400,7 +399,7 @@ namespace App
         }        
         public override Dictionary<object , object > SaveState(Dictionary<object , object> dKeyValues)
         {
-            Dictionary<object , object> dResult = base.SaveState(dKeyValues);
+            base.SaveState(dKeyValues);
             // Columns is saved under WIDTH and Rows under HEIGHT, the keys RestoreState reads.
             // Dictionary.Add throws ArgumentException if a key is already present.
             dKeyValues.Add("WIDTH",Columns);
@@ -596,8 +595,7 @@ namespace App
                 }
             }
  
-            Rect rSelectedHex;
-            rSelectedHex = new Rect();
+            Rect rSelectedHex = new Rect();
             
             for(int i = 0; i < cells.Count ;i++)
             {
@@ -614,7 +612,7 @@ namespace App
                 if(focusIndex != i || !MoveHandleActive && !this.ScaleHandleActive || isStatic)
                 {
  
-                     DrawImage((ContainerVisual)dv , tempHex.id , isStatic , false ,
+                     DrawImage(dv , tempHex.id , isStatic , false ,
                        rImageTemp, tempHex.state , fAlpha);
                 }
  
@@ -941,10 +939,9 @@ namespace App
                 eHex = (Tile)cells[focusIndex];
                 if(eHex.state != null)
                 {
-                    ImageFrame frame = eHex.state;
                     // currentScaleFactor keeps the frame's Scale at the press as the baseline for the
                     // scale drag.
-                    this.currentScaleFactor = frame.Scale;
+                    this.currentScaleFactor = eHex.state.Scale;
                 }
             }
 
@@ -965,8 +962,8 @@ namespace App
                 Rect rHexTemp = eHexTemp.GetBounds(fEdgeProportion , fWidth , fHeight ,Columns ,Rows);
                 // The image area is the hexagon's rect less the inset on each side. Example: 200 x
                 // 173 with inset 12 gives 176 x 149.
-                double fWidthImageTemp =  (double) rHexTemp.Width  - fEdgetemp * 2;
-                double fHeightImageTemp = (double) rHexTemp.Height  - fEdgetemp * 2;
+                double fWidthImageTemp =  rHexTemp.Width  - fEdgetemp * 2;
+                double fHeightImageTemp = rHexTemp.Height  - fEdgetemp * 2;
 
                 if(this.MoveHandleActive || this.ScaleHandleActive)
                 {
@@ -982,16 +979,16 @@ namespace App
 
                     if( frame == null)
                     {
-                        frame = ImageFrame.CreateFitted((BitmapImage)bTemp ,fWidthImageTemp ,fHeightImageTemp); 
+                        frame = ImageFrame.CreateFitted(bTemp ,fWidthImageTemp ,fHeightImageTemp); 
                         this.currentScaleFactor = frame.Scale;
                     }
-                    if(frame.FitInside((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp))
+                    if(frame.FitInside(bTemp , fWidthImageTemp ,fHeightImageTemp))
                     {
                         this.currentScaleFactor = frame.Scale;
                     }
                     if(this.MoveHandleActive)
                     {
-                        frame.MoveBy((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp , fDistX  ,fDistY );
+                        frame.MoveBy(bTemp , fWidthImageTemp ,fHeightImageTemp , fDistX  ,fDistY );
 
                     }
                     else if(this.ScaleHandleActive)
@@ -1014,7 +1011,7 @@ namespace App
 
                     }
                     // When FitInside returns true, the baseline becomes the frame's new Scale.
-                    if(frame.FitInside((BitmapImage)bTemp , fWidthImageTemp ,fHeightImageTemp))
+                    if(frame.FitInside(bTemp , fWidthImageTemp ,fHeightImageTemp))
                     {
                         this.currentScaleFactor = frame.Scale;
                     }

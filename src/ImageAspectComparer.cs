@@ -19,8 +19,8 @@ namespace App
       {
          // Every compared id must be a key in ImageSizes. Order is descending like
          // TileAspectComparer, so AssignImagesByAspect pairs images and tiles by position.
-         double ratioX = this.ImageSizes[(string)x].Width * 1.0 / this.ImageSizes[(string)x].Height;
-         double ratioY = this.ImageSizes[(string)y].Width * 1.0 / this.ImageSizes[(string)y].Height;
+         double ratioX = this.ImageSizes[(string)x].Width / this.ImageSizes[(string)x].Height;
+         double ratioY = this.ImageSizes[(string)y].Width / this.ImageSizes[(string)y].Height;
 
          if (ratioX > ratioY)
             return -1;

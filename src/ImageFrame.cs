@@ -71,9 +71,9 @@ namespace App
         public static ImageFrame CreateFitted(BitmapImage image, double width, double height)
         {
             double scale;
-            if (width / height < (((double)image.Width) / ((double)image.Height)))
+            if (width / height < (image.Width / image.Height))
             {
-                scale = ((double)image.Height * width) / ((double)image.Width * height);
+                scale = (image.Height * width) / (image.Width * height);
             }
             else
             {

@@ -355,14 +355,14 @@ namespace App
                     DropShadowEffect dropShadowEffect = new DropShadowEffect();
                     // Shadow blur and offset scale with width against a 2400-wide reference, so
                     // the shadow keeps its proportions at any render size. shadowShiftX and shadowShiftY give the offset
-                    // direction: 57.2957… is 180/π, so the angle comes out in degrees. Example:
+                    // direction, and the angle comes out in degrees. Example:
                     // width 1200, shadowShiftX = shadowShiftY = 1 gives offsets 15 and 15, direction 45° and depth ≈
                     // 21.2.
                     dropShadowEffect.BlurRadius = shadowBlur * 30.0 * (width / 2400.0);
                     dropShadowEffect.Opacity = 0.7;
                     double offsetX = shadowShiftX * (width / 2400.0) * 30.0;
                     double offsetY = shadowShiftY * (width / 2400.0) * 30.0;
-                    dropShadowEffect.Direction = Math.Atan2(offsetY, offsetX) * 57.29577951308232;
+                    dropShadowEffect.Direction = Math.Atan2(offsetY, offsetX) * 180.0 / Math.PI;
                     dropShadowEffect.ShadowDepth = Math.Sqrt(offsetX * offsetX + offsetY * offsetY);
 
                     if (highQuality)
@@ -735,8 +735,7 @@ namespace App
                     double deltaX = mPtThis.X - mPtPrevious.X;
                     double deltaY = mPtThis.Y - mPtPrevious.Y;
                     ImageFrame frame = ((TileBase)cells[focusIndex]).state;
-                    BitmapImage bitmapImage;
-                    bitmapImage = cachedImages[((TileBase)cells[focusIndex]).id];
+                    BitmapImage bitmapImage = cachedImages[((TileBase)cells[focusIndex]).id];
                     if (frame == null)
                     {
                         frame = ImageFrame.CreateFitted(bitmapImage, cellWidth, cellHeight);

@@ -69,7 +69,7 @@ namespace App
 
          // The fixed grid always splits in half. Otherwise the cut is 0.4 plus
          // RandomHelper.Random(20)/100, so layouts differ between runs.
-         double ratio = IsFixedGrid() ? 0.5 : 0.4 + (double)RandomHelper.Random(20) / 100.0;
+         double ratio = IsFixedGrid() ? 0.5 : 0.4 + RandomHelper.Random(20) / 100.0;
 
          // The tile at index shrinks in place to the first part, and the remainder is returned for
          // the new tile, so together they still cover the old rectangle. Example on a 1200×800
@@ -223,7 +223,7 @@ namespace App
          // The widest tile gets the widest image, the next tile the next image, and so on. Sorting
          // reorders cells, so any stored index into cells, such as focusIndex, may then refer to a
          // different tile.
-         cells.Sort((IComparer)comparer);
+         cells.Sort(comparer);
 
          ArrayList arrList1 = new ArrayList();
 
@@ -238,7 +238,7 @@ namespace App
          // Every tile id must be a key in cachedImages, so images have to be cached before this
          // runs.
          idComparer.ImageSizes = cachedImages;
-         arrList1.Sort((IComparer)idComparer);
+         arrList1.Sort(idComparer);
 
          // 3. 写入id
          int i = 0;
@@ -264,7 +264,7 @@ namespace App
 
       public override Dictionary<object, object> SaveState(Dictionary<object, object> jsonDic)
       {
-         Dictionary<object, object> dic1 = base.SaveState(jsonDic);
+         base.SaveState(jsonDic);
 
          return jsonDic;
       }
@@ -398,7 +398,7 @@ namespace App
             // This runs after reassignment, which only needs removeArr. Remove drops only the
             // first matching entry.
             imageIDs.Remove(id);
-            bool isRemoved = cachedImages.Remove(id);
+            cachedImages.Remove(id);
          }
       }
 
@@ -601,7 +601,7 @@ namespace App
             // first. Relayout then rebuilds the tiles from the remaining images.
             ArrayList arrDelete = new ArrayList();
 
-            int temp = arrDelete.Add(deleteIndex);
+            arrDelete.Add(deleteIndex);
             RemoveImages(arrDelete);
             ClearSelection();
             Relayout();

@@ -47,7 +47,7 @@ namespace App
 
       public override Dictionary<object, object> SaveState(Dictionary<object, object> jsonDic)
       {
-         Dictionary<object, object> dic1 = base.SaveState(jsonDic);
+         base.SaveState(jsonDic);
          jsonDic.Add(StringTable.GetStr(2361), RandomHelper.RectToDictionary(Bounds));
          return jsonDic;
       }
@@ -58,7 +58,7 @@ namespace App
 
          if (jsonDic.ContainsKey(StringTable.GetStr(2361)))
          {
-            Bounds = RandomHelper.DictionaryToRect(((JToken)(JObject)jsonDic[StringTable.GetStr(2361)]).ToObject<Dictionary<object, object>>());
+            Bounds = RandomHelper.DictionaryToRect(((JObject)jsonDic[StringTable.GetStr(2361)]).ToObject<Dictionary<object, object>>());
          }
       }
    }
