@@ -264,12 +264,12 @@ namespace App
                 if (nLargest<0 )
                 {
                     //데이터가 없을 경우 기본적으로 네모만 쌓임
-                    ArrayList Temp = new ArrayList();
-                    Temp.Add(new Point(0.0, 0.0));
-                    Temp.Add(new Point(1.0, 0.0));
-                    Temp.Add(new Point(1.0, 1.0));
-                    Temp.Add(new Point(0.0, 1.0));
-                    item = new RoundedPolygon(strImg, Temp);
+                    ArrayList listSquare = new ArrayList();
+                    listSquare.Add(new Point(0.0, 0.0));
+                    listSquare.Add(new Point(1.0, 0.0));
+                    listSquare.Add(new Point(1.0, 1.0));
+                    listSquare.Add(new Point(0.0, 1.0));
+                    item = new RoundedPolygon(strImg, listSquare);
                 }
                 else
                 {
@@ -353,11 +353,11 @@ namespace App
             }
         }
 
-        public override void Render(ContainerVisual channel, double width, double height, bool bExportMode)
+        public override void Render(ContainerVisual container, double width, double height, bool bExportMode)
         {
             if (cells.Count <= 0)
                 return;
-            ContainerVisual columnChildVisual = new ContainerVisual();
+            ContainerVisual tilesVisual = new ContainerVisual();
 
             if (hasShadow)
             {
@@ -382,7 +382,7 @@ namespace App
                 {
                     effShadowEffect.RenderingBias = System.Windows.Media.Effects.RenderingBias.Performance;
                 }
-                columnChildVisual.Effect = effShadowEffect;
+                tilesVisual.Effect = effShadowEffect;
             }
             double dCornerRadius = ComputeCornerRadius(width, height);
             double dPadding = ComputePadding(width, height);
@@ -400,7 +400,7 @@ namespace App
                     {
                         RoundedPolygon item = (RoundedPolygon)cells[focusIndex];
                         Rect rectTile = item.GetInsetBounds(dPadding, width, height);
-                        DrawBitmap(columnChildVisual, GetBitmap(item.id, bExportMode, -1), rectTile, item.state, 1.0);
+                        DrawBitmap(tilesVisual, GetBitmap(item.id, bExportMode, -1), rectTile, item.state, 1.0);
                         dOpacity = 0.2;
                     }
                 }
@@ -420,7 +420,7 @@ namespace App
                 {
                     DrawImage(tileVisual, item.id, bExportMode, false, rectTile, item.state, dOpacity);
                 }
-                columnChildVisual.Children.Add(tileVisual);
+                tilesVisual.Children.Add(tileVisual);
                 if (!bExportMode && focusIndex == i)
                 {
                     rectSelectedTile = rectTile;
@@ -433,10 +433,10 @@ namespace App
                         drawingContext.DrawGeometry(null, new Pen(new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 255, 255, 255)), 2.5), geoWorkingTile);
                         drawingContext.DrawGeometry(null, new Pen(new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 0, 0, 255)), 1.5), geoWorkingTile);
                     }
-                    columnChildVisual.Children.Add(drawingVisual);
+                    tilesVisual.Children.Add(drawingVisual);
                 }
             }
-            channel.Children.Add(columnChildVisual);
+            container.Children.Add(tilesVisual);
 
             if (focusIndex >= 0 && !bExportMode)
             {
@@ -446,7 +446,7 @@ namespace App
                 if (DragState && !MoveHandleActive && !ScaleHandleActive)
                 {
                     Rect rectDragTile = new Rect(rectSelectedTile.X + (mPtThis.X - mPtStart.X), rectSelectedTile.Y + (mPtThis.Y - mPtStart.Y), rectSelectedTile.Width, rectSelectedTile.Height);
-                    DrawImage(channel, item.id, bExportMode, false, rectDragTile, item.state, 0.7);
+                    DrawImage(container, item.id, bExportMode, false, rectDragTile, item.state, 0.7);
                     return;
                 }
                 if (!DragState || MoveHandleActive)
@@ -462,7 +462,7 @@ namespace App
                     {
                         drawingContext1.DrawImage(moveHandleBitmap, new Rect(ptMoveIconPos.X, ptMoveIconPos.Y, moveHandleBitmap.Width, moveHandleBitmap.Height));
                     }
-                    channel.Children.Add(moveIconVisual);
+                    container.Children.Add(moveIconVisual);
                 }
                 if (!DragState || ScaleHandleActive)
                 {
@@ -477,7 +477,7 @@ namespace App
                     {
                         drawingContext2.DrawImage(scaleHandleBitmap, new Rect(ptScaleIconPos.X, ptScaleIconPos.Y, scaleHandleBitmap.Width, scaleHandleBitmap.Height));
                     }
-                    channel.Children.Add(scaleIconVisual);
+                    container.Children.Add(scaleIconVisual);
                 }
             }
         }
@@ -500,12 +500,12 @@ namespace App
                 if (nLargest < 0)
                 {
                     //데이터가 없을 경우 기본적으로 네모만 쌓임
-                    ArrayList Temp = new ArrayList();
-                    Temp.Add(new Point(0.0, 0.0));
-                    Temp.Add(new Point(1.0, 0.0));
-                    Temp.Add(new Point(1.0, 1.0));
-                    Temp.Add(new Point(0.0, 1.0));
-                    item = new RoundedPolygon(strImg, Temp);
+                    ArrayList listSquare = new ArrayList();
+                    listSquare.Add(new Point(0.0, 0.0));
+                    listSquare.Add(new Point(1.0, 0.0));
+                    listSquare.Add(new Point(1.0, 1.0));
+                    listSquare.Add(new Point(0.0, 1.0));
+                    item = new RoundedPolygon(strImg, listSquare);
                 }
                 else
                 {

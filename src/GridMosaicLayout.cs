@@ -35,48 +35,48 @@ namespace App
          if (cells.Count <= 0)
             return -1;
 
-         int maxAreaIndex = -1;
-         double maxArea = -1.0;
+         int maxSizeIndex = -1;
+         double maxSize = -1.0;
 
          int index = 0;
          FlagObject cell;
-         double area;
+         double size;
          while (index < cells.Count)
          {
             cell = (FlagObject)cells[index];
             if (!cell.IsLocked)
             {
-               area = cell.ComputeFitSize(exportWidth, exportHeight);
-               if (area > maxArea)
+               size = cell.ComputeFitSize(exportWidth, exportHeight);
+               if (size > maxSize)
                {
-                  maxArea = area;
-                  maxAreaIndex = index;
+                  maxSize = size;
+                  maxSizeIndex = index;
                }
             }
             index++;
          }
 
-         if (maxAreaIndex == -1)
-            return maxAreaIndex;
+         if (maxSizeIndex == -1)
+            return maxSizeIndex;
 
          // Outside fixed-grid mode the first largest tile wins.
          if (!IsFixedGrid())
-            return maxAreaIndex;
+            return maxSizeIndex;
 
          // 收集面积相同的候选块
          ArrayList candidates = new ArrayList();
          int i = 0;
          FlagObject candidateCell;
-         double candidateArea;
+         double candidateSize;
          while (i < cells.Count)
          {
             candidateCell = (FlagObject)cells[i];
             if (!candidateCell.IsLocked)
             {
-               candidateArea = candidateCell.ComputeFitSize(exportWidth, exportHeight);
+               candidateSize = candidateCell.ComputeFitSize(exportWidth, exportHeight);
                // Tiles within ±0.1% of the largest size count as equal, which absorbs rounding
                // from halved rects.
-               if (candidateArea > 0.999 * maxArea && candidateArea < 1.001 * maxArea)
+               if (candidateSize > 0.999 * maxSize && candidateSize < 1.001 * maxSize)
                {
                   candidates.Add(i);
                }

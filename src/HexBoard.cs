@@ -570,9 +570,9 @@ namespace App
             }
 
             double fRadiusTemp = ComputeCornerRadius(actualWidth ,actualHeight);
-            double fEdgeTemp = ComputeInset(actualWidth , actualHeight);
+            double fInsetTemp = ComputeInset(actualWidth , actualHeight);
             double fAlpha = 1d;
-            double fEdgeProportion = ComputeCellSize(actualWidth,actualHeight);
+            double fEdgeLength = ComputeCellSize(actualWidth,actualHeight);
 
             // During a handle drag, the selected image is drawn whole, unclipped and opaque,
             // beneath the other tiles, which fade to 0.2.
@@ -587,7 +587,7 @@ namespace App
                         //开始画
         
                         Tile tempHex = (Tile)cells[focusIndex];
-                        Rect rTemp = tempHex.GetInsetBounds(fEdgeTemp,fEdgeProportion ,actualWidth , actualHeight,Columns ,Rows);
+                        Rect rTemp = tempHex.GetInsetBounds(fInsetTemp,fEdgeLength ,actualWidth , actualHeight,Columns ,Rows);
                     
                         DrawBitmap(cV ,GetBitmap(tempHex.id , isStatic , -1)  ,rTemp , tempHex.state ,1.0);
                         fAlpha = 0.2;
@@ -600,11 +600,11 @@ namespace App
             for(int i = 0; i < cells.Count ;i++)
             {
                 Tile tempHex = (Tile)cells[i];
-                Geometry gTemp = tempHex.CreateRoundedShape(fEdgeTemp ,fEdgeProportion , fRadiusTemp ,actualWidth , actualHeight,Columns ,Rows);
+                Geometry gTemp = tempHex.CreateRoundedShape(fInsetTemp ,fEdgeLength , fRadiusTemp ,actualWidth , actualHeight,Columns ,Rows);
 
                 DrawingVisual dv = new DrawingVisual();
                 dv.Clip = gTemp;
-                Rect rImageTemp = tempHex.GetInsetBounds(fEdgeTemp,fEdgeProportion ,actualWidth , actualHeight,Columns ,Rows);
+                Rect rImageTemp = tempHex.GetInsetBounds(fInsetTemp,fEdgeLength ,actualWidth , actualHeight,Columns ,Rows);
 
                 // && binds tighter than ||. The tile is skipped only when it is selected, a handle
                 // drag is active and the render is interactive, because it was already drawn
@@ -665,7 +665,7 @@ namespace App
                             {
 
                                 Tile hexTemp = new Tile(null ,i ,j);
-                                Geometry gSnapHex = hexTemp.CreateRoundedShape(fEdgeTemp,fEdgeProportion , 0 ,actualWidth ,actualHeight ,Columns,Rows);
+                                Geometry gSnapHex = hexTemp.CreateRoundedShape(fInsetTemp,fEdgeLength , 0 ,actualWidth ,actualHeight ,Columns,Rows);
                                 DrawingVisual dvTemp = new DrawingVisual();
                                 using(DrawingContext dc =   dvTemp.RenderOpen())
                                 {
@@ -956,14 +956,14 @@ namespace App
             this.mPtThis = pPoint;
             if(focusIndex >= 0)
             {
-                double fEdgetemp = ComputeInset(fWidth , fHeight);
-                double fEdgeProportion = ComputeCellSize(fWidth, fHeight);
+                double fInsetTemp = ComputeInset(fWidth , fHeight);
+                double fEdgeLength = ComputeCellSize(fWidth, fHeight);
                 Tile eHexTemp = (Tile)cells[focusIndex];
-                Rect rHexTemp = eHexTemp.GetBounds(fEdgeProportion , fWidth , fHeight ,Columns ,Rows);
+                Rect rHexTemp = eHexTemp.GetBounds(fEdgeLength , fWidth , fHeight ,Columns ,Rows);
                 // The image area is the hexagon's rect less the inset on each side. Example: 200 x
                 // 173 with inset 12 gives 176 x 149.
-                double fWidthImageTemp =  rHexTemp.Width  - fEdgetemp * 2;
-                double fHeightImageTemp = rHexTemp.Height  - fEdgetemp * 2;
+                double fWidthImageTemp =  rHexTemp.Width  - fInsetTemp * 2;
+                double fHeightImageTemp = rHexTemp.Height  - fInsetTemp * 2;
 
                 if(this.MoveHandleActive || this.ScaleHandleActive)
                 {
@@ -993,7 +993,7 @@ namespace App
                     }
                     else if(this.ScaleHandleActive)
                     {
-                        Rect rTemp = eHexTemp.GetInsetBounds(fEdgetemp,fEdgeProportion, fWidth,  fHeight , Columns , Rows);
+                        Rect rTemp = eHexTemp.GetInsetBounds(fInsetTemp,fEdgeLength, fWidth,  fHeight , Columns , Rows);
                         Point pCenterTemp = new Point(rTemp.X + rTemp.Width/2 ,rTemp.Y + rTemp.Height /2);
                         double fDistanceTemp1 = RandomHelper.Distance(pCenterTemp ,this.mPtStart);
                         double fDistanceTemp2 = RandomHelper.Distance(pCenterTemp ,this.mPtThis);
@@ -1051,8 +1051,8 @@ namespace App
                     {
                         // The drop landed off every tile. The selected tile moves to the free
                         // valid cell under the pointer, if there is one; otherwise it stays put.
-                        double fEdgetemp = ComputeInset(fWidth , fHeight);
-                        double fEdgeProportion = ComputeCellSize(fWidth, fHeight);
+                        double fInsetTemp = ComputeInset(fWidth , fHeight);
+                        double fEdgeLength = ComputeCellSize(fWidth, fHeight);
     
                         
                         for(int i = 0 ; i < Columns ;i++)
@@ -1067,7 +1067,7 @@ namespace App
                                     if(!this.IsTileAt(i,j))
                                     {
                                         Tile hexTemp = new Tile(null ,i ,j);
-                                        Geometry gSnapHex = hexTemp.CreateRoundedShape(fEdgetemp,fEdgeProportion , 0 ,fWidth ,fHeight ,Columns,Rows);
+                                        Geometry gSnapHex = hexTemp.CreateRoundedShape(fInsetTemp,fEdgeLength , 0 ,fWidth ,fHeight ,Columns,Rows);
                                         if(gSnapHex.FillContains(pPoint))
                                         {
 

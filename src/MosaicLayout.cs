@@ -37,26 +37,26 @@ namespace App
          if (!(cells.Count > 0))
             return -1;
 
-         int maxAreaIndex = 0;
+         int maxSizeIndex = 0;
 
          Tile2 cell = (Tile2)cells[0];
-         double maxArea = cell.ComputeFitSize(exportWidth, exportHeight);
+         double maxSize = cell.ComputeFitSize(exportWidth, exportHeight);
 
          int index = 1;
          while (index < cells.Count)
          {
             cell = (Tile2)cells[index];
-            double area = cell.ComputeFitSize(exportWidth, exportHeight);
-            if (area > maxArea)
+            double size = cell.ComputeFitSize(exportWidth, exportHeight);
+            if (size > maxSize)
             {
-               maxArea = area;
-               maxAreaIndex = index;
+               maxSize = size;
+               maxSizeIndex = index;
             }
 
             index++;
          }
 
-         return maxAreaIndex;
+         return maxSizeIndex;
       }
 
       /// <summary>
@@ -76,17 +76,17 @@ namespace App
          // page: bounds (0,0,1,1) is wider in pixels, so with ratio 0.5 the old tile becomes
          // (0,0,0.5,1) and (0.5,0,0.5,1) is returned. The test uses pixel sides, so the same rect
          // can split the other way after ToggleOrientation.
-         Rect rectLeft = cell.Bounds;
+         Rect bounds = cell.Bounds;
 
          // 横图竖分，竖图横分
          if (cell.Bounds.Width * exportWidth < cell.Bounds.Height * exportHeight)
          {
-            cell.Bounds = new Rect(rectLeft.X, rectLeft.Y, rectLeft.Width, rectLeft.Height * ratio);
-            return new Rect(rectLeft.X, rectLeft.Y + rectLeft.Height * ratio, rectLeft.Width, (1.0 - ratio) * rectLeft.Height);
+            cell.Bounds = new Rect(bounds.X, bounds.Y, bounds.Width, bounds.Height * ratio);
+            return new Rect(bounds.X, bounds.Y + bounds.Height * ratio, bounds.Width, (1.0 - ratio) * bounds.Height);
          }
 
-         cell.Bounds = new Rect(rectLeft.X, rectLeft.Y, rectLeft.Width * ratio, rectLeft.Height);
-         return new Rect(rectLeft.X + rectLeft.Width * ratio, rectLeft.Y, (1.0 - ratio) * rectLeft.Width, rectLeft.Height);
+         cell.Bounds = new Rect(bounds.X, bounds.Y, bounds.Width * ratio, bounds.Height);
+         return new Rect(bounds.X + bounds.Width * ratio, bounds.Y, (1.0 - ratio) * bounds.Width, bounds.Height);
       }
 
       /// <summary>
@@ -101,20 +101,20 @@ namespace App
             return 0;
 
          // 最短的边长
-         double maxMargin = width * ((Tile2)cells[0]).Bounds.Width;
-         double temp;
+         double minSide = width * ((Tile2)cells[0]).Bounds.Width;
+         double side;
          foreach (Tile2 cell in cells)
          {
-            temp = width * cell.Bounds.Width;
-            if (temp < maxMargin)
-               maxMargin = temp;
+            side = width * cell.Bounds.Width;
+            if (side < minSide)
+               minSide = side;
 
-            temp = height * cell.Bounds.Height;
-            if (temp < maxMargin)
-               maxMargin = temp;
+            side = height * cell.Bounds.Height;
+            if (side < minSide)
+               minSide = side;
          }
 
-         return maxMargin;
+         return minSide;
       }
 
       public double ComputePadding(double width, double height)
@@ -460,15 +460,15 @@ namespace App
          }
 
          // 画其他的pic
-         Rect temp = new Rect();
+         Rect selectedRect = new Rect();
          int index = 0;
          while (index < cells.Count)
          {
-            Tile2 cellRight = (Tile2)cells[index];
-            Rect layoutRect = GetTileContentRect(cellRight, margin, width, height);
+            Tile2 cell = (Tile2)cells[index];
+            Rect layoutRect = GetTileContentRect(cell, margin, width, height);
             if (focusIndex != index || !(MoveHandleActive || ScaleHandleActive) || isSnapshot)
             {
-               DrawImage(layoutAndPicture, cellRight.id, isSnapshot, false, layoutRect, cellRight.state, opacity, cornerRadius);
+               DrawImage(layoutAndPicture, cell.id, isSnapshot, false, layoutRect, cell.state, opacity, cornerRadius);
             }
 
             if (!isSnapshot)
@@ -476,8 +476,8 @@ namespace App
                // 给选中的格子画框
                if (focusIndex == index)
                {
-                  // temp keeps the focused tile rect for the drag ghost drawn after the loop.
-                  temp = layoutRect;
+                  // selectedRect keeps the focused tile rect for the drag ghost drawn after the loop.
+                  selectedRect = layoutRect;
                   DrawingVisual dv = new DrawingVisual();
                   using (DrawingContext dc = dv.RenderOpen())
                   {
@@ -500,16 +500,16 @@ namespace App
          {
             if (!isSnapshot)
             {
-               Tile2 fSpace = (Tile2)cells[focusIndex];
+               Tile2 selectedCell = (Tile2)cells[focusIndex];
 
                // During a tile drag the ghost moves by the total mouse movement since the press.
                // Returning here hides both handles for the drag.
                if (DragState && !MoveHandleActive && !ScaleHandleActive)
                {
                   // 拖动图片时画跟随鼠标的半透明图
-                  Rect rectTemp = new Rect(temp.X + (mPtThis.X - mPtStart.X), temp.Y + (mPtThis.Y - mPtStart.Y),
-                     temp.Width, temp.Height);
-                  DrawImage(parent, fSpace.id, isSnapshot, false, rectTemp, fSpace.state, 0.7);
+                  Rect rectTemp = new Rect(selectedRect.X + (mPtThis.X - mPtStart.X), selectedRect.Y + (mPtThis.Y - mPtStart.Y),
+                     selectedRect.Width, selectedRect.Height);
+                  DrawImage(parent, selectedCell.id, isSnapshot, false, rectTemp, selectedCell.state, 0.7);
                   return;
                }
 
