@@ -144,7 +144,7 @@ namespace App
 
         public double ComputePadding(double width, double height)
         {
-            // For example, a minimum distance of 100 and spacingRatio 0.06 give 100 * 0.7
+            // For example, a shortest side of 100 and spacingRatio 0.06 give 100 * 0.7
             // * 0.06 = 4.2.
             return ComputeMinimumTileSize(width, height) * 0.7 * spacingRatio;
         }
